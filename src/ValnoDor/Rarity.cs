@@ -25,6 +25,10 @@ namespace ValnoDor
         /// <summary>
         /// Supreme
         /// </summary>
-        Supreme = 0x10
+        Supreme = 0x10,
+        /// <summary>
+        /// Every tier
+        /// </summary>
+        All = Common | Uncommon | Rare | Legendary | Supreme
     }
 }
