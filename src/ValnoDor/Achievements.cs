@@ -39,7 +39,7 @@ namespace ValnoDor
 
         private void OnEnable()
         {
-            if (((int)Tutorial.TutorialState & (int)TutorialState.TUT_VIEWED_ACHIEVEMENT_PAGE) == 0)
+            if (((int)Tutorial.TutorialState & 0x80000) == 0)
             {
                 GameState.CurrentState.transform.Find("Popups/Tutorial").GetComponent<Tutorial>().AchievementTutorial(0);
             }
@@ -88,7 +88,7 @@ namespace ValnoDor
                     {
                         case RequirementType.SoftCurrency:
                         case RequirementType.CraftLevel:
-                            if (achievement.Craft != null)
+                            if (achievement.Craft != null && achievement.Requirement == RequirementType.CraftLevel)
                             {
                                 description = string.Format("Level {0} {1}.", achievement.Value.ToString("n0"), Localization.GetTextFromToken(achievement.Craft.Data.NameToken()));
                             }
@@ -301,9 +301,9 @@ namespace ValnoDor
                     if (data.Requirement == RequirementType.Special)
                     {
                         // Special achievements are grouped by their string key. A null key falls
-                        // into category 0, and string hash codes can differ between runs, so these
-                        // ids are used only in memory.
-                        categoryId = data.SpecialTarget?.GetHashCode() ?? 0;
+                        // into category 0. The id also keys the saved progress, so the hash is one
+                        // that is the same on every run.
+                        categoryId = data.SpecialTarget == null ? 0 : System.Linq.Enumerable.Aggregate(data.SpecialTarget, 0, (h, c) => h * 31 + c);
                     }
                     Achievement pair = new Achievement(data, categoryId);
                     achievements[i] = pair;

@@ -1,5 +1,4 @@
 using System;
-using COC;
 using Kitty;
 using UnityEngine;
 using Random = UnityEngine.Random;
@@ -49,7 +48,7 @@ namespace ValnoDor
         public AudioClip Toast;
         public AudioClip UpgradeJob;
 
-        private KittySound lastSound;
+        private Kitty.KittySound lastSound;
 
         /// <summary>
         /// Applies the three volumes stored in Settings to their sources.
@@ -134,7 +133,7 @@ namespace ValnoDor
             PlayOnce(clip, Settings.SfxVolume);
         }
 
-        public void PlayVoice(KittySound sound, AudioClip clip)
+        public void PlayVoice(Kitty.KittySound sound, AudioClip clip)
         {
             // Voice lines are skipped entirely while the voice volume is zero.
             if (Settings.VoicesVolume == 0)

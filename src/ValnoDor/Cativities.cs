@@ -161,9 +161,9 @@ namespace ValnoDor
                 prefab.transform.Find("Tab").GetComponent<Image>().sprite = TabColors[Utilities.SpriteIndexFromRarity(kitty.DuplicateRarity)];
                 prefab.transform.Find("Background").GetComponent<Image>().sprite = Backgrounds[Utilities.SpriteIndexFromRarity(kitty.DuplicateRarity)];
                 prefab.transform.Find("Tab/Bonus Text").GetComponent<TMP_Text>().text = string.Format("{0}pts/s", rarityRewards[Utilities.SpriteIndexFromRarity(kitty.DuplicateRarity)]);
-                // Level is stored zero-based and shown one-based; 11 is shown as the max-level
+                // Level is stored zero-based and shown one-based; 10 is shown as the max-level
                 // label.
-                prefab.transform.Find("Heart/Level").GetComponent<TMP_Text>().text = kitty.Level == 11 ? Localization.GetTextFromToken("KittyCollection_MaxLevel") : (kitty.Level + 1).ToString();
+                prefab.transform.Find("Heart/Level").GetComponent<TMP_Text>().text = kitty.Level == 10 ? Localization.GetTextFromToken("KittyCollection_MaxLevel") : (kitty.Level + 1).ToString();
 
                 CativityDraggable script = prefab.transform.Find("Background/Mask/Image").GetComponent<CativityDraggable>();
                 script.AttachKitty(kitty);
@@ -306,7 +306,7 @@ namespace ValnoDor
 
             Utilities.CheckCachedServerTime((DateTime time, Utilities.DateTimeError error) =>
             {
-                if (error == Utilities.DateTimeError.OK)
+                if (error == Utilities.DateTimeError.NoError)
                 {
                     // The countdown ends at the next midnight of the server date; when it fires,
                     // every kitty goes back to its tab and the tasks are regenerated for the new
@@ -384,7 +384,7 @@ namespace ValnoDor
 
             Utilities.CheckCachedServerTime((DateTime time, Utilities.DateTimeError error) =>
             {
-                if (error == Utilities.DateTimeError.OK)
+                if (error == Utilities.DateTimeError.NoError)
                 {
                     // A server time earlier than the last update would give negative elapsed time,
                     // so the mark is pulled back instead.

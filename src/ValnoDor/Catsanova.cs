@@ -8,7 +8,7 @@ namespace ValnoDor {
 
 	public class Catsanova : MonoBehaviour {
 		public GameObject RewardIcon;
-		public int CurrentLevel { get { return (int) GameState.CurrentState.ResourceMap [(short) Resources.CATSANOVA].Value; } }
+		public int CurrentLevel { get { return (int) GameState.CurrentState.ResourceMap [(short) Resource.LEVEL].Value; } }
 		public int CurrentExperience { get; set; }
 		public Sprite KittyQuestion;
 		public Sprite[] Baskets;
@@ -22,7 +22,7 @@ namespace ValnoDor {
 			if (requirements == null) {
 				InitRequirements ();
 			}
-			var meetsRequirements = true;
+			var meetsRequirements = requirements.Length > 0;
 			var cachedKittyPanel = GameState.CurrentState.transform.Find ("Kitty Panel").GetComponent<Kitties> ();
 
 			int count = 0;
@@ -48,7 +48,7 @@ namespace ValnoDor {
 			}
 
 			// This counts requirements passing right now, not the persisted Completed flags.
-			GameState.CurrentState.ResourceMap [(short) Resources.CATSANOVAREQSCOMPLETED].Value = count;
+			GameState.CurrentState.ResourceMap [(short) Resource.LEVELREQUIREMENT].Value = count;
 
 			transform.Find ("Dialog/Claim").gameObject.SetActive (meetsRequirements);
 			if (meetsRequirements) {
@@ -61,7 +61,7 @@ namespace ValnoDor {
 				button.onClick.AddListener (() => {
 					transform.Find ("Dialog/Claim").gameObject.SetActive (false);
 
-					GameState.CurrentState.ResourceMap [(short) Resources.CATSANOVA].Value = CurrentLevel + 1;
+					GameState.CurrentState.ResourceMap [(short) Resource.LEVEL].Value = CurrentLevel + 1;
 					// The bitmask must be cleared before Init. InitRequirements reads it for the
 					// new rank's tasks.
 					PlayerPrefs.SetInt ("CompletedCatsanovaReqs", 0);
@@ -80,7 +80,7 @@ namespace ValnoDor {
 						// Init has already rebuilt requirements, so these are the new rank's
 						// tasks.
 						foreach (var obj in requirements) {
-							if (obj.Requirement == RequirementType.CraftLevel && obj.Craft.Level.Value <= obj.Target && (Tutorial.TutorialState & 0x10000) == 0) {
+							if (obj.Requirement == RequirementType.CraftLevel && obj.Craft.Level.Value < obj.Value && (Tutorial.TutorialState & 0x10000) == 0) {
 								flag = true;
 								GameState.CurrentState.transform.Find ("Craft Panel").GetComponent<CraftPanel> ().Select (obj.Craft.Data.Id);
 
@@ -191,6 +191,7 @@ namespace ValnoDor {
 				}
 				transform.Find ("Dialog/Right").gameObject.SetActive (true);
 			} else {
+				requirements = new Achievement[0];
 				transform.Find ("Dialog/Right").gameObject.SetActive (false);
 			}
 		}
@@ -220,7 +221,7 @@ namespace ValnoDor {
 					var obj = Instantiate (RewardIcon, parent);
 					// For baskets, Qty below 1024 is a kitty key. Otherwise Qty >> 10 is a rarity,
 					// e.g. 2048 >> 10 = 2. Any other Qty keeps the prefab's sprite.
-					if (bundle.Value.Id == (short) Resources.BASKET) {
+					if (bundle.Value.Id == (short) Resource.STARTINGKITTY) {
 						if (bundle.Value.Qty < 1024) {
 							obj.GetComponent<Image> ().sprite = KittyQuestion;
 						} else if (bundle.Value.Qty == 1024) {
@@ -237,7 +238,7 @@ namespace ValnoDor {
 					}
 					var resource = GameState.Universe.ResourcesByKey (bundle.Value.Id);
 
-					if (bundle.Value.Id == (short) Resources.BASKET) {
+					if (bundle.Value.Id == (short) Resource.STARTINGKITTY) {
 						// A basket's Qty is an encoding, not a count, so it always reads +1.
 						obj.transform.Find ("Quantity").GetComponent<TMP_Text> ().text = "+1";
 					} else {
@@ -271,15 +272,9 @@ namespace ValnoDor {
 			for (int i = 0; i < catsanovaBundle.Value.RewardLength; i += 1) {
 				var bundle = catsanovaBundle.Value.Reward (i);
 				// Food rewards always take the adept slot and push the previous adept into
-				// artisan. Rewards [X, CHEEZBURG, CEYLON] give master X, adept CEYLON, artisan
-				// CHEEZBURG.
-				if (bundle.Value.Id == (int) Resources.CHEEZBURG ||
-					bundle.Value.Id == (int) Resources.CEYLON ||
-					bundle.Value.Id == (int) Resources.YARNBALL ||
-					bundle.Value.Id == (int) Resources.COALESCENT_STAR) {
-					// Food is counted toward this run's collected total before the popup opens.
-					GameState.CurrentState.ResourceMap[(short)Resources.CATFOOD_COLLECTED_THIS_RUN].Value += bundle.Value.Qty;
-
+				// artisan. Rewards [X, YARN_BALL, YARN_BALL] give master X, adept and artisan
+				// YARN_BALL.
+				if (bundle.Value.Id == (int) Resource.YARN_BALL) {
 					if (adeptKey != 0) {
 						artisanKey = adeptKey;
 						artisanQty = adeptQty;
@@ -289,7 +284,7 @@ namespace ValnoDor {
 
 					continue;
 				}
-				if (bundle.Value.Id == (short) Resources.BASKET) {
+				if (bundle.Value.Id == (short) Resource.STARTINGKITTY) {
 					if (bundle.Value.Qty < 1024) {
 						guaranteedKittyKey = bundle.Value.Qty;
 					} else {

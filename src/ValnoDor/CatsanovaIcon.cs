@@ -148,7 +148,7 @@ namespace ValnoDor
     }
     private void OnRequirementUpdate(double requirementCount)
     {
-      int collectedLevel = PlayerPrefs.GetInt("CollectedLevel", 0);
+      int collectedLevel = (int)GameState.CurrentState.ResourceMap[Resource.LEVEL].Value;
       if (collectedLevel + 1 < GameState.Universe.CatsanovaLength)
       {
         var nextCatsanova = GameState.Universe.Catsanova(collectedLevel + 1);

@@ -3,7 +3,6 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using KittyUtils;
-using FlatBuffers;
 
 namespace ValnoDor
 {

@@ -38,9 +38,9 @@ namespace ValnoDor
             // The subscription is added on every call while logged out, so repeated calls stack
             // handlers and each one reruns LoadState after login. The server-time check below
             // still runs right away and is not skipped.
-            if (!ObdaRo.ObdaRoClient.LoggedIn) //If not logged in, login first to check server time!
+            if (!BlayFap.BlayFapClient.LoggedIn) //If not logged in, login first to check server time!
             {
-                ObdaRo.ObdaRoClient.Instance.OnObdaRoLogin += (result =>
+                BlayFap.BlayFapClient.Instance.OnBlayFapLogin += (result =>
                 {
                     LoadState();
                 });

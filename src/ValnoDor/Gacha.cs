@@ -74,32 +74,32 @@ namespace ValnoDor
 		private void UpdateInventoryBasketStatus(GachaBasket basketType)
 		{
 			string basketName = String.Empty;
-			short resourceId = ResourcesModel.Gacha1;
+			short resourceId = Resource.BASIC_PULL;
 
 			switch(basketType)
 			{
 				case GachaBasket.Basic:
 				{
 					basketName = "Gacha Pull 1";
-					resourceId = ResourcesModel.Gacha1;
+					resourceId = Resource.BASIC_PULL;
 					break;
 				}
 				case GachaBasket.Uncommon:
 				{
 					basketName = "Gacha Pull 2";
-					resourceId = ResourcesModel.Gacha2;
+					resourceId = Resource.UNCOMMON_PULL;
 					break;
 				}
 				case GachaBasket.Premium:
 				{
 					basketName = "Gacha Pull 3";
-					resourceId = ResourcesModel.Gacha3;
+					resourceId = Resource.PREMIUM_PULL;
 					break;
 				}
 				case GachaBasket.Ultimate:
 				{
 					basketName = "Gacha Pull 4";
-					resourceId = ResourcesModel.Gacha4;
+					resourceId = Resource.ULTIMATE_PULL;
 					break;
 				}
 			}
@@ -198,7 +198,7 @@ namespace ValnoDor
 							GameState.CurrentState.transform.Find("Popups/Gacha").GetComponent<GachaResults>().Pull(rewards, GachaBasket.Basic);
 							// ResourceMap Gacha appears to count pulls made, not owned pulls;
 							// owned pulls live in Gacha1 to Gacha4.
-							GameState.CurrentState.ResourceMap[ResourcesModel.Gacha].Value += 1;
+							GameState.CurrentState.ResourceMap[Resource.TOTALGACHA].Value += 1;
 							// The free pull is re-checked on click rather than trusted from when
 							// the button was shown, since the screen may have stayed open across
 							// the window.
@@ -277,19 +277,19 @@ namespace ValnoDor
 		{
 			get
 			{
-				if(GameState.CurrentState.ResourceMap[ResourcesModel.Gacha1].Value > 0)
+				if(GameState.CurrentState.ResourceMap[Resource.BASIC_PULL].Value > 0)
 				{
 					return true;
 				}
-				if(GameState.CurrentState.ResourceMap[ResourcesModel.Gacha3].Value > 0)
+				if(GameState.CurrentState.ResourceMap[Resource.PREMIUM_PULL].Value > 0)
 				{
 					return true;
 				}
-				if(GameState.CurrentState.ResourceMap[ResourcesModel.Gacha4].Value > 0)
+				if(GameState.CurrentState.ResourceMap[Resource.ULTIMATE_PULL].Value > 0)
 				{
 					return true;
 				}
-				if(GameState.CurrentState.ResourceMap[ResourcesModel.Gacha2].Value > 0)
+				if(GameState.CurrentState.ResourceMap[Resource.UNCOMMON_PULL].Value > 0)
 				{
 					return true;
 				}
@@ -318,7 +318,7 @@ namespace ValnoDor
                 string basketName = string.Empty;
                 string priceButtonName = string.Empty;
             	// Gacha1 is the fallback if the basket value is outside the four known cases.
-            	short resourceId = ResourcesModel.Gacha1;
+            	short resourceId = Resource.BASIC_PULL;
 
                 UniverseModel universe = GameState.Universe;
                 GachaStoreItemModel storeItem = universe.GetGachaStoreItem(index);
@@ -327,28 +327,28 @@ namespace ValnoDor
                 {
                     case GachaBasket.Basic:
 	                    basketName = "Gacha Pull 1";
-	                    resourceId = ResourcesModel.Gacha1;
+	                    resourceId = Resource.BASIC_PULL;
                         break;
                     case GachaBasket.Uncommon:
 	                    basketName = "Gacha Pull 2";
-	                    resourceId = ResourcesModel.Gacha2;
+	                    resourceId = Resource.UNCOMMON_PULL;
                         break;
                     case GachaBasket.Premium:
 	                    basketName = "Gacha Pull 3";
-	                    resourceId = ResourcesModel.Gacha3;
+	                    resourceId = Resource.PREMIUM_PULL;
                         break;
 	                case GachaBasket.Ultimate:
 	                	basketName = "Gacha Pull 4";
-	                	resourceId = ResourcesModel.Gacha4;
+	                	resourceId = Resource.ULTIMATE_PULL;
 	                	break;
                 }
 
                 switch(storeItem.Resource)
                 {
-                	case ResourcesModel.Taiyaki:
+                	case Resource.TAIYAKI:
                 		priceButtonName = $"{basketName}/Button 1";
                 		break;
-                	case ResourcesModel.Bells:
+                	case Resource.BELL:
                 		priceButtonName = $"{basketName}/Button 2";
                 		transform.Find($"{priceButtonName}").gameObject.SetActive(true);
                 		break;
@@ -412,17 +412,17 @@ namespace ValnoDor
 
                          // Pull count grows by the full bundle size even though only one pull has
                          // been rolled so far.
-                         GameState.CurrentState.ResourceMap[ResourcesModel.Gacha].Value += storeItem.Pulls;
+                         GameState.CurrentState.ResourceMap[Resource.TOTALGACHA].Value += storeItem.Pulls;
                     };
 
-                    if(storeItem.Resource == ResourcesModel.Bells)
+                    if(storeItem.Resource == Resource.BELL)
                     {
                         // afterAction runs only if the purchase is confirmed and paid.
-                        Utilities.Popups.ConfirmBellPurchase((int)storeItem.Cost, afterAction, ResourcesModel.Gacha, (uint)storeItem.Pulls, String.Empty);
+                        Utilities.Popups.ConfirmBellPurchase((int)storeItem.Cost, afterAction, Resource.TOTALGACHA, (uint)storeItem.Pulls, String.Empty);
                     }
                     else
                     {
-                        Utilities.Popups.ConfirmTaiyakiPurchase((int)storeItem.Cost, afterAction, ResourcesModel.Gacha, (uint)storeItem.Pulls);
+                        Utilities.Popups.ConfirmTaiyakiPurchase((int)storeItem.Cost, afterAction, Resource.TOTALGACHA, (uint)storeItem.Pulls);
                     }
                 });
 
@@ -439,7 +439,7 @@ namespace ValnoDor
         private void AttachListener(GachaBasket basketType)
         {
         	// Any basket value other than the first three falls through to Gacha4.
-        	short resourceId = (basketType == GachaBasket.Basic) ? ResourcesModel.Gacha1 : (basketType == GachaBasket.Uncommon) ? ResourcesModel.Gacha2 : (basketType == GachaBasket.Premium) ? ResourcesModel.Gacha3 : ResourcesModel.Gacha4;
+        	short resourceId = (basketType == GachaBasket.Basic) ? Resource.BASIC_PULL : (basketType == GachaBasket.Uncommon) ? Resource.UNCOMMON_PULL : (basketType == GachaBasket.Premium) ? Resource.PREMIUM_PULL : Resource.ULTIMATE_PULL;
 
         	ReactiveProperty<double>.Changed callback;
 

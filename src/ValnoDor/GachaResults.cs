@@ -55,6 +55,7 @@ namespace ValnoDor
             this.basket.Object.gameObject.SetActive(true);
             this.flash.Object.color = new Color(1.0f, 1.0f, 1.0f, 0.0f);
             this.baskets.SetActive(false);
+            this.transform.Find("Baskets/Gacha Reward 2").gameObject.SetActive(true); // PullCatsanova may have hidden it
             this.gameObject.SetActive(true);
             // Both timers restart here. RollAsync loops until currentTime reaches 1, and the burst
             // rotation starts from angle 0.
@@ -278,8 +279,8 @@ namespace ValnoDor
 
             // Pulling again is intentional. We could hack stats but this is worse hack that those ones and this is way easier.
             this.gameObject.SetActive(true);
-            // Set to 3 even when the center slot is hidden; PullTutorial sets 1 and Pull sets 3.
-            GachaItem.Items = 3;
+            // One present per shown slot; PullTutorial sets 1 and Pull sets 3.
+            GachaItem.Items = this.transform.Find("Baskets/Gacha Reward 2").gameObject.activeSelf ? 3 : 2;
             StartCoroutine(this.RollAsync(rolls, GachaBasket.Premium, onComplete));
         }
 
@@ -293,8 +294,8 @@ namespace ValnoDor
             if (kitty == null)
             {
                 // Stupid Catsanova don't load. Just reward a bit of FS and BB and call it a day here.
-                short resId = reward.BasketType == GachaBasket.Common || reward.BasketType == GachaBasket.Uncommon ? (short)19 : (short)4;
-                int count = reward.BasketType == GachaBasket.Common ? 1 : reward.BasketType == GachaBasket.Uncommon ? 3 : reward.BasketType == GachaBasket.Premium ? 200 : 400;
+                short resId = reward.BasketType == GachaBasket.Basic || reward.BasketType == GachaBasket.Uncommon ? (short)19 : (short)4;
+                int count = reward.BasketType == GachaBasket.Basic ? 1 : reward.BasketType == GachaBasket.Uncommon ? 3 : reward.BasketType == GachaBasket.Premium ? 200 : 400;
                 rewardString = string.Format("{0} {1}", count, Localization.GetTextFromToken(GameState.Universe.ResourcesByKey(resId).Value.PluralToken()));
                 prefab.Find("Reward").GetComponent<Image>().sprite = Utilities.SpriteFromResource(resId);
                 prefab.Find("Kitty").gameObject.SetActive(false);
@@ -320,17 +321,17 @@ namespace ValnoDor
                             // hence the "+ 1". Range(1, 3 + 1) yields 1 to 3, and Range(1, 1 + 1)
                             // always yields 1. A basket type with no branch here, such as
                             // Uncommon, leaves bcs at 0 for non-legendary kitties.
-                            if (reward.BasketType == GachaBasket.Common) { bcs = UnityEngine.Random.Range(1, 3 + 1); }
+                            if (reward.BasketType == GachaBasket.Basic) { bcs = UnityEngine.Random.Range(1, 3 + 1); }
                             else if (reward.BasketType == GachaBasket.Premium) { bcs = UnityEngine.Random.Range(3, 10 + 1); }
                             else if (reward.BasketType == GachaBasket.Ultimate) { bcs = UnityEngine.Random.Range(20, 40 + 1); }
                             break;
                         case Rarity.Uncommon:
-                            if (reward.BasketType == GachaBasket.Common) { bcs = UnityEngine.Random.Range(1, 1 + 1); }
+                            if (reward.BasketType == GachaBasket.Basic) { bcs = UnityEngine.Random.Range(1, 1 + 1); }
                             else if (reward.BasketType == GachaBasket.Premium) { bcs = UnityEngine.Random.Range(3, 5 + 1); }
                             else if (reward.BasketType == GachaBasket.Ultimate) { bcs = UnityEngine.Random.Range(8, 15 + 1); }
                             break;
                         case Rarity.Rare:
-                            if (reward.BasketType == GachaBasket.Common) { bcs = UnityEngine.Random.Range(1, 1 + 1); }
+                            if (reward.BasketType == GachaBasket.Basic) { bcs = UnityEngine.Random.Range(1, 1 + 1); }
                             else if (reward.BasketType == GachaBasket.Premium) { bcs = UnityEngine.Random.Range(1, 1 + 1); }
                             else if (reward.BasketType == GachaBasket.Ultimate) { bcs = UnityEngine.Random.Range(3, 7 + 1); }
                             break;
@@ -465,14 +466,14 @@ namespace ValnoDor
                 if (reward.Reward.Level == 4)
                 {
                     // Legendary Guarantee, just assign it to a real legendary.
-                    rarity |= Rarity.Guaranteed;
+                    rarity |= Rarity.Legendary;
                 }
 
                 // Select a Kitty from the users remaining (semi-random) collection of the same rarity
                 if (reward.Guaranteed)
                 {
                     // Change the Rarity depending on what basket we have
-                    if (reward.BasketType == GachaBasket.Common)
+                    if (reward.BasketType == GachaBasket.Basic)
                     {
                         rarity = Rarity.Common;
                     }

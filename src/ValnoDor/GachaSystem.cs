@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using FlatBuffers;
 using UnityEngine;
 
 namespace ValnoDor {
@@ -154,9 +153,9 @@ namespace ValnoDor {
 			// Legendary or Common.
 			if (validKitties.Count == 0 && !guaranteed) {
 				if (searchHigherRarities) {
-					return rarity == Rarity.Legendary ? null : KittyFromRarity((Rarity) ((byte)rarity << 1), searchHigherRarities);
+					return rarity >= Rarity.Legendary ? null : KittyFromRarity((Rarity) ((byte)rarity << 1), searchHigherRarities);
 				} else {
-					return rarity == Rarity.Common ? null : KittyFromRarity((Rarity) ((byte)rarity >> 1), searchHigherRarities);
+					return rarity <= Rarity.Common ? null : KittyFromRarity((Rarity) ((byte)rarity >> 1), searchHigherRarities);
 				}
 			}
 

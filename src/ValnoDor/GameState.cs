@@ -66,7 +66,7 @@ namespace ValnoDor {
         private Adwatch adwatch;
         public bool FirstSession = false;
         
-        private DateTime lastTime = DateTime.UtcNow;
+        private DateTime lastTime = DateTime.Now;
 
         private Achievements achievements;
         private Catsanova catsanova;
@@ -371,7 +371,7 @@ namespace ValnoDor {
                 return;
             }
 
-            KongregateManager.eventInitializing -= InitCommonAnalytics;
+            KongregateManager.eventReady -= InitCommonAnalytics;
 
             KongregateAPI kg = KongregateAPI.GetAPI();
 
@@ -950,7 +950,7 @@ namespace ValnoDor {
         public float TimeMultiplier {
             get {
                 float multiplierMemberCount = 1 + (float)ResourceMap[65].Value * 0.01f;
-                if (adwatch != null && DateTime.Now < adwatch.BoostEndTime)
+                if (adwatch != null && DateTime.UtcNow < adwatch.BoostEndTime)
                 {
                     multiplierMemberCount *= 2;
                 }
@@ -962,7 +962,7 @@ namespace ValnoDor {
             // Same formula as TimeMultiplier: 1% per point of resource 65, doubled while the ad
             // boost runs. Example: 50 points with an active boost gives (1 + 0.5) * 2 = 3.
             float multiplierMemberCount = 1 + (float)ResourceMap[65].Value * 0.01f;
-            if (adwatch != null && DateTime.Now < adwatch.BoostEndTime)
+            if (adwatch != null && DateTime.UtcNow < adwatch.BoostEndTime)
             {
                 multiplierMemberCount *= 2;
             }

@@ -209,7 +209,7 @@ namespace ValnoDor
                     var craft = CraftManager.GetCrafts().Find(c => c.Data.Id == CurrentKitty.Data.Data.FavoriteCraft);
                     int level = craft == null ? 1 : craft.Level.Value + 1;
 
-                    AddHearts(CurrentKitty, 4 * (6 + (GameState.CurrentState.ResourceMap[(short)ResourceType.CatsanovaRewardsClaimed].Value + 1 + level)) * updateTime);
+                    AddHearts(CurrentKitty, 4 * (6 + (GameState.CurrentState.ResourceMap[Resource.LEVEL].Value + 1 + level)) * updateTime);
                 }
             };
 
@@ -337,8 +337,8 @@ namespace ValnoDor
                 GameState.CurrentState.StartCoroutine(LoadKittyAssets());
             }
 
-            // KittyCount mirrors the unlocked set size, not the number of slot instances.
-            GameState.CurrentState.ResourceMap[(short)ResourceType.KittyCount].Value = UnlockedKitties.Count;
+            // TOTALKITTIES mirrors the unlocked set size, not the number of slot instances.
+            GameState.CurrentState.ResourceMap[Resource.TOTALKITTIES].Value = UnlockedKitties.Count;
         }
 
         IEnumerator LoadKittyAssets()
@@ -419,7 +419,7 @@ namespace ValnoDor
             // shown as max.
             kittyLevel.Object.text = "<sprite index=1> " + (CurrentKitty.Level == 10 ? "Max LVL" : "LVL " + (CurrentKitty.Level + 1).ToString());
 
-            rarity.Object.sprite = Rarities[CurrentKitty.Data.DuplicateRarity.SpriteIndexFromRarity()];
+            rarity.Object.sprite = Rarities[Utilities.SpriteIndexFromRarity(CurrentKitty.Data.DuplicateRarity)];
 
             kittySprite.Object.sprite = CurrentKitty.GetSprite(Kitty.KittyPose.Default);
             kittySprite.Object.color = Color.white;
@@ -705,7 +705,7 @@ namespace ValnoDor
 
                 // Hearts start from the stored total here and are then eased toward it each frame
                 // by UpdateRequirementProgress.
-                if (cachedRequirements[i].Type != RequirementType.Date && cachedRequirements[i].Target == (short)ResourceType.HeartIncome)
+                if (cachedRequirements[i].Type != RequirementType.Date && cachedRequirements[i].Target == Resource.HEART)
                 {
                     currentHearts = CurrentKitty.Requirements[cachedRequirements[i].Index];
                 }
@@ -718,7 +718,7 @@ namespace ValnoDor
                 // Colours: date rows use the date colour, heart rows the heart colour,
                 // soft-currency rows that match a craft the gift colour, and all other rows the
                 // treat colour.
-                progressFill.color = irequirements.Value.Requirement != RequirementType.Date ? cachedRequirements[i].Target != (short)ResourceType.HeartIncome ? isTreat ? GiftProgressColor : TreatProgressColor : HeartProgressColor : DateProgressColor;
+                progressFill.color = irequirements.Value.Requirement != RequirementType.Date ? cachedRequirements[i].Target != Resource.HEART ? isTreat ? GiftProgressColor : TreatProgressColor : HeartProgressColor : DateProgressColor;
                 var progressOutline = child.Find("Container").GetComponent<Outline>();
                 progressOutline.effectColor = progressFill.color;
             }
@@ -752,7 +752,7 @@ namespace ValnoDor
             // jumping.
             var value = Math.Max(0, (long)(requirement.Value - CurrentKitty.Requirements[requirement.Index]));
 
-            if (type != RequirementType.Date && requirement.Target == (short)ResourceType.HeartIncome)
+            if (type != RequirementType.Date && requirement.Target == Resource.HEART)
             {
                 value = Math.Max(0, (long)(requirement.Value - currentHearts));
             }
@@ -786,9 +786,9 @@ namespace ValnoDor
                 case RequirementType.SoftCurrencyLifetime:
                     switch (resource)
                     {
-                        case (short)ResourceType.HeartIncome:
+                        case Resource.HEART:
                             return Mathf.Clamp01((float)(CurrentKitty.Requirements[requirement.Index] / target));
-                        case (short)ResourceType.SessionTime:
+                        case Resource.TIMEBLOCK:
                             // Session-time requirements are measured against the game's free time,
                             // not a per-kitty counter.
                             return Mathf.Clamp01((float)((GameState.CurrentState.FreeTime) / target));
@@ -811,7 +811,7 @@ namespace ValnoDor
                 {
                     continue;
                 }
-                if (cachedRequirements[i].Type != RequirementType.Date && cachedRequirements[i].Target == (short)ResourceType.HeartIncome)
+                if (cachedRequirements[i].Type != RequirementType.Date && cachedRequirements[i].Target == Resource.HEART)
                 {
                     if (currentHearts < CurrentKitty.Requirements[cachedRequirements[i].Index])
                     {
@@ -1125,7 +1125,7 @@ namespace ValnoDor
                     requirement = (int)pair.Value;
                     progress = (int)CurrentKitty.Requirements[pair.Index];
                 }
-                else if (pair.Type != RequirementType.Date && pair.Target == (short)ResourceType.HeartIncome)
+                else if (pair.Type != RequirementType.Date && pair.Target == Resource.HEART)
                 {
                     heartRequirement = (int)pair.Value;
                 }
@@ -1152,9 +1152,9 @@ namespace ValnoDor
 
         public void StartDate(Kitty kitty, short dateId, float cooldown, Sprite dateSprite, Sprite dateBackground, int timeBlocks, bool userInteraction = true)
         {
-            // The date length has a floor of 1.5 s, raised by DateCompletionTime percent; e.g. 20
+            // The date length has a floor of 1.5 s, raised by SUGARBOOST percent; e.g. 20
             // gives 1.8 s, and a longer given cooldown is kept.
-            cooldown = Mathf.Max(1.5f * (1.0f + (float)GameState.CurrentState.ResourceMap[(short)ResourceType.DateCompletionTime].Value * 0.01f), cooldown);
+            cooldown = Mathf.Max(1.5f * (1.0f + (float)GameState.CurrentState.ResourceMap[Resource.SUGARBOOST].Value * 0.01f), cooldown);
             kitty.CurrentDate = dateId;
             kitty.DateCooldownLength = cooldown;
             kitty.DateCooldown.Value = cooldown;
@@ -1221,7 +1221,7 @@ namespace ValnoDor
                 dateProgress.Object.transform.Find("Complete Button").GetComponent<Button>().interactable = true;
                 // Going again costs the date's Kash price, so the button is enabled only when the
                 // player can afford it.
-                dateProgress.Object.transform.Find("Go Again Button").GetComponent<Button>().interactable = GameState.CurrentState.ResourceMap[(short)ResourceType.Kash].Value >= date.Value.Cost;
+                dateProgress.Object.transform.Find("Go Again Button").GetComponent<Button>().interactable = GameState.CurrentState.ResourceMap[Resource.KASH].Value >= date.Value.Cost;
                 dateProgress.Object.transform.Find("Taiyaki Button").gameObject.SetActive(false);
                 dateProgress.Object.transform.Find("Auto Run Button").gameObject.SetActive(false);
             }
@@ -1267,15 +1267,15 @@ namespace ValnoDor
             // AutoRunDate.
             if (!autorun)
             {
-                if (GameState.CurrentState.ResourceMap[(short)ResourceType.Kash].Value < date.Value.Cost)
+                if (GameState.CurrentState.ResourceMap[Resource.KASH].Value < date.Value.Cost)
                 {
                     return;
                 }
 
-                // The spent Kash is also added to DateKash, which tracks lifetime spending on
-                // dates.
-                GameState.CurrentState.ResourceMap[(short)ResourceType.Kash].Value -= date.Value.Cost;
-                GameState.CurrentState.ResourceMap[(short)ResourceType.DateKash].Value += date.Value.Cost;
+                // The spent Kash is also added to KASHSPENT, which tracks lifetime Kash spending, as
+                // ConfirmPurchase does.
+                GameState.CurrentState.ResourceMap[Resource.KASH].Value -= date.Value.Cost;
+                GameState.CurrentState.ResourceMap[Resource.KASHSPENT].Value += date.Value.Cost;
             }
 
             // The finished date must be counted before the next one starts, since StartDate
@@ -1396,7 +1396,7 @@ namespace ValnoDor
                     {
                         kitty.Requirements[i] += count;
                     }
-                    else if (type != RequirementType.Date && target == (short)ResourceType.HeartIncome)
+                    else if (type != RequirementType.Date && target == Resource.HEART)
                     {
                         // Hearts are awarded once per heart requirement row, each call capped by
                         // that row's remaining need.
@@ -1419,8 +1419,8 @@ namespace ValnoDor
                 dateProgress.Object.gameObject.SetActive(false);
                 bottomDialog.Object.gameObject.SetActive(true);
             }
-            // DateCount grows even when the kitty is at max level.
-            GameState.CurrentState.ResourceMap[(short)ResourceType.DateCount].Value += count;
+            // TOTALDATES grows even when the kitty is at max level.
+            GameState.CurrentState.ResourceMap[Resource.TOTALDATES].Value += count;
 
             // save it
             if (userInteraction)
@@ -1478,7 +1478,7 @@ namespace ValnoDor
                 // Before tutorial step 20 petting gives no hearts; after that each tap gives 6 +
                 // claimed rewards + 1 + favourite craft level + 1, e.g. 0 rewards and craft level
                 // 2 gives 10.
-                AddHearts(CurrentKitty, 6 + (GameState.CurrentState.ResourceMap[(short)ResourceType.CatsanovaRewardsClaimed].Value + 1 + level));
+                AddHearts(CurrentKitty, 6 + (GameState.CurrentState.ResourceMap[Resource.LEVEL].Value + 1 + level));
             }
             CurrentKitty.PlaySound(Kitty.KittySound.Pet);
             QueueSprite(CurrentKitty.GetSprite(Kitty.KittyPose.Pet));
@@ -1500,7 +1500,7 @@ namespace ValnoDor
 
             // Talking gives 50 + 20 x (claimed rewards + 1) x craft factor; e.g. 1 reward and
             // craft level 0 gives 50 + 40 = 90.
-            AddHearts(CurrentKitty, 50 + 20 * (GameState.CurrentState.ResourceMap[(short)ResourceType.CatsanovaRewardsClaimed].Value + 1) * level);
+            AddHearts(CurrentKitty, 50 + 20 * (GameState.CurrentState.ResourceMap[Resource.LEVEL].Value + 1) * level);
 
             gameAudio.PlayOnce(Audio.BuiltInSounds.Talk);
             CurrentKitty.PlaySound(Kitty.KittySound.GreetGreat);
@@ -1590,6 +1590,9 @@ namespace ValnoDor
 
         void SpeechBox(string text)
         {
+            // Restarting the timer makes Update scale the box in again with the new line.
+            speechBoxText.Object.text = text;
+            speechBoxTime = 0;
         }
 
         public void HideSpeechBox()
@@ -1608,7 +1611,7 @@ namespace ValnoDor
                     short target = requirements.Value.Target(kitty.Level + 1);
                     double value = requirements.Value.Value(kitty.Level + 1);
 
-                    if (type != RequirementType.Date && target == (short)ResourceType.HeartIncome)
+                    if (type != RequirementType.Date && target == Resource.HEART)
                     {
                         // The amount is capped at what is still required, so a kitty never stores
                         // more hearts than its next level needs, and a full requirement makes
@@ -1642,16 +1645,16 @@ namespace ValnoDor
             }
 
             // A negative lifetime total is reset to zero before anything is added.
-            if (GameState.CurrentState.ResourceMap[(short)ResourceType.HeartLifetimeIncome].Value < 0)
+            if (GameState.CurrentState.ResourceMap[Resource.TOTALHEARTS].Value < 0)
             {
-                GameState.CurrentState.ResourceMap[(short)ResourceType.HeartLifetimeIncome].Value = 0;
+                GameState.CurrentState.ResourceMap[Resource.TOTALHEARTS].Value = 0;
             }
 
             // Lifetime income receives the capped count, so hearts over a kitty's requirement, or
             // given at max level, are not credited beyond what was applied.
             if (count > 0)
             {
-                GameState.CurrentState.ResourceMap[(short)ResourceType.HeartLifetimeIncome].Value += count;
+                GameState.CurrentState.ResourceMap[Resource.TOTALHEARTS].Value += count;
             }
         }
 
@@ -1830,21 +1833,21 @@ namespace ValnoDor
             {
                 // Once the tutorial has started the starter kitty is always unlocked, and it fills
                 // slot 0 only when no saved slot resolved to a known kitty.
-                if (!UnlockedKitties.Contains(AllKitties[(short)KittyType.Yuki].Id))
+                if (!UnlockedKitties.Contains(AllKitties[1].Id))
                 {
-                    UnlockedKitties.Add(AllKitties[(short)KittyType.Yuki].Id);
+                    UnlockedKitties.Add(AllKitties[1].Id);
                 }
 
                 if (emptyKittySlots)
                 {
-                    KittySlots[0] = AllKitties[(short)KittyType.Yuki];
+                    KittySlots[0] = AllKitties[1];
                 }
             }
 
-            // Unlocks are rebuilt from every claimed Catsanova reward; a reward with Id 50 carries
+            // Unlocks are rebuilt from every claimed Catsanova reward; a reward with Id 50 and Qty below 1024 carries
             // the kitty id in Qty, so claiming rewards 1..N re-adds those kitties even if the
             // saved list lacks them.
-            for (int i = 0; i < (int)GameState.CurrentState.ResourceMap[(short)ResourceType.CatsanovaRewardsClaimed].Value; i++)
+            for (int i = 0; i < (int)GameState.CurrentState.ResourceMap[Resource.LEVEL].Value; i++)
             {
                 var item = GameState.Universe.Catsanova(i + 1);
                 if (item.HasValue)
@@ -1854,7 +1857,7 @@ namespace ValnoDor
                         var reward = item.Value.Reward(r);
                         if (!reward.HasValue) continue;
                         ResourceBundle resource = reward.Value;
-                        if (resource.Id == 50)
+                        if (resource.Id == 50 && resource.Qty < 1024)
                         {
                             if (!UnlockedKitties.Contains(reward.Value.Qty))
                             {

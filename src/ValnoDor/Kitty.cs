@@ -7,7 +7,6 @@ using AssetBundles;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using System.Runtime.Serialization.Formatters.Binary;
-using ValnoDor.Resilience;
 
 namespace ValnoDor {
 	/// <summary>
@@ -162,6 +161,10 @@ namespace ValnoDor {
 		}
 
 		public void PlaySound(KittySound sound) {
+			// Voice clips come from the kitty's own bundle, named like its pose sprites (lowercase).
+			if (Data.AssetBundle != null) {
+				GameState.GetAudioComponent().PlayVoice(sound, Data.AssetBundle.LoadAsset<AudioClip>(sound.ToString().ToLowerInvariant()));
+			}
 		}
 
 
@@ -469,14 +472,14 @@ namespace ValnoDor {
 
 				//award X taiyaki based on level up
 				if (taiyakiCount > 0) {
-					GameState.CurrentState.ResourceMap[(short)ResourceType.Taiyaki].Value += taiyakiCount;
-					GameState.CurrentState.ResourceMap[(short)ResourceType.LifetimeTaiyaki].Value += taiyakiCount;
+					GameState.CurrentState.ResourceMap[Resource.TAIYAKI].Value += taiyakiCount;
+					GameState.CurrentState.ResourceMap[Resource.TAIYAKIEARNED].Value += taiyakiCount;
 					
 					Utilities.Popups.DisplayLevelUpReward(Localization.GetTextFromToken(Data.Data.NameToken()), Level + 1, taiyakiCount, sugarCount);
 				}
 
 				if (sugarCount > 0) {
-					GameState.CurrentState.ResourceMap[(short)ResourceType.Sugar].Value += sugarCount;
+					GameState.CurrentState.ResourceMap[Resource.PENDING_SUGAR].Value += sugarCount;
 				}
 			}
 
@@ -506,7 +509,7 @@ namespace ValnoDor {
 
 					for (int i = 0; i < Data.Data.LevelRequirementLength; i++) {
 						var requirement = Data.LevelRequirement(i).Value;
-						if (requirement.Requirement != RequirementType.Date && Data.LevelRequirement(i).Value.Target(Level + 1) == (int)TargetType.Heart) {
+						if (requirement.Requirement != RequirementType.Date && Data.LevelRequirement(i).Value.Target(Level + 1) == Resource.HEART) {
 							return Data.LevelRequirement(i).Value.Value(Level + 1);
 						}
 					}

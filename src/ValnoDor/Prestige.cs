@@ -5,7 +5,7 @@ using TMPro;
 namespace ValnoDor
 {
     /// <summary>
-    /// Naptime panel. Label text follows the Taiyaki and TaiyakiBonus resources. The nap button is
+    /// Naptime panel. Label text follows the PENDING_SUGAR and SUGARBOOST resources. The nap button is
     /// re-evaluated each time the panel is enabled.
     /// </summary>
     public class Prestige : MonoBehaviour
@@ -29,8 +29,8 @@ namespace ValnoDor
 
             // These subscriptions must stay paired with the removals in OnDestroy, or the
             // resources keep calling into a destroyed panel.
-            GameState.CurrentState.ResourceMap[(short)ResourceType.TaiyakiBonus] += SetSpeed;
-            GameState.CurrentState.ResourceMap[(short)ResourceType.Taiyaki] += SetPending;
+            GameState.CurrentState.ResourceMap[Resource.SUGARBOOST] += SetSpeed;
+            GameState.CurrentState.ResourceMap[Resource.PENDING_SUGAR] += SetPending;
 
             kittyPanel = Utilities.GetGameStateComponent<Kitties>("Kitty Panel");
         }
@@ -76,8 +76,8 @@ namespace ValnoDor
 
         void OnDestroy()
         {
-            GameState.CurrentState.ResourceMap[(short)ResourceType.TaiyakiBonus] -= SetSpeed;
-            GameState.CurrentState.ResourceMap[(short)ResourceType.Taiyaki] -= SetPending;
+            GameState.CurrentState.ResourceMap[Resource.SUGARBOOST] -= SetSpeed;
+            GameState.CurrentState.ResourceMap[Resource.PENDING_SUGAR] -= SetPending;
         }
 
         void SetSpeed(double count)
@@ -95,7 +95,7 @@ namespace ValnoDor
         void OnEnable()
         {
             // A nap is possible with at least 100 pending, or with any bonus already earned.
-            bool pendingTaiyaki = GameState.CurrentState.ResourceMap[(short)ResourceType.Taiyaki].Value >= 100 || GameState.CurrentState.ResourceMap[(short)ResourceType.TaiyakiBonus].Value > 0;
+            bool pendingTaiyaki = GameState.CurrentState.ResourceMap[Resource.PENDING_SUGAR].Value >= 100 || GameState.CurrentState.ResourceMap[Resource.SUGARBOOST].Value > 0;
             if (pendingTaiyaki)
             {
                 // Only a disabled button is re-checked. One that is already interactable is left

@@ -47,7 +47,7 @@ namespace ValnoDor
                 }
 
                 //Add consumable items to the store
-                if (storeItem.CostResource == ResourceType.REAL_MONEY)
+                if (storeItem.CostResource == Resource.REAL_MONEY)
                 {
                     // Consumable, so the same item can be bought again. It is keyed by the game's
                     // Id and uses one platform Id for the detected store and for Unity's fake
@@ -272,10 +272,10 @@ namespace ValnoDor
                 GameState.CurrentState.ResourceMap[reward.Id].Value += reward.Qty;
               
                 //Handle dual currency situatons
-                if (reward.Id == (int)ResourceType.PLAYER_VISIBLE_CASH)
-                    GameState.CurrentState.ResourceMap[ResourceType.SOFT].Value += reward.Qty;
-                else if (reward.Id == (int)ResourceType.HARD)
-                    GameState.CurrentState.ResourceMap[ResourceType.ANTIMONEY].Value += reward.Qty;
+                if (reward.Id == (int)Resource.TAIYAKI)
+                    GameState.CurrentState.ResourceMap[Resource.TAIYAKIBOUGHT].Value += reward.Qty;
+                else if (reward.Id == (int)Resource.BELL)
+                    GameState.CurrentState.ResourceMap[Resource.BELLSBOUGHT].Value += reward.Qty;
 
                 //Kongregate analytics code for economy transactions
                 KongregateAPI kapi = KongregateAPI.GetAPI();
@@ -287,8 +287,8 @@ namespace ValnoDor
                     {
                         {"type", universeItem.PlatformId},
                         {"resources_summary", universeItem.PlatformId},
-                        {"hard_currency_change", (reward.Id == (int)ResourceType.HARD ? reward.Qty.ToString() : "0")},
-                        {"soft_currency_change", (reward.Id == (int)ResourceType.PLAYER_VISIBLE_CASH? reward.Qty.ToString() : "0")},
+                        {"hard_currency_change", (reward.Id == (int)Resource.BELL ? reward.Qty.ToString() : "0")},
+                        {"soft_currency_change", (reward.Id == (int)Resource.TAIYAKI? reward.Qty.ToString() : "0")},
                         {"soft_currency_2_change", 0},
                         {"context_of_offer", "Store Purchase"}
                     });

@@ -1,4 +1,3 @@
-using FlatBuffers;
 using System;
 using System.Collections.Generic;
 using TMPro;
@@ -189,6 +188,7 @@ namespace ValnoDor
             {
                 kred.gameObject.SetActive(Kongregate.IsKongregate());
             }
+            AttachPurchaseCallback(button, bundlePurchases[bundlesIndex]);
             
             // Taiyaki
             var taiyakiTransforms = Utilities.GetAllChildTransforms(taiyakiTab.Find("Content/Layout"));
@@ -264,7 +264,7 @@ namespace ValnoDor
                         if (resource.Id == 49)
                         {
                             Utilities.Popups.CalculateProgress(resource.Qty * 60f * 60f, OfflineProgress.ProgressType.TimeSkip);
-                            GameState.CivManager.GetComponent<Cativities>().TimeJump(resource.Qty * 60 * 60);
+                            GameState.CurrentState.transform.Find("Cativities").GetComponent<Cativities>().TimeJump(resource.Qty * 60 * 60);
 						}
                         else
                         {

@@ -15,7 +15,7 @@ namespace ValnoDor
       // the item balance without stacking handlers.
       GameState.CurrentState.ResourceMap[74] += UpdateQuantity;
 
-      if ((Tutorial.TutorialState & Tutorial.TutorialFlags.TimeSkip) == 0)
+      if ((Tutorial.TutorialState & 131072) == 0)
       {
         GameState.CurrentState.transform.Find("Popups/Tutorial").GetComponent<Tutorial>().ShowTimeSkipTutorial(1);
       }
@@ -116,11 +116,11 @@ namespace ValnoDor
         image.gameObject.SetActive(!isAnimating);
 
         // Fires exactly once, on the frame that crosses five; progress is 900 per item, e.g. 3
-        // items give 2700, while Cativities advance by 900 regardless of count.
+        // items give 2700, for the game and the Cativities alike.
         if ((currentTime + deltaTime) >= 5)
         {
           Utilities.Popups.CalculateProgress(900 * selected, OfflineProgress.ProgressType.TimeSkip);
-          GameState.CurrentState.transform.Find("Cativities").GetComponent<Cativities>().TimeJump(900);
+          GameState.CurrentState.transform.Find("Cativities").GetComponent<Cativities>().TimeJump(900 * selected);
           GameState.CurrentState.QueueSave();
 
           // Selection returns to one after use so a smaller remaining balance cannot leave it too

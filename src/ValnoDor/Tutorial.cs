@@ -404,17 +404,17 @@ namespace ValnoDor
 					PlayerPrefs.SetInt("TutorialState", TutorialState);
 					GameState.CurrentState.QueueSave();
 
-					// Chains into a follow-up walkthrough based on resource 52. Any value of 3 or
-					// more matches this first branch, so the two later branches are never reached.
-					if (GameState.CurrentState.ResourceMap[52].Value >= 3)
+					// Chains into the first follow-up walkthrough, by resource 52, that is not
+					// finished yet.
+					if (GameState.CurrentState.ResourceMap[52].Value >= 3 && (TutorialState & 0x80) == 0)
 					{
 						GameState.CurrentState.transform.Find("Popups/Tutorial").GetComponent<Tutorial>().ShowGachaTutorial(0);
 					}
-					else if (GameState.CurrentState.ResourceMap[52].Value >= 4)
+					else if (GameState.CurrentState.ResourceMap[52].Value >= 4 && (TutorialState & 0x40000) == 0)
 					{
 						GameState.CurrentState.transform.Find("Popups/Tutorial").GetComponent<Tutorial>().AdWatchTutorial(0);
 					}
-					else if (GameState.CurrentState.ResourceMap[52].Value >= 5)
+					else if (GameState.CurrentState.ResourceMap[52].Value >= 5 && (TutorialState & 0x8000) == 0)
 					{
 						GameState.CurrentState.transform.Find("Popups/Tutorial").GetComponent<Tutorial>().ShowNaptimeUnlockTutorial();
 					}

@@ -20,7 +20,7 @@ public partial struct UniverseModel : FlatBuffers.IFlatbufferObject {
   /// <summary>
   /// Only the position and buffer are recorded here. Nothing is read until an accessor runs.
   /// </summary>
-  public void __init(int _i, FlatBuffers.ByteBuffer _bb) { __p.bb_pos = _i; __p.bb = _bb; }
+  public void __init(int _i, FlatBuffers.ByteBuffer _bb) { __p = new FlatBuffers.Table(_i, _bb); }
   public UniverseModel __assign(int _i, FlatBuffers.ByteBuffer _bb) { __init(_i, _bb); return this; }
 
   /// <summary>
@@ -155,7 +155,7 @@ public partial struct UniverseModel : FlatBuffers.IFlatbufferObject {
       FlatBuffers.VectorOffset RarityRewardsOffset = default(FlatBuffers.VectorOffset),
       FlatBuffers.VectorOffset KnowledgeBaseOffset = default(FlatBuffers.VectorOffset)) {
     // 24 must equal the number of field slots. Slot 23 is the highest index added below.
-    builder.StartObject(24);
+    builder.StartTable(24);
     // Fields are added from the highest slot down. All 24 are 4-byte offsets, so this order adds
     // no padding, and the slot number, not the call order, decides where a reader finds each
     // field.
@@ -190,7 +190,7 @@ public partial struct UniverseModel : FlatBuffers.IFlatbufferObject {
   /// Use this with the Add methods and EndUniverseModel when building field by field. Nested
   /// vectors and tables must be created before this call.
   /// </summary>
-  public static void StartUniverseModel(FlatBuffers.FlatBufferBuilder builder) { builder.StartObject(24); }
+  public static void StartUniverseModel(FlatBuffers.FlatBufferBuilder builder) { builder.StartTable(24); }
   /// <summary>
   /// The last argument is the default value. An offset equal to 0 is not written, so an unset field
   /// reads back as absent instead of as an empty vector.
@@ -280,7 +280,7 @@ public partial struct UniverseModel : FlatBuffers.IFlatbufferObject {
   /// what FinishUniverseModelBuffer expects.
   /// </summary>
   public static FlatBuffers.Offset<UniverseModel> EndUniverseModel(FlatBuffers.FlatBufferBuilder builder) {
-    int o = builder.EndObject();
+    int o = builder.EndTable();
     return new FlatBuffers.Offset<UniverseModel>(o);
   }
   /// <summary>

@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
-using BinaryEncoding;
 using UnityEngine.UI;
 using TMPro;
 
@@ -106,9 +105,9 @@ namespace ValnoDor
                 
                 if(owned)
                 {
-                    // Level is zero-based and 11 is shown as the max label; for example, Level 4
+                    // Level is zero-based and 10 is shown as the max label; for example, Level 4
                     // displays as 5.
-                    button.transform.Find("Heart/Level").GetComponent<TMP_Text>().text = kitty.Level != 11 ? (kitty.Level + 1).ToString() : Localization.GetTextFromToken("KittyCollection_MaxLevel");
+                    button.transform.Find("Heart/Level").GetComponent<TMP_Text>().text = kitty.Level != 10 ? (kitty.Level + 1).ToString() : Localization.GetTextFromToken("KittyCollection_MaxLevel");
                     button.transform.Find("Background/Active").gameObject.SetActive(false);
                     button.transform.Find ("Name").GetComponent<TMP_Text> ().text = Localization.GetTextFromToken(kitty.Data.NameToken());
 					button.transform.Find ("Rarity").GetComponent<Image> ().sprite = panel.Rarities [Utilities.SpriteIndexFromRarity (kitty.DuplicateRarity)];
@@ -237,8 +236,9 @@ namespace ValnoDor
 				return;
 			}
 
-			bool spent = selectedKitty.Kitty.CurrentDate != 0;
+			bool spent = false;
 			if (selectedKitty.Kitty != null) {
+				spent = selectedKitty.Kitty.CurrentDate != 0;
 				for (int i = 0; i < selectedKitty.Kitty.Requirements.Length && !spent; i++) {
 					spent = selectedKitty.Kitty.Requirements [i] > 0;
 				}
