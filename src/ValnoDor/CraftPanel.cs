@@ -91,13 +91,13 @@ namespace ValnoDor
             if (selectedCraft == null)
                 EnablePanel();
             // This starts at 1, so the first craft stays visible at every tutorial stage. The rest
-            // are shown only once the tutorial reaches SelectedCrafting. It assumes prefabs has
+            // are shown only once the tutorial reaches state 64. It assumes prefabs has
             // been filled by InitCraftPrefabs and is as long as the craft list.
             for (var i = 1; i < CraftManager.GetCrafts().Count; i++)
             {
-                prefabs[i].gameObject.SetActive(Tutorial.TutorialState >= Tutorial.State.SelectedCrafting);
+                prefabs[i].gameObject.SetActive(Tutorial.TutorialState >= 64);
             }
-            craftScrollRect.GetComponent<ScrollRect>().enabled = Tutorial.TutorialState >= Tutorial.State.SelectedCrafting;
+            craftScrollRect.GetComponent<ScrollRect>().enabled = Tutorial.TutorialState >= 64;
         }
         
         void OnDisable()
@@ -147,6 +147,9 @@ namespace ValnoDor
             
             craftScrollRect = transform.Find("Left/Crafts Scroll Rect").gameObject;
             informationBox = transform.Find("Right/Information").gameObject;
+
+            craftToggle.Object.onClick.AddListener(ToggleSelected);
+            craftBoost.Object.onClick.AddListener(Boost);
         }
         
         /// <summary>
@@ -156,6 +159,8 @@ namespace ValnoDor
         /// </summary>
         public IEnumerator InitCraftPrefabs()
         {
+        	if (craftTitle == null)
+        		Init();
         	var asz = AssetBundles.AssetBundleManager.LoadAssetBundleAsync("craftbundle");
 			yield return StartCoroutine(asz);
 
@@ -169,6 +174,12 @@ namespace ValnoDor
 
         	var scroll = transform.Find("Left").Find("Crafts Scroll Rect").GetComponent<ScrollRect>();
         	var contentTransform = scroll.content.transform;
+        	// The buttons of an earlier call (before a nap) are removed, as JobPanel does.
+        	for (var j = 0; j < contentTransform.childCount; j++)
+        	{
+        		if (contentTransform.GetChild(j).gameObject.activeSelf)
+        			Destroy(contentTransform.GetChild(j).gameObject);
+        	}
         	
         	var crafts = CraftManager.GetCrafts();
         	prefabs = new GameObject[crafts.Count];
@@ -211,12 +222,12 @@ namespace ValnoDor
 										 // Awkward but accurate sounds
 										     gameAudio.PlayOnce(!craft.Enabled
 											                            ? Audio.BuiltInSounds.CraftJobCompletion
-											                            : Audio.BuiltInSounds.CraftCollectRedeem);
+											                            : Audio.BuiltInSounds.StartProgress);
 									 };
 			}
-			// This is called with selectedCraft as it stands, and SelectUI dereferences it, so a
-			// craft must already be selected when loading finishes.
-			SelectUI(selectedCraft);
+			// A craft selected before this call (a nap) is shown again on its new list item.
+			if (selectedCraft != null)
+				EnablePanel();
 		}
 
 		public void Select(short id)
@@ -393,8 +404,8 @@ namespace ValnoDor
 
             for (var i = 0; prefabs != null && i < prefabs.Length; i++)
             {
-                // List buttons stay non-interactive until the tutorial reaches Tier2Craft.
-                prefabs[i].GetComponent<Button>().interactable = Tutorial.TutorialState >= Tutorial.State.Tier2Craft;
+                // List buttons stay non-interactive until the tutorial reaches state 42.
+                prefabs[i].GetComponent<Button>().interactable = Tutorial.TutorialState >= 42;
             }
         }
 
@@ -435,7 +446,7 @@ namespace ValnoDor
 
         public void Boost()
         {
-            if (Tutorial.TutorialState < Tutorial.State.SelectedCrafting)
+            if (Tutorial.TutorialState < 64)
                 return;
             
             Utilities.Popups.ConfirmTaiyakiBoost(Utilities.Popups.BoostType.Craft, selectedPrefab.transform.Find("Icon").GetComponent<Image>().sprite, (boost) =>

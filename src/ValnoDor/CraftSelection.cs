@@ -345,7 +345,7 @@ namespace ValnoDor
 
                 if (onPurchase != null)
                 {
-                    onPurchase(craft.Data.Resource);
+                    onPurchase(craft.Data.Id);
                 }
             });
         }

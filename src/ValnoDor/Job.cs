@@ -28,9 +28,16 @@ namespace ValnoDor {
 
         Adwatch adwatch = null;
         public Action<Job> OnUnlock;
+        // The panel's handlers, raised when Countdown, Level, BoostTime and Experience change.
+        public Action<int> OnCountdown;
+        public Action<int> OnLevelChange;
+        public Action<float> OnBoost;
+        public Action<long> OnExperience;
 
         public Job(JobModel data) {
             this.Data = data;
+            BoostTime.AddLateListener(time => OnBoost?.Invoke(time));
+            ForwardChanges();
             // State is loaded before the unlock check and Enable, since both depend on the saved
             // Enabled flag.
             LoadState();
@@ -54,6 +61,33 @@ namespace ValnoDor {
 
         public float CurrentTime {
             get { return currentTime; }
+        }
+
+        public bool Boosted {
+            get { return BoostTime.Value > 0; }
+        }
+
+        /// <summary>
+        /// The panel's progress bar sprite for the current boost state.
+        /// </summary>
+        public Sprite Progress {
+            get {
+                var panel = GameState.CurrentState.transform.Find("Job Panel").GetComponent<JobPanel>();
+                return Boosted ? panel.BoostedProgress : panel.NormalProgress;
+            }
+        }
+
+        public void ForceUnlock(Job job) {
+            Unlocked = true;
+        }
+
+        /// <summary>
+        /// Late listeners, so adding them calls nothing; Reset clears and adds them again.
+        /// </summary>
+        void ForwardChanges() {
+            Countdown.AddLateListener(time => OnCountdown?.Invoke(time));
+            Level.AddLateListener(level => OnLevelChange?.Invoke(level));
+            Experience.AddLateListener(experience => OnExperience?.Invoke(experience));
         }
 
         IEnumerator LoadImages() {
@@ -83,11 +117,11 @@ namespace ValnoDor {
                 if (adwatch == null) {
                     adwatch = GameState.CurrentState.transform.Find("Popups/Adwatch").GetComponent<Adwatch>();
                 }
-                // JobPsBonusPercent is a percentage, so 50 gives a factor of 1.5. An active ad
+                // The sugar boost is a percentage, so 50 gives a factor of 1.5. An active ad
                 // boost then doubles it.
-                var multiplier = 1 + (float)GameState.CurrentState.ResourceMap[(short)ResourceType.JobPsBonusPercent].Value / 100F;
+                var multiplier = 1 + (float)GameState.CurrentState.ResourceMap[Resource.SUGARBOOST].Value / 100F;
                 if (adwatch != null) {
-                    var now = DateTime.Now;
+                    var now = DateTime.UtcNow;
                     if (now < adwatch.BoostEndTime) {
                         multiplier = multiplier * 2;
                     }
@@ -194,9 +228,9 @@ namespace ValnoDor {
         /// </summary>
         public void Upgrade(int qty = 1) {
             var cost = GetUpgradeCost(qty);
-            if (GameState.CurrentState.ResourceMap[(short)ResourceType.Credits].Value >= cost) {
-                GameState.CurrentState.ResourceMap[(short)ResourceType.Credits].Value -= cost;
-                GameState.CurrentState.ResourceMap[(short)ResourceType.CreditsSpent].Value += cost;
+            if (GameState.CurrentState.ResourceMap[Resource.KASH].Value >= cost) {
+                GameState.CurrentState.ResourceMap[Resource.KASH].Value -= cost;
+                GameState.CurrentState.ResourceMap[Resource.KASHSPENT].Value += cost;
                 Level.Value += qty;
                 StoreState();
 
@@ -256,8 +290,8 @@ namespace ValnoDor {
                     }
 
                     var payoutSum = payout * levelUp;
-                    GameState.CurrentState.ResourceMap[(short)ResourceType.Credits].Value += payoutSum;
-                    GameState.CurrentState.ResourceMap[(short)ResourceType.CreditsEarned].Value += payoutSum;
+                    GameState.CurrentState.ResourceMap[Resource.KASH].Value += payoutSum;
+                    GameState.CurrentState.ResourceMap[Resource.KASHEARNED].Value += payoutSum;
                     dt -= (jobTime * levelUp);
                 }
                 needsToSave = true;
@@ -278,7 +312,7 @@ namespace ValnoDor {
             // stops it showing a second that has nearly passed.
             Countdown.Value = Mathf.CeilToInt(((Data.CompletionTime - currentTime) / GameState.CurrentState.TimeMultiplier) - 0.2f);
 
-            return needsToSave ? UpdateType.Save : UpdateType.None;
+            return needsToSave ? UpdateType.Money : UpdateType.None;
         }
 
         public void SaveCurrentTime() {
@@ -327,6 +361,7 @@ namespace ValnoDor {
             Level.Value = 0;
             Countdown.Value = 0;
             PercentComplete.Value = 0;
+            ForwardChanges();
             StoreState();
         }
     }

@@ -142,10 +142,15 @@ namespace ValnoDor
             informationBox = transform.Find("Right/Information").gameObject;
 
             transform.Find("Right/Information/Amount").GetComponent<Button>().onClick.AddListener(ToggleUpgradeQty);
+            jobToggle.Object.onClick.AddListener(ToggleSelected);
+            jobUpgrade.Object.onClick.AddListener(Upgrade);
+            boostButton.Object.onClick.AddListener(Boost);
         }
         
         public IEnumerator InitJobPrefabs()
         {
+            if (jobTitle == null)
+                Init();
             AssetBundles.AssetBundleAsync jobIconsReq = null;
             Transform content = transform.Find("Left/Jobs Scroll Rect/Mask/Jobs");
             List<Job> jobs = JobManager.GetJobs();
@@ -520,8 +525,8 @@ namespace ValnoDor
             double cost = job.GetUpgradeCost(GetUpgradeQty());
             
             jobUpgradePrice.Object.text = !job.Unlocked ? "N/A" : string.Format("₵{0}", Utilities.ToPrefixedNumber(cost, true));
-            // The button is enabled only when the balance covers the cost of the current quantity.
-            jobUpgrade.Object.interactable = GameState.CurrentState.ResourceMap[1].Value >= cost;
+            // The button is enabled only for an unlocked job whose cost the balance covers.
+            jobUpgrade.Object.interactable = job.Unlocked && GameState.CurrentState.ResourceMap[1].Value >= cost;
             SetUpgradeQtyText();
         }
 		

@@ -1,0 +1,99 @@
+// Stands in for UnityEngine.SceneManagement.SceneManager. Scene 0 is the text file Main.txt: one object a
+// line, `path [(inactive)] [: Component, Component]`, paths from the scene root, '#' starts a comment.
+// Its folder is $VALNODOR_SCENES, else the first `scenes/` folder found walking up from the current
+// directory or from the program's directory.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+
+namespace UnityEngine.SceneManagement
+{
+    public static class SceneManager
+    {
+        /// <summary>Destroys every object and builds the scene, at the end of the current frame (or the start of the next).</summary>
+        public static void LoadScene(int sceneBuildIndex) => Host.RequestScene(sceneBuildIndex);
+
+        /// <summary>Creates every object of the scene with its active state, then adds the components in file order.</summary>
+        internal static void Build(int index)
+        {
+            var file = index == 0 ? SceneFile() : null;
+            if (file == null) { Debug.LogError("Scene " + index + " not found (scenes/Main.txt; VALNODOR_SCENES)"); return; }
+            var entries = new List<(GameObject go, string[] components)>();
+            foreach (var raw in File.ReadAllLines(file))
+            {
+                var line = raw;
+                int hash = line.IndexOf('#');
+                if (hash >= 0) line = line.Substring(0, hash);
+                string[] comps = Array.Empty<string>();
+                int colon = line.IndexOf(':');
+                if (colon >= 0)
+                {
+                    comps = line.Substring(colon + 1).Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
+                    line = line.Substring(0, colon);
+                }
+                line = line.Trim();
+                bool inactive = line.EndsWith("(inactive)");
+                if (inactive) line = line.Substring(0, line.Length - "(inactive)".Length).Trim();
+                var parts = line.Split('/', StringSplitOptions.RemoveEmptyEntries);
+                if (parts.Length == 0) continue;
+                var root = Host.Find(parts[0])?.transform ?? new GameObject(parts[0]).transform;
+                var go = root.Find(string.Join("/", parts, 1, parts.Length - 1)).gameObject;
+                if (inactive) go.activeSelfField = false;
+                entries.Add((go, comps));
+            }
+            foreach (var (go, comps) in entries)
+                foreach (var name in comps)
+                {
+                    var type = ComponentType(name);
+                    if (type == null) Debug.LogError("Scene: unknown component " + name);
+                    else if (!go.destroyed) go.AddComponent(type);
+                }
+        }
+
+        static string SceneFile()
+        {
+            var dir = Environment.GetEnvironmentVariable("VALNODOR_SCENES");
+            if (!string.IsNullOrEmpty(dir)) return File.Exists(Path.Combine(dir, "Main.txt")) ? Path.Combine(dir, "Main.txt") : null;
+            foreach (var start in new[] { Directory.GetCurrentDirectory(), AppContext.BaseDirectory })
+                for (var d = new DirectoryInfo(start); d != null; d = d.Parent)
+                {
+                    var f = Path.Combine(d.FullName, "scenes", "Main.txt");
+                    if (File.Exists(f)) return f;
+                }
+            return null;
+        }
+
+        static readonly Dictionary<string, Type> types = new Dictionary<string, Type>();
+
+        /// <summary>A component type by simple (or full) name over the loaded assemblies and those they reference.</summary>
+        static Type ComponentType(string name)
+        {
+            if (types.TryGetValue(name, out var found)) return found;
+            for (int attempt = 0; attempt < 2 && found == null; attempt++)
+            {
+                if (attempt == 1) LoadReferences();
+                foreach (var asm in AppDomain.CurrentDomain.GetAssemblies())
+                {
+                    Type[] all;
+                    try { all = asm.GetTypes(); } catch (ReflectionTypeLoadException e) { all = e.Types; }
+                    foreach (var t in all)
+                        if (t != null && (t.Name == name || t.FullName == name) && typeof(Component).IsAssignableFrom(t) && !t.IsAbstract
+                            && (found == null || found.Assembly == typeof(Component).Assembly))
+                            found = t;
+                }
+            }
+            return types[name] = found;
+        }
+
+        static void LoadReferences()
+        {
+            var seen = new HashSet<string>();
+            var queue = new Queue<Assembly>(AppDomain.CurrentDomain.GetAssemblies());
+            while (queue.Count > 0)
+                foreach (var r in queue.Dequeue().GetReferencedAssemblies())
+                    if (!r.Name.StartsWith("System") && !r.Name.StartsWith("Microsoft") && seen.Add(r.FullName))
+                        try { queue.Enqueue(Assembly.Load(r)); } catch (Exception) { }
+        }
+    }
+}
