@@ -22,6 +22,7 @@ static class Player
         var input = new BlockingCollection<string>();
         new Thread(() => { string line; while ((line = Console.ReadLine()) != null) input.Add(line); input.CompleteAdding(); }) { IsBackground = true }.Start();
 
+        System.Reflection.Assembly.Load("ValnoDor");      // the game's scripts, which the scene names
         Host.Start();
         var clock = Stopwatch.StartNew();
         double last = 0, waitUntil = 0;

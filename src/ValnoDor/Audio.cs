@@ -1,5 +1,5 @@
 using System;
-using Kitty;
+using static ValnoDor.Kitty;
 using UnityEngine;
 using Random = UnityEngine.Random;
 
@@ -48,7 +48,7 @@ namespace ValnoDor
         public AudioClip Toast;
         public AudioClip UpgradeJob;
 
-        private Kitty.KittySound lastSound;
+        private KittySound lastSound;
 
         /// <summary>
         /// Applies the three volumes stored in Settings to their sources.
@@ -133,7 +133,7 @@ namespace ValnoDor
             PlayOnce(clip, Settings.SfxVolume);
         }
 
-        public void PlayVoice(Kitty.KittySound sound, AudioClip clip)
+        public void PlayVoice(KittySound sound, AudioClip clip)
         {
             // Voice lines are skipped entirely while the voice volume is zero.
             if (Settings.VoicesVolume == 0)

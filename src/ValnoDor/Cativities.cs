@@ -149,6 +149,7 @@ namespace ValnoDor
                 if (kitty == null || (kitty.DuplicateRarity & rarity) == 0)
                     continue;
                 GameObject prefab = Instantiate(DraggableKitty, content);
+                prefab.name = "Kitty " + id;
 
                 kitty.OnIconLoad((Sprite sprite) =>
                 {

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using Achievements;
+using static ValnoDor.Achievements;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

@@ -36,15 +36,27 @@ public partial struct CraftModel : IFlatbufferObject
 #endif
   public byte[] GetSpriteKeyArray() { return __p.__vector_as_array<byte>(10); }
   public double HeartsGenerated { get { int o = __p.__offset(12); return o != 0 ? __p.bb.GetDouble(o + __p.bb_pos) : (double)0.0; } }
+  public float CompletionTime { get { int o = __p.__offset(14); return o != 0 ? __p.bb.GetFloat(o + __p.bb_pos) : (float)0.0f; } }
+  public int TimeBlocks { get { int o = __p.__offset(16); return o != 0 ? __p.bb.GetInt(o + __p.bb_pos) : (int)0; } }
+  public double ExperienceBase { get { int o = __p.__offset(18); return o != 0 ? __p.bb.GetDouble(o + __p.bb_pos) : (double)0.0; } }
+  public double ExperienceRate { get { int o = __p.__offset(20); return o != 0 ? __p.bb.GetDouble(o + __p.bb_pos) : (double)0.0; } }
 
   public static Offset<ValnoDor.CraftModel> CreateCraftModel(FlatBufferBuilder builder,
       short id = 0,
       short resource = 0,
       StringOffset keyOffset = default(StringOffset),
       StringOffset sprite_keyOffset = default(StringOffset),
-      double hearts_generated = 0.0) {
-    builder.StartTable(5);
+      double hearts_generated = 0.0,
+      float completion_time = 0.0f,
+      int time_blocks = 0,
+      double experience_base = 0.0,
+      double experience_rate = 0.0) {
+    builder.StartTable(9);
+    CraftModel.AddExperienceRate(builder, experience_rate);
+    CraftModel.AddExperienceBase(builder, experience_base);
     CraftModel.AddHeartsGenerated(builder, hearts_generated);
+    CraftModel.AddTimeBlocks(builder, time_blocks);
+    CraftModel.AddCompletionTime(builder, completion_time);
     CraftModel.AddSpriteKey(builder, sprite_keyOffset);
     CraftModel.AddKey(builder, keyOffset);
     CraftModel.AddResource(builder, resource);
@@ -52,12 +64,16 @@ public partial struct CraftModel : IFlatbufferObject
     return CraftModel.EndCraftModel(builder);
   }
 
-  public static void StartCraftModel(FlatBufferBuilder builder) { builder.StartTable(5); }
+  public static void StartCraftModel(FlatBufferBuilder builder) { builder.StartTable(9); }
   public static void AddId(FlatBufferBuilder builder, short id) { builder.AddShort(0, id, 0); }
   public static void AddResource(FlatBufferBuilder builder, short resource) { builder.AddShort(1, resource, 0); }
   public static void AddKey(FlatBufferBuilder builder, StringOffset keyOffset) { builder.AddOffset(2, keyOffset.Value, 0); }
   public static void AddSpriteKey(FlatBufferBuilder builder, StringOffset spriteKeyOffset) { builder.AddOffset(3, spriteKeyOffset.Value, 0); }
   public static void AddHeartsGenerated(FlatBufferBuilder builder, double heartsGenerated) { builder.AddDouble(4, heartsGenerated, 0.0); }
+  public static void AddCompletionTime(FlatBufferBuilder builder, float completionTime) { builder.AddFloat(5, completionTime, 0.0f); }
+  public static void AddTimeBlocks(FlatBufferBuilder builder, int timeBlocks) { builder.AddInt(6, timeBlocks, 0); }
+  public static void AddExperienceBase(FlatBufferBuilder builder, double experienceBase) { builder.AddDouble(7, experienceBase, 0.0); }
+  public static void AddExperienceRate(FlatBufferBuilder builder, double experienceRate) { builder.AddDouble(8, experienceRate, 0.0); }
   public static Offset<ValnoDor.CraftModel> EndCraftModel(FlatBufferBuilder builder) {
     int o = builder.EndTable();
     return new Offset<ValnoDor.CraftModel>(o);

@@ -33,6 +33,7 @@ namespace ValnoDor
             GameState.CurrentState.ResourceMap[Resource.PENDING_SUGAR] += SetPending;
 
             kittyPanel = Utilities.GetGameStateComponent<Kitties>("Kitty Panel");
+            PopulateKittyList();
         }
 
         private bool visitedWithAlert = false;
@@ -140,6 +141,10 @@ namespace ValnoDor
             }
             
             transform.Find("More Info").gameObject.SetActive(false);
+
+            // The first OnEnable runs before Start has found the kitty panel; Start fills the list then.
+            if (this.kittyPanel != null)
+                PopulateKittyList();
         }
     }
 }

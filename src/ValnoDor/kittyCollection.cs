@@ -266,7 +266,7 @@ namespace ValnoDor
 					panel.SetKitty (null);
 				}
 				if (panel.ActiveKitties.Contains (selectedKitty.Kitty)) {
-					GameState.CurrentState.Unsubscribe (selectedKitty.Kitty as IQueueHandler);
+					GameState.CurrentState.Unsubscribe (selectedKitty.Kitty as IUpdateable);
                     for (int i = 0; i < selectedKitty.Kitty.Requirements.Length; i++) {
                         selectedKitty.Kitty.Requirements[i] = 0;
                     }

@@ -1,5 +1,6 @@
 // Stand-in for the outside asset-bundle library's request object (AssetBundles.AssetBundleAsync): a
-// yieldable request for a bundle. Bundles come from the local disk, so it is done when handed out.
+// yieldable request for a bundle. Bundles come from the local disk; as a download would, the request
+// takes one frame before the yielding coroutine goes on.
 using System.Collections;
 using UnityEngine;
 
@@ -16,7 +17,8 @@ namespace AssetBundles
         }
 
         public object Current { get { return null; } }
-        public bool MoveNext() { return false; }
+        bool waited;
+        public bool MoveNext() { if (waited) return false; waited = true; return true; }
         public void Reset() { }
     }
 }
