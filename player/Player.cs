@@ -70,7 +70,10 @@ static class Player
         if (words.Length < 3) { Console.WriteLine("send PATH METHOD [ARG]"); return; }
         var go = At(words[1]);
         if (go == null) return;
-        if (words.Length > 3) go.SendMessage(words[2], words[3]); else go.SendMessage(words[2]);
+        // The scene's wiring also calls the object's own SetActive, which opens and closes popups.
+        if (words[2] == "SetActive" && words.Length > 3) go.SetActive(bool.Parse(words[3]));
+        else if (words.Length > 3) go.SendMessage(words[2], words[3]);
+        else go.SendMessage(words[2]);
     }
 
     static void Show(string path)
