@@ -41,7 +41,7 @@ static class Player
                     case "wait": waitUntil = now + double.Parse(words[1], CultureInfo.InvariantCulture); break;
                     case "show": Show(words.Length > 1 ? line.Trim().Substring(5) : null); break;
                     case "click": Click(line.Trim().Substring(6)); break;
-                    case "send": Send(words); break;
+                    case "send": Send(line.Trim().Substring(4).Trim()); break;
                     default: Console.WriteLine("? " + line); break;
                 }
             }
@@ -65,15 +65,22 @@ static class Player
         try { button.onClick.Invoke(); } catch (Exception e) { UnityEngine.Debug.LogError(e); }
     }
 
-    static void Send(string[] words)
+    // PATH may hold spaces: the longest run of words that names an object is the path.
+    static void Send(string line)
     {
-        if (words.Length < 3) { Console.WriteLine("send PATH METHOD [ARG]"); return; }
-        var go = At(words[1]);
-        if (go == null) return;
-        // The scene's wiring also calls the object's own SetActive, which opens and closes popups.
-        if (words[2] == "SetActive" && words.Length > 3) go.SetActive(bool.Parse(words[3]));
-        else if (words.Length > 3) go.SendMessage(words[2], words[3]);
-        else go.SendMessage(words[2]);
+        var words = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+        for (int k = words.Length - 1; k >= 1; k--)
+        {
+            var go = Host.Find(string.Join(" ", words, 0, k));
+            if (go == null) continue;
+            var arg = k + 1 < words.Length ? string.Join(" ", words, k + 1, words.Length - k - 1) : null;
+            // The scene's wiring also calls the object's own SetActive, which opens and closes popups.
+            if (words[k] == "SetActive") go.SetActive(bool.Parse(arg));
+            else if (arg != null) go.SendMessage(words[k], arg);
+            else go.SendMessage(words[k]);
+            return;
+        }
+        Console.WriteLine("send PATH METHOD [ARG]: no object at the start of " + line);
     }
 
     static void Show(string path)

@@ -649,6 +649,7 @@ namespace ValnoDor {
             {
                 update.SaveCurrentTime();
             }
+            transform.Find("Cativities").GetComponent<Cativities>().StoreState();
         }
 
         private void MonitorResource(short id, ReactiveProperty<double> value)
