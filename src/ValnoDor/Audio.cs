@@ -1,4 +1,5 @@
 using System;
+using COC;
 using static ValnoDor.Kitty;
 using UnityEngine;
 using Random = UnityEngine.Random;

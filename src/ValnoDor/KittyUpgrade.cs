@@ -1,4 +1,5 @@
 using UnityEngine;
+using BinaryEncoding;
 using UnityEngine.UI;
 using TMPro;
 
