@@ -176,8 +176,9 @@ namespace ValnoDor
         {
             kitties.Clear();
             claimedDay = PlayerPrefs.GetInt("cdid" + model.Id + "c", 0);
-            // A claim from an earlier day leaves nothing to carry over.
-            if (claimedDay != 0 && claimedDay != day)
+            // State from an earlier day's draw, claimed or not, leaves nothing to carry over: at the
+            // day's rollover every kitty goes back to its tab.
+            if ((claimedDay != 0 && claimedDay != day) || PlayerPrefs.GetInt("cdid" + model.Id + "d", day) != day)
             {
                 Points = 0;
                 UpdateTexts();
@@ -194,6 +195,7 @@ namespace ValnoDor
             PlayerPrefs.SetString("cdid" + model.Id + "k", string.Join(",", kitties));
             PlayerPrefs.SetLong("cdid" + model.Id + "p", Points);
             PlayerPrefs.SetInt("cdid" + model.Id + "c", claimedDay);
+            PlayerPrefs.SetInt("cdid" + model.Id + "d", day);
         }
 
         /// <summary>

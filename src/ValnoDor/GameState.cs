@@ -773,7 +773,7 @@ namespace ValnoDor {
             
             var levelDelegate = new ReactiveProperty<double>.Changed((v) => {
                 transform.Find("UI/Top Bar/Level/Text").GetComponent<TMP_Text>().text = "Lvl " + ((int)v + 1);
-                // Nav buttons 3 and 4 (Prestige and Store by enum order) unlock at level values 3
+                // Nav buttons 3 and 4 (Gacha and Prestige by enum order) unlock at level values 3
                 // and 5; displayed level is value + 1.
                 if (v >= 3)
                 {

@@ -89,6 +89,12 @@ namespace ValnoDor
             gameObject.SetActive(true);
         }
 
+        // Scene-wired from the language choice (Locale as int); OnOK applies it.
+        public void SetLanguage(int language)
+        {
+            NextLanguage = (Localization.Locale)language;
+        }
+
         public void OnOK()
         {
             // The checkbox means "particles on", so it is stored inverted.

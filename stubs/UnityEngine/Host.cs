@@ -64,7 +64,8 @@ namespace UnityEngine
             if (pendingScene >= 0) LoadPending();
         }
 
-        /// <summary>The object at <paramref name="path"/> ('/'-separated, from the scene root), without creating it.</summary>
+        /// <summary>The object at <paramref name="path"/> ('/'-separated, from the scene root), without creating it.
+        /// A part "Name#n" names the n-th (from 1) child called Name, e.g. one of several "X(Clone)" in a list.</summary>
         public static GameObject Find(string path)
         {
             var parts = path.Split('/', StringSplitOptions.RemoveEmptyEntries);
@@ -75,6 +76,9 @@ namespace UnityEngine
             {
                 Transform next = null;
                 foreach (var c in cur.children) if (c.go.name == parts[i]) { next = c; break; }
+                int hash = parts[i].LastIndexOf('#');
+                if (next == null && hash > 0 && int.TryParse(parts[i].Substring(hash + 1), out int n))
+                    foreach (var c in cur.children) if (c.go.name == parts[i].Substring(0, hash) && --n == 0) { next = c; break; }
                 cur = next;
             }
             return cur?.go;
