@@ -52,8 +52,9 @@ namespace AssetBundles
 
         public void GetBundle(string bundleName, Action<AssetBundle> onComplete)
         {
+            // A download calls back later, never inside the request: here on the next frame.
             AssetBundle bundle = Acquire(bundleName);
-            if (onComplete != null) onComplete(bundle);
+            if (onComplete != null) Host.NextFrame(() => onComplete(bundle));
         }
 
         public void GetBundle(string bundleName, Action<AssetBundle> onComplete, DownloadSettings settings)
