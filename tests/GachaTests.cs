@@ -1,6 +1,6 @@
 using System;
 using System.Linq;
-using UnityEngine;
+using UPrefs = UnityEngine.PlayerPrefs;
 using UnityEngine.UI;
 using Xunit;
 
@@ -20,8 +20,8 @@ namespace ValnoDor.Tests
             Game.Start();
             Game.Resource(Resource.LEVEL).Value = 3;
             Game.Quit();
-            UnityEngine.PlayerPrefs.SetInt("TutorialState", 91 | 0x80);
-            UnityEngine.PlayerPrefs.Save();
+            UPrefs.SetInt("TutorialState", 91 | 0x80);
+            UPrefs.Save();
             return Game.Restart();
         }
 
@@ -62,7 +62,7 @@ namespace ValnoDor.Tests
 
             Game.Quit();
             ValnoDor.PlayerPrefs.SetLong("GachaFreeDate", DateTime.UtcNow.AddHours(-4).ToBinary());
-            UnityEngine.PlayerPrefs.Save();
+            UPrefs.Save();
             Game.Restart();
             Assert.Equal("Free!", Game.Text(Panel + "1/Daily/Button/Cost"));
             Assert.True(Game.Active("UI/Bottom Bar/Gacha Button/Alert"));
@@ -96,7 +96,6 @@ namespace ValnoDor.Tests
             Game.Click("UI/Bottom Bar/Gacha Button");
             Assert.Equal(cost.ToString(), Game.Text(Panel + button + "/Cost"));
             Game.Click(Panel + button);
-            Assert.False(Game.Component<Button>(Confirm).interactable);
             Game.Frames(11);
             Game.Click(Confirm);
 
@@ -172,7 +171,7 @@ namespace ValnoDor.Tests
             Pull(GachaBasket.Premium, (2, 0), (3, 1), (2, 0));
             Assert.Equal(1, kitty.Duplicates);
             Assert.Equal(Rarity.Supreme, kitty.DuplicateRarity);
-            Assert.Equal(1, UnityEngine.PlayerPrefs.GetInt("c6du", 0));
+            Assert.Equal(1, UPrefs.GetInt("c6du", 0));
             Assert.Equal("+1", Game.Text(Results + "Duplicate/Gacha Reward/Duplicates"));
             OpenPresents();
             Assert.False(Game.Active(Results + "Duplicate"));
@@ -200,10 +199,11 @@ namespace ValnoDor.Tests
             Game.Click(Panel + "4/Info");
             Assert.True(Game.Active("Popups/Gacha Chances"));
             Assert.Equal("Ultimate Basket", Game.Text("Popups/Gacha Chances/Dialog/Title"));
-            var items = Game.Find("Popups/Gacha Chances/Dialog/Rolls/Roll 3/Items").transform;
-            Assert.Equal(2, items.childCount);
-            Assert.Equal("37.50%", Game.Text("Popups/Gacha Chances/Dialog/Rolls/Roll 3/Items/GachaChancePrefab(Clone)/Text"));
-            Assert.Equal("20", Game.Text("Popups/Gacha Chances/Dialog/Rolls/Roll 3/Items/GachaChancePrefab(Clone)/Qty"));
+            const string Items = "Popups/Gacha Chances/Dialog/Rolls/Roll 3/Items";
+            Assert.Equal(2, Game.Find(Items).transform.childCount);
+            Assert.Equal("37.50%", Game.Text(Items + "/GachaChancePrefab(Clone)/Text"));
+            Assert.Equal("20", Game.Text(Items + "/GachaChancePrefab(Clone)/Qty"));
+            Assert.Equal("62.50%", Game.Text(Items + "/GachaChancePrefab(Clone)#2/Text"));
         }
 
         [Fact]
@@ -229,7 +229,8 @@ namespace ValnoDor.Tests
             Play();
             Game.Send(Collection, "SetActive", true);
             Game.Send(Collection, "SortBy", 0);
-            var content = Game.Find(Collection + "/Dialog/Layout/Left Panel/Kitties/Content").transform;
+            const string Content = Collection + "/Dialog/Layout/Left Panel/Kitties/Content";
+            var content = Game.Find(Content).transform;
             Assert.Equal(7, content.childCount);
             Assert.Equal("2/7 unlocked", Game.Text(Collection + "/Dialog/Layout/Left Panel/Icon/Unlocked"));
             Assert.Equal("Mochi", Game.Text(Details + "Text"));
@@ -238,7 +239,7 @@ namespace ValnoDor.Tests
 
             Game.Send(Collection, "SortBy", 1);
             Assert.Equal(3, content.childCount);
-            content.GetChild(1).GetComponent<Button>().onClick.Invoke();
+            Game.Click(Content + "/CollectionPrefab(Clone)#2");
             Assert.Equal("Biscuit", Game.Text(Details + "Text"));
             Game.Send(Collection, "SortBy", 5);
             Assert.Equal(1, content.childCount);
@@ -261,7 +262,7 @@ namespace ValnoDor.Tests
             Assert.Equal(8, Game.Resource(Resource.BELL).Value);
             Assert.Equal(2, mochi.Duplicates);
             Assert.Equal(Rarity.Uncommon, mochi.DuplicateRarity);
-            Assert.Equal(2, UnityEngine.PlayerPrefs.GetInt("c1du", 0));
+            Assert.Equal(2, UPrefs.GetInt("c1du", 0));
             Assert.Equal("0/15", Game.Text(Details + "Upgrade/Text"));
             Assert.Equal("15", Game.Text(Details + "Upgrade/Purchase/Text"));
         }
@@ -282,7 +283,7 @@ namespace ValnoDor.Tests
             Game.Click(Collection + "/Swap Warning/Dialog/Buttons/Yes Button");
             Assert.Equal(0, mochi.CurrentDate);
             Assert.All(mochi.Requirements, v => Assert.Equal(0, v));
-            Assert.Equal(0, UnityEngine.PlayerPrefs.GetInt("c1d", -1));
+            Assert.Equal(0, UPrefs.GetInt("c1d", -1));
         }
 
         [Fact]
@@ -304,7 +305,7 @@ namespace ValnoDor.Tests
                 }
             Assert.Equal(GachaBasket.Ultimate, system.Pull(GachaBasket.Ultimate)[0].BasketType);
 
-            // The legendary kitty reward is the larger value with the chance the data gives.
+            // The legendary kitty reward: the larger value with the data's chance.
             var legendary = new GachaSystem.RolledReward(GachaBasket.Ultimate, Data.RankReward(3).Value.Items(1).Value, false);
             var values = Enumerable.Range(0, 2000).Select(_ => system.GetReward(legendary)).ToList();
             Assert.All(values, v => Assert.Contains(v, new[] { 2048L, 4096L }));

@@ -42,7 +42,7 @@ namespace ValnoDor
             PlayerPrefs.SetFloat("SettingsSfx", Settings.SfxVolume);
             PlayerPrefs.SetFloat("SettingsMusic", Settings.MusicVolume);
             PlayerPrefs.SetFloat("SettingsVoices", Settings.VoicesVolume);
-            PlayerPrefs.SetInt("SettingsLanguage", (int)Localization.CurrentLocale);
+            PlayerPrefs.SetInt("SettingsLanguage", (int)NextLanguage);
         }
 
 		/// <summary>
