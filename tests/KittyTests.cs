@@ -323,6 +323,7 @@ namespace ValnoDor.Tests
         public void ANapPutsTheKittyToSleepAndTapsWakeIt()
         {
             var kitty = Returning();
+            Game.Resource(Resource.LEVEL).Value = 5;
             Game.Resource(Resource.PENDING_SUGAR).Value = 100;
             Game.Click("UI/Bottom Bar/Prestige Button");
             Game.Click("Prestige Panel/Information/Interior/Start Container/Start");

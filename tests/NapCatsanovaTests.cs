@@ -118,10 +118,9 @@ namespace ValnoDor.Tests
             Assert.Equal(0, UnityEngine.PlayerPrefs.GetInt("CompletedCatsanovaReqs"));
             Assert.False(Shown(Cats + "Dialog/Claim"));
             Assert.Equal("Level 2", Game.Text(Cats + "Dialog/Left/Banner/Rank"));
-            Assert.Equal("Fold Cranes", Game.Text(Cats + "Dialog/Right/Catsanova Requirement 1/Left/Title"));
+            Assert.Equal(Localization.GetTextFromToken("Requirement_JobLevel_1_Name"), Game.Text(Cats + "Dialog/Right/Catsanova Requirement 1/Left/Title"));
 
-            // The rewards come in the gacha popup; its Claim leads to the speed-boost tutorial for
-            // the new rank's craft task.
+            // The rewards come in the gacha popup.
             Assert.True(Game.Active("Popups/Gacha"));
             Game.Frames(60);
             Game.Send("Popups/Gacha", "CompleteRoll");
@@ -131,20 +130,19 @@ namespace ValnoDor.Tests
             Game.Frames(40);
             Game.Click("Popups/Gacha/Baskets/Claim");
             Assert.False(Game.Active("Popups/Gacha"));
-            Assert.Equal("Crafts can go faster. Open the crafts tab.", Game.Text("Popups/Tutorial/Dialog/Text"));
+            Assert.False(Game.Active("Popups/Tutorial"));
         }
 
         [Fact]
         public void RequirementsFillOneByOneAndStayMetUntilTheClaim()
         {
             Play(1);
-            Craft craft = CraftManager.GetCrafts()[0];
             Job job = JobManager.GetJobs()[0];
             Game.Frames(25);
             Assert.Equal(0, Game.Resource(Resource.LEVELREQUIREMENT).Value);
             Assert.Equal(0.14f, Fill, 3);
 
-            craft.Level.Value = 3;
+            job.Level.Value = 5;
             Game.Frames(25);
             Assert.Equal(1, Game.Resource(Resource.LEVELREQUIREMENT).Value);
             Assert.Equal(1, UnityEngine.PlayerPrefs.GetInt("CompletedCatsanovaReqs"));
@@ -152,8 +150,8 @@ namespace ValnoDor.Tests
             Assert.False(Shown(Cats + "Dialog/Claim"));
 
             // A met requirement stays met when its value drops again.
-            craft.Level.Value = 0;
-            job.Level.Value = 5;
+            job.Level.Value = 0;
+            Kitties.AllKitties[2].Level = 2;
             Game.Frames(25);
             Assert.Equal(2, Game.Resource(Resource.LEVELREQUIREMENT).Value);
             Assert.Equal(3, UnityEngine.PlayerPrefs.GetInt("CompletedCatsanovaReqs"));

@@ -52,7 +52,7 @@ namespace ValnoDor.Tests
         }
 
         [Fact]
-        public void TheFirstRunTutorialGoesFromTheGiftBasketToTheCatsanovaRank()
+        public void TheFirstRunTutorialGoesFromTheGiftBasketToItsEnd()
         {
             Game.Start();
             for (int i = 0; i < 5; i++) Next();
@@ -104,14 +104,7 @@ namespace ValnoDor.Tests
             Game.Click("Popups/Catsanova/Dialog/Claim/Claim Button");
             OpenBasket();
             Assert.Equal(1, Game.Resource(Resource.LEVEL).Value);
-            // Step 26 is reached; the new rank's craft task then opens the speed-boost walkthrough over it.
             Assert.Equal(26, UPrefs.GetInt("TutorialState"));
-        }
-
-        [Fact]
-        public void TheLastStepEndsTheTutorialAndUnlocksEveryTab()
-        {
-            StartAt(26, false);
             Assert.Equal("Finish Catsanova tasks to earn rewards and unlock new things.", Game.Text(Dialog));
             Assert.False(Game.Component<Button>("UI/Bottom Bar/Store Button").interactable);
             Next();
@@ -132,6 +125,9 @@ namespace ValnoDor.Tests
             Assert.False(Game.Active("Job Panel"));
             Assert.Equal(15, Game.Find("UI/Bottom Bar/Craft Button").transform.localPosition.y);
             Assert.Equal(0, Game.Find("UI/Bottom Bar/Job Button").transform.localPosition.y);
+            // A returning player below their levels finds Baskets and Naptime still locked.
+            Assert.False(Game.Component<Button>("UI/Bottom Bar/Gacha Button").interactable);
+            Assert.False(Game.Component<Button>("UI/Bottom Bar/Prestige Button").interactable);
         }
 
         [Fact]

@@ -1,5 +1,6 @@
 // Stands in for UnityEngine.SceneManagement.SceneManager. Scene 0 is the text file Main.txt: one object a
-// line, `path [(inactive)] [: Component, Component]`, paths from the scene root, '#' starts a comment.
+// line, `path [(inactive)] [(locked)] [: Component, Component]`, paths from the scene root, '#' starts a
+// comment; `(locked)` is a button that starts not interactable.
 // Its folder is $VALNODOR_SCENES, else the first `scenes/` folder found walking up from the current
 // directory or from the program's directory.
 using System;
@@ -20,6 +21,7 @@ namespace UnityEngine.SceneManagement
             var file = index == 0 ? SceneFile() : null;
             if (file == null) { Debug.LogError("Scene " + index + " not found (scenes/Main.txt; VALNODOR_SCENES)"); return; }
             var entries = new List<(GameObject go, string[] components)>();
+            var locked = new List<GameObject>();
             foreach (var raw in File.ReadAllLines(file))
             {
                 var line = raw;
@@ -33,6 +35,8 @@ namespace UnityEngine.SceneManagement
                     line = line.Substring(0, colon);
                 }
                 line = line.Trim();
+                bool isLocked = line.EndsWith("(locked)");
+                if (isLocked) line = line.Substring(0, line.Length - "(locked)".Length).Trim();
                 bool inactive = line.EndsWith("(inactive)");
                 if (inactive) line = line.Substring(0, line.Length - "(inactive)".Length).Trim();
                 var parts = line.Split('/', StringSplitOptions.RemoveEmptyEntries);
@@ -40,6 +44,7 @@ namespace UnityEngine.SceneManagement
                 var root = Host.Find(parts[0])?.transform ?? new GameObject(parts[0]).transform;
                 var go = root.Find(string.Join("/", parts, 1, parts.Length - 1)).gameObject;
                 if (inactive) go.activeSelfField = false;
+                if (isLocked) locked.Add(go);
                 entries.Add((go, comps));
             }
             foreach (var (go, comps) in entries)
@@ -49,6 +54,7 @@ namespace UnityEngine.SceneManagement
                     if (type == null) Debug.LogError("Scene: unknown component " + name);
                     else if (!go.destroyed) go.AddComponent(type);
                 }
+            foreach (var go in locked) go.GetComponent<UI.Button>().interactable = false;
         }
 
         static string SceneFile()
