@@ -132,6 +132,9 @@ namespace ValnoDor.Tests
             Assert.False(Interactable("Popups/Daily Reward/Dialog/Rewards/Day 2/Claim"));
             Game.Click("Popups/Daily Reward/Dialog/Rewards/Day 1/Claim");
             Assert.Equal(1, PlayerPrefs.GetInt("DailyClaim", 0));
+            // The claimed day shows its checkbox; its button is gone, so it pays no second time.
+            Assert.True(Game.Active("Popups/Daily Reward/Dialog/Rewards/Day 1/Checkbox"));
+            Assert.False(Game.Active("Popups/Daily Reward/Dialog/Rewards/Day 1/Claim"));
 
             // Claimed today: the next start offers nothing.
             RestartLater("DailyDate", TimeSpan.Zero);

@@ -333,6 +333,27 @@ namespace ValnoDor.Tests
         }
 
         [Fact]
+        public void ARestockCostsFifteenTaiyakiAndBuildsTheOffersAgain()
+        {
+            Returning();
+            const string Content = "Popups/Treat Shop/Dialog/Shop Scroll Rect/Content", Restock = "Popups/Treat Shop/Dialog/Refresh Stock";
+            Game.Resource(Resource.TAIYAKI).Value = 14;
+            Game.Click("Kitty Panel/UI/Bottom Dialog/Treat Button");
+            Assert.False(Game.Component<Button>(Restock).interactable);
+
+            Game.Resource(Resource.TAIYAKI).Value = 20;
+            var offer = Game.Find(Content).transform.GetChild(0).gameObject;
+            int offers = Game.Find(Content).transform.childCount;
+            Game.Click(Restock);
+            Assert.Equal("15", Game.Text("Popups/Confirm Purchase/Dialog/Purchase/Text"));
+            Game.Frames(11);
+            Game.Click("Popups/Confirm Purchase/Dialog/Purchase");
+            Assert.Equal(5, Game.Resource(Resource.TAIYAKI).Value);
+            Assert.True(offer == null);
+            Assert.Equal(offers, Game.Find(Content).transform.childCount);
+        }
+
+        [Fact]
         public void TreatsBeyondTheKashHeldCannotBeBought()
         {
             Returning();

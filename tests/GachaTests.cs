@@ -14,13 +14,19 @@ namespace ValnoDor.Tests
         const string Collection = "Popups/Kitty Collection";
         const string Details = Collection + "/Dialog/Layout/Cat Details/";
 
-        /// <summary>A saved game past the tutorial and its gacha steps at Catsanova level 3, started again.</summary>
-        static GameState Play()
+        /// <summary>A saved game past the tutorial and its gacha steps at Catsanova level 3, started again;
+        /// <paramref name="kitties"/> unlocked and in the slots, when given.</summary>
+        static GameState Play(string kitties = null)
         {
             Game.Start();
             Game.Resource(Resource.LEVEL).Value = 3;
             Game.Quit();
             UPrefs.SetInt("TutorialState", 91 | 0x80);
+            if (kitties != null)
+            {
+                UPrefs.SetString("UnlockedKitties", kitties);
+                UPrefs.SetString("ActiveKitties", kitties);
+            }
             UPrefs.Save();
             return Game.Restart();
         }
@@ -284,6 +290,56 @@ namespace ValnoDor.Tests
             Assert.Equal(0, mochi.CurrentDate);
             Assert.All(mochi.Requirements, v => Assert.Equal(0, v));
             Assert.Equal(0, UPrefs.GetInt("c1d", -1));
+        }
+
+        [Fact]
+        public void ARemovedKittyStaysOutOfTheSlotsUntilAddedBack()
+        {
+            Play("1:2:3:4:5:6");
+            Game.Send(Collection, "SetActive", true);
+            Game.Send(Collection, "SortBy", 0);
+            Game.Frames(10);
+            Game.Click(Collection + "/Dialog/Layout/Left Panel/Kitties/Content/CollectionPrefab(Clone)#2");
+            Game.Send(Collection, "RemoveKitty");
+            Assert.False(Kitties.IsKittyActive(2));
+            Assert.Equal(5, Game.Find("Kitty Panel/Slots/Viewport/Content").transform.childCount);
+            Assert.Equal("1:null:3:4:5:6", UPrefs.GetString("ActiveKitties"));
+
+            // Biscuit and Clover love the same craft: out of the slots, she earns no hearts.
+            Game.Quit();
+            UPrefs.SetInt("C2_LVL", 2);
+            UPrefs.Save();
+            Game.Restart();
+            GameState.CurrentState.ProcessTimeStep(10);
+            Assert.False(Kitties.IsKittyActive(2));
+            Assert.True(Kitties.AllKitties[5].Kitty.Requirements[0] > 1);
+
+            Game.Send(Collection, "SetActive", true);
+            Game.Send(Collection, "SortBy", 0);
+            Game.Frames(10);
+            Game.Click(Collection + "/Dialog/Layout/Left Panel/Kitties/Content/CollectionPrefab(Clone)#2");
+            Game.Send(Collection, "AddKitty");
+            Assert.Equal("1:2:3:4:5:6", UPrefs.GetString("ActiveKitties"));
+            GameState.CurrentState.ProcessTimeStep(10);
+            Assert.True(Kitties.AllKitties[2].Kitty.Requirements[0] > 1);
+        }
+
+        [Fact]
+        public void KittySlotsStayAndANewKittyTakesTheFirstEmptyOne()
+        {
+            Play("1:2:3:4");
+            Pull(GachaBasket.Premium, (2, 0), (3, 1), (2, 2));
+            OpenPresents();
+            Game.Click(Results + "Baskets/Claim");
+            Assert.Contains((short)6, Kitties.UnlockedKitties);
+            Assert.False(Kitties.IsKittyActive(6));
+            Assert.Equal("1:2:3:4:null", UPrefs.GetString("ActiveKitties"));
+
+            Pull(GachaBasket.Premium, (2, 0), (2, 3), (2, 0));
+            OpenPresents();
+            Game.Click(Results + "Baskets/Claim");
+            Assert.Equal("1:2:3:4:5", UPrefs.GetString("ActiveKitties"));
+            Assert.Same(Kitties.AllKitties[5].Kitty, Kitties.ActiveKitties[4]);
         }
 
         [Fact]

@@ -16,7 +16,11 @@ namespace ValnoDor.Tests
             UnityEngine.PlayerPrefs.SetInt("TutorialState", 64);
             UnityEngine.PlayerPrefs.SetInt("c1l", level);
             UnityEngine.PlayerPrefs.SetInt("c1o", outfits);
-            if (unlocked != null) UnityEngine.PlayerPrefs.SetString("UnlockedKitties", unlocked);
+            if (unlocked != null)
+            {
+                UnityEngine.PlayerPrefs.SetString("UnlockedKitties", unlocked);
+                UnityEngine.PlayerPrefs.SetString("ActiveKitties", unlocked);
+            }
             UnityEngine.PlayerPrefs.Save();
             Game.Restart();
             return Kitties.CurrentKitty;

@@ -252,6 +252,9 @@ namespace ValnoDor.Tests
             Next(); Next();
             Game.Resource(Resource.BELL).Value = 40;
             Game.Send("Popups/Settings", "SetActive", true);
+            Game.Send("Popups/Settings", "SetLanguage", 1);
+            Game.Send("Popups/Settings", "OnOK");
+            Game.Send("Popups/Settings", "SetActive", true);
             Game.Send("Popups/Settings", "ResetAll");
             Game.Frames(10);
             Assert.NotSame(first, GameState.CurrentState);

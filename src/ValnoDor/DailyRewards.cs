@@ -215,9 +215,10 @@ namespace ValnoDor
                     break;
             }
 
-            // claimedDays becomes the claimed day, which greys out that cell the next time SetDay
-            // runs.
+            // claimedDays becomes the claimed day, and SetDay greys out that cell, so its button
+            // claims no more.
             claimedDays = day;
+            SetDay(day);
             StoreState();
             GameState.CurrentState.QueueSave();
 

@@ -102,6 +102,7 @@ namespace ValnoDor
 
         public Kitty                     KittyPrefab;
         public KittyData[]               KittySlots = new KittyData[6];
+        HashSet<short>                   slotsBuiltFor = new HashSet<short>();
         public Transform                 SlotPrefab;
         public Transform                 PlusPrefab;
         Audio                            gameAudio;
@@ -241,6 +242,7 @@ namespace ValnoDor
             // Unlocks must load before the slots are built, since UpdateKittySlots reads
             // UnlockedKitties.
             LoadState();
+            slotsBuiltFor.UnionWith(UnlockedKitties);
             UpdateKittySlots();
             UpdatePlayTime();
         }
@@ -249,24 +251,30 @@ namespace ValnoDor
         {
             ActiveKitties.Clear();
 
-            List<SortableKitty> kitties = new List<SortableKitty>();
+            // A kitty unlocked since the slots were last built takes the first empty slot; with no
+            // empty slot it waits in the collection. Kitties out of the slots at load stay out.
             foreach (var item in UnlockedKitties)
             {
-                kitties.Add(new SortableKitty(AllKitties[item]));
+                int empty = Array.IndexOf(KittySlots, null);
+                if (slotsBuiltFor.Add(item) && empty >= 0 && Array.IndexOf(KittySlots, AllKitties[item]) < 0)
+                {
+                    KittySlots[empty] = AllKitties[item];
+                }
             }
 
-            kitties.Sort();
-
-            // The slot array is rebuilt from every unlocked kitty sorted by Difficulty, so its
-            // length tracks the unlocked count, not the six-entry initial array.
-            KittySlots = new KittyData[kitties.Count];
-            for (int i = 0; i < KittySlots.Length; i++)
+            // Empty slots stay in KittySlots and the save; the slot objects and ActiveKitties
+            // follow the filled slots in order.
+            List<KittyData> slotted = new List<KittyData>();
+            foreach (var item in KittySlots)
             {
-                KittySlots[i] = kitties[i].Kitty;
+                if (item != null)
+                {
+                    slotted.Add(item);
+                }
             }
 
             bool loadMore = false;
-            for (int i = 0; i < KittySlots.Length; i++)
+            for (int i = 0; i < slotted.Count; i++)
             {
                 // make sure we have space in ActiveKitties
                 if (i == ActiveKitties.Count)
@@ -282,7 +290,7 @@ namespace ValnoDor
                     var find = kittySlots.Object.transform.GetChild(j).GetComponent<Kitty>();
                     // Every child under the content transform must carry a Kitty component with
                     // Data set, otherwise this lookup throws.
-                    if (find.Data.Id == KittySlots[i].Id)
+                    if (find.Data.Id == slotted[i].Id)
                     {
                         instance = find;
                     }
@@ -297,7 +305,7 @@ namespace ValnoDor
                 }
                 else
                 {
-                    KittyData data = KittySlots[i];
+                    KittyData data = slotted[i];
 
                     Kitty prefab = GameObject.Instantiate(KittyPrefab, kittySlots.Object.transform);
                     GameState.CurrentState.Subscribe(prefab);
@@ -330,6 +338,12 @@ namespace ValnoDor
                 }
             }
 
+            // Slot objects whose kitty has left the slots end up after the filled ones, and go.
+            for (int j = slotted.Count; j < kittySlots.Object.transform.childCount; j++)
+            {
+                Destroy(kittySlots.Object.transform.GetChild(j).gameObject);
+            }
+
             if (loadMore)
             {
                 // Runs on the game state object rather than this panel, so loading continues even
@@ -343,7 +357,7 @@ namespace ValnoDor
 
         IEnumerator LoadKittyAssets()
         {
-            foreach (var kitty in ActiveKitties)
+            foreach (var kitty in ActiveKitties.ToArray())
             {
                 if (kitty == null)
                 {

@@ -142,6 +142,7 @@ namespace ValnoDor
             GameState.CurrentState.GameLoaded.Value = false;
             PlayerPrefs.DeleteAll();
             GameState.AssetManager.Dispose();
+            GameState.AssetManager = null;
             SceneManager.LoadScene(0);
         }
 

@@ -381,6 +381,7 @@ namespace ValnoDor
          */
         private void RestockStore()
         {
+            Utilities.Popups.ConfirmTaiyakiPurchase((int)RESTOCK_COST, PopulateStore, ShopIcon, "Restock the Treat Shop");
         }
 
         /* Supplement
