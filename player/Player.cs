@@ -1,5 +1,6 @@
 // The host's part: sets the save file, loads scene 0, runs frames in real time and takes typed
-// input, one command a line: click PATH, send PATH METHOD [ARG], show [PATH], wait SECONDS, quit.
+// input, one command a line: click PATH, drag PATH FRACTION, send PATH METHOD [ARG], show [PATH],
+// wait SECONDS, quit.
 using System;
 using System.Collections.Concurrent;
 using System.Diagnostics;
@@ -8,6 +9,7 @@ using System.IO;
 using System.Threading;
 using TMPro;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 static class Player
@@ -41,6 +43,7 @@ static class Player
                     case "wait": waitUntil = now + double.Parse(words[1], CultureInfo.InvariantCulture); break;
                     case "show": Show(words.Length > 1 ? line.Trim().Substring(5) : null); break;
                     case "click": Click(line.Trim().Substring(6)); break;
+                    case "drag": Drag(line.Trim().Substring(5)); break;
                     case "send": Send(line.Trim().Substring(4).Trim()); break;
                     default: Console.WriteLine("? " + line); break;
                 }
@@ -63,6 +66,18 @@ static class Player
         if (go == null) return;
         if (!go.TryGetComponent<Button>(out var button) || !go.activeInHierarchy || !button.interactable) { Console.WriteLine("not clickable: " + path); return; }
         try { button.onClick.Invoke(); } catch (Exception e) { UnityEngine.Debug.LogError(e); }
+    }
+
+    // The pointer dragged to FRACTION (0 left, 1 right) along the handle's track, its parent.
+    static void Drag(string line)
+    {
+        int space = line.LastIndexOf(' ');
+        var go = At(line.Substring(0, space));
+        if (go == null) return;
+        if (!go.TryGetComponent<IDragHandler>(out var handler) || !((Behaviour)handler).isActiveAndEnabled) { Console.WriteLine("not draggable: " + line.Substring(0, space)); return; }
+        var track = (RectTransform)go.transform.parent;
+        float x = track.position.x + (float.Parse(line.Substring(space + 1), CultureInfo.InvariantCulture) - 0.5f) * track.sizeDelta.x;
+        try { handler.OnDrag(new PointerEventData(null) { position = new Vector2(x, track.position.y) }); } catch (Exception e) { UnityEngine.Debug.LogError(e); }
     }
 
     // PATH may hold spaces: the longest run of words that names an object is the path.

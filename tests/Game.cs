@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using TMPro;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
@@ -56,6 +57,16 @@ namespace ValnoDor.Tests
             var go = Find(path);
             Assert.True(go.TryGetComponent<Button>(out var button) && go.activeInHierarchy && button.interactable, "not clickable: " + path);
             button.onClick.Invoke();
+            Frames(1);
+        }
+
+        /// <summary>Drags the handle at <paramref name="path"/> to <paramref name="fraction"/> of its track (its parent), as a finger would.</summary>
+        public static void Drag(string path, float fraction)
+        {
+            var go = Find(path);
+            Assert.True(go.TryGetComponent<IDragHandler>(out var handler) && ((Behaviour)handler).isActiveAndEnabled, "not draggable: " + path);
+            var track = (RectTransform)go.transform.parent;
+            handler.OnDrag(new PointerEventData(null) { position = new Vector2(track.position.x + (fraction - 0.5f) * track.sizeDelta.x, track.position.y) });
             Frames(1);
         }
 

@@ -148,6 +148,7 @@ namespace ValnoDor.Tests
             Assert.Equal(1, UnityEngine.PlayerPrefs.GetInt("CompletedCatsanovaReqs"));
             Assert.Equal(0.5f, Fill, 3);
             Assert.False(Shown(Cats + "Dialog/Claim"));
+            Assert.False(Game.Active("UI/Top Bar/Catsanova/Notification"));
 
             // A met requirement stays met when its value drops again.
             job.Level.Value = 0;
@@ -157,6 +158,7 @@ namespace ValnoDor.Tests
             Assert.Equal(3, UnityEngine.PlayerPrefs.GetInt("CompletedCatsanovaReqs"));
             Assert.Equal(0.86f, Fill, 3);
             Assert.True(Shown(Cats + "Dialog/Claim"));
+            Assert.True(Game.Active("UI/Top Bar/Catsanova/Notification"));
         }
 
         [Fact]

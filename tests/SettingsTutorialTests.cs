@@ -188,15 +188,15 @@ namespace ValnoDor.Tests
             var audio = GameState.CurrentState.GetComponent<Audio>();
 
             // The music follows its slider at once; Cancel puts it back.
-            Game.Component<Slider>("Popups/Settings/Dialog/Music Slider/Slider Handle").Value.Value = 0.8f;
+            Game.Drag("Popups/Settings/Dialog/Music Slider/Slider Handle", 0.8f);
             Assert.Equal(0.8f, audio.Music.volume);
             Game.Send("Popups/Settings", "OnCancel");
             Assert.Equal(0.1f, audio.Music.volume);
 
             Game.Send("Popups/Settings", "SetActive", true);
-            Game.Component<Slider>("Popups/Settings/Dialog/Music Slider/Slider Handle").Value.Value = 0.6f;
-            Game.Component<Slider>("Popups/Settings/Dialog/Sfx Slider/Slider Handle").Value.Value = 0.3f;
-            Game.Component<Slider>("Popups/Settings/Dialog/Voices Slider/Slider Handle").Value.Value = 0f;
+            Game.Drag("Popups/Settings/Dialog/Music Slider/Slider Handle", 0.25f);
+            Game.Drag("Popups/Settings/Dialog/Sfx Slider/Slider Handle", 0.3f);
+            Game.Drag("Popups/Settings/Dialog/Voices Slider/Slider Handle", -1f);
             Game.Click("Popups/Settings/Dialog/Particle Checkbox");
             Game.Send("Popups/Settings", "OnOK");
             Assert.False(Game.Active("Popups/Settings"));
@@ -206,11 +206,12 @@ namespace ValnoDor.Tests
             Game.Quit();
             Game.Restart();
             audio = GameState.CurrentState.GetComponent<Audio>();
-            Assert.Equal(0.6f, audio.Music.volume);
+            Assert.Equal(0.25f, audio.Music.volume);
+            Assert.Equal(0.25f, UPrefs.GetFloat("SettingsMusic", 0));
             Assert.Equal(0.3f, audio.Purr.volume);
             Assert.True(Settings.ParticlesDisabled);
             Game.Send("Popups/Settings", "SetActive", true);
-            Assert.Equal(0.3f, Game.Component<Slider>("Popups/Settings/Dialog/Sfx Slider/Slider Handle").Value.Value);
+            Assert.Equal(0.25f, Game.Component<Slider>("Popups/Settings/Dialog/Music Slider/Slider Handle").Value.Value);
         }
 
         [Fact]
@@ -302,21 +303,20 @@ namespace ValnoDor.Tests
         public void TheNewsGalleryShowsCurrentNewsAndRemembersWhatWasSeen()
         {
             Game.Start();
-            var gallery = Game.Component<NewsGalleryPresenter>("UI/News Gallery");
-            Assert.True(gallery.Button.gameObject.activeSelf);
+            const string first = "UI/News Gallery/View/Items/NewsPrefab(Clone)#1/";
             Assert.True(Game.Active("UI/News Gallery/Notification"));
-            Assert.Equal(2, gallery.ItemContainer.childCount);
-            var first = gallery.ItemContainer.GetChild(0);
-            // The item's inspector parts (placeholders) are named after its fields.
-            Assert.Equal("Welcome to the news board!", first.Find("text1").GetComponent<TMP_Text>().text);
-            Assert.Equal("Close", first.Find("callToActionText").GetComponent<TMP_Text>().text);
+            Assert.False(Game.Active(first + "text1"));
 
-            gallery.Button.onClick.Invoke();
-            Assert.True(gallery.MainView.gameObject.activeSelf);
+            Game.Click("UI/News Gallery/Button");
+            Assert.Equal(2, Game.Find("UI/News Gallery/View/Items").transform.childCount);
+            // The item's inspector parts (placeholders) are named after its fields.
+            Assert.True(Game.Active(first + "text1"));
+            Assert.Equal("Welcome to the news board!", Game.Text(first + "text1"));
+            Assert.Equal("Close", Game.Text(first + "callToActionText"));
             Assert.False(Game.Active("UI/News Gallery/Notification"));
             Assert.Equal(2, PlayerPrefs.GetLong("LastSeenNews", 0));
-            first.Find("callToAction").GetComponent<Button>().onClick.Invoke();
-            Assert.False(gallery.MainView.gameObject.activeSelf);
+            Game.Click(first + "callToAction");
+            Assert.False(Game.Active("UI/News Gallery/View"));
 
             Game.Quit();
             Game.Restart();

@@ -1,10 +1,13 @@
 // Stands in for UnityEngine.SceneManagement.SceneManager. Scene 0 is the text file Main.txt: one object a
 // line, `path [(inactive)] [(locked)] [: Component, Component]`, paths from the scene root, '#' starts a
-// comment; `(locked)` is a button that starts not interactable.
+// comment; `(locked)` is a button that starts not interactable. An item `Component.field = value` in the
+// list sets an inspector field of the object's component of that type (added if missing): another
+// object of the scene by its path, or a plain value.
 // Its folder is $VALNODOR_SCENES, else the first `scenes/` folder found walking up from the current
 // directory or from the program's directory.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Reflection;
 
@@ -48,13 +51,37 @@ namespace UnityEngine.SceneManagement
                 entries.Add((go, comps));
             }
             foreach (var (go, comps) in entries)
-                foreach (var name in comps)
+                foreach (var item in comps)
                 {
+                    int eq = item.IndexOf('=');
+                    var name = eq < 0 ? item : item.Substring(0, item.LastIndexOf('.', eq));
                     var type = ComponentType(name);
                     if (type == null) Debug.LogError("Scene: unknown component " + name);
-                    else if (!go.destroyed) go.AddComponent(type);
+                    else if (go.destroyed) continue;
+                    else if (eq < 0) go.AddComponent(type);
+                    else SetField(go.Find(type) ?? go.AddComponent(type), item.Substring(name.Length + 1, eq - name.Length - 1).Trim(), item.Substring(eq + 1).Trim());
                 }
             foreach (var go in locked) go.GetComponent<UI.Button>().interactable = false;
+        }
+
+        /// <summary>An inspector field: for an object reference the scene object at the path <paramref name="value"/>
+        /// (or its component of the field's type), else a plain value (a Vector2 as "x y").</summary>
+        static void SetField(Component c, string field, string value)
+        {
+            var f = Array.Find(Cloner.SerializedFields(c.GetType()), x => x.Name == field);
+            if (f == null) { Debug.LogError("Scene: no field " + field + " on " + c.GetType().Name); return; }
+            var t = f.FieldType;
+            if (typeof(Object).IsAssignableFrom(t))
+            {
+                var go = c.transform.Find("/" + value).gameObject;
+                f.SetValue(c, t == typeof(GameObject) ? go : go.Find(t) ?? go.AddComponent(t));
+            }
+            else if (t == typeof(Vector2))
+            {
+                var xy = value.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+                f.SetValue(c, new Vector2(float.Parse(xy[0], CultureInfo.InvariantCulture), float.Parse(xy[1], CultureInfo.InvariantCulture)));
+            }
+            else f.SetValue(c, Convert.ChangeType(value, t, CultureInfo.InvariantCulture));
         }
 
         static string SceneFile()
