@@ -94,6 +94,8 @@ namespace ValnoDor.Tests
             Game.Start();
             Game.Quit();
             Game.Restart();   // the first session offers nothing; the next one offers day 1
+            // The current day's claim button pulses in x and y only.
+            Assert.Equal(1f, Game.Find("Popups/Daily Reward/Dialog/Rewards/Day 1/Claim").transform.localScale.z);
             var before = new[] { Resource.TAIYAKI, Resource.HOURGLASS, Resource.BELL, (short)3 };
             for (int day = 1; day <= 8; day++)
             {
@@ -193,6 +195,15 @@ namespace ValnoDor.Tests
             Game.Frames(60);
             Assert.True(Game.Active("Popups/Offline Progress"));
             Assert.Equal("Time skip!", Game.Text(Offline + "Title Container/Title/Title"));
+            Assert.Equal("0d 00h 15m", Game.Text(Offline + "Progress Container/Progress/Time/Text"));
+
+            // Use again while the jump still animates takes no second hourglass.
+            Game.Click(Offline + "Buttons/Continue");
+            Game.Resource(Resource.HOURGLASS).Value = 2;
+            Game.Click(Jumpers + "/Dialog/Use Button");
+            Game.Click(Jumpers + "/Dialog/Use Button");
+            Game.Frames(60);
+            Assert.Equal(1, Game.Resource(Resource.HOURGLASS).Value);
             Assert.Equal("0d 00h 15m", Game.Text(Offline + "Progress Container/Progress/Time/Text"));
         }
 

@@ -164,6 +164,15 @@ namespace ValnoDor.Tests
             Assert.Equal(new short[] { 6 }, task.Kitties);
             Assert.False(Game.Active(Tab(6)));
             Assert.InRange(task.Points - saved, 800, 840);
+
+            // A save with no CativityDate (an older one) counts no time away.
+            Game.Quit();
+            saved = task.Points;
+            PlayerPrefs.DeleteKey("CativityDate");
+            PlayerPrefs.Save();
+            task = Open(false).Single(t => t.name == name);
+            Game.Frames(1);
+            Assert.InRange(task.Points - saved, 0, 40);
         }
 
         [Fact]

@@ -184,6 +184,11 @@ namespace ValnoDor.Tests
             Game.Send("Popups/Settings", "SetActive", true);
             Assert.Equal("Bright Otter ID:\n" + BlayFap.BlayFapClient.BlayFapId.ToString("X"), Game.Text("Popups/Settings/Dialog/BlayFap ID"));
             Assert.Equal("Your ID: " + BlayFap.BlayFapClient.BlayFapId.ToString("X"), Game.Text("Popups/Contact Support/Dialog/BlayFap ID"));
+            // The rate button opens the store page of the package (the engine logs the URL).
+            var log = new System.IO.StringWriter(); var stdout = Console.Out;
+            Console.SetOut(log);
+            try { Game.Send("", "OpenRating"); } finally { Console.SetOut(stdout); }
+            Assert.Contains("OpenURL: market://details?id=" + UnityEngine.Application.identifier + Environment.NewLine, log.ToString());
             Assert.Equal(0.1f, Game.Component<Slider>("Popups/Settings/Dialog/Music Slider/Slider Handle").Value.Value);
             var audio = GameState.CurrentState.GetComponent<Audio>();
 

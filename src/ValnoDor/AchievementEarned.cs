@@ -72,9 +72,9 @@ namespace ValnoDor
                 // Transition in
                 float t = 1 - ((currentTime - 4.5f) * 2);
                 float et = Utilities.CubicEaseInOut(t, 0, 1, 1);
-                // t runs from 0 to 1 and y = 15 - 75t, so y goes from 15 (hidden) to -60 (the hold
-                // position).
-                this.dialog.localPosition = new Vector3(-288, -75 * t + 70 - 55, 0);
+                // t runs from 0 to 1, eased into et, and y = 15 - 75et, so y goes from 15 (hidden)
+                // to -60 (the hold position).
+                this.dialog.localPosition = new Vector3(-288, -75 * et + 70 - 55, 0);
             }
             else if (currentTime > 0.5f)
             {
@@ -86,7 +86,7 @@ namespace ValnoDor
                 // Transition out
                 float t = currentTime * 2;
                 float et = Utilities.CubicEaseInOut(t, 0, 1, 1);
-                this.dialog.localPosition = new Vector3(-288, -75 * t + 70 - 55, 0);
+                this.dialog.localPosition = new Vector3(-288, -75 * et + 70 - 55, 0);
             }
             else if (currentTime != 0)
             {

@@ -32,11 +32,7 @@ namespace ValnoDor
             // state and the kitty list are built only in the callback, once the tasks exist.
             if (dailies == null)
             {
-                LoadDailies(() =>
-                {
-                    LoadState();
-                    Init(Rarity.All);
-                });
+                LoadState(() => Init(Rarity.All));
             }
             else
             {
@@ -281,10 +277,11 @@ namespace ValnoDor
             });
         }
 
-        public void LoadState()
+        public void LoadState(Action onLoaded = null)
         {
             // When no tasks exist yet, they are generated first and each task restores its own
-            // saved state; the stored timestamp is loaded so elapsed points are counted from it.
+            // saved state before onLoaded runs; the stored timestamp is loaded so elapsed points
+            // are counted from it.
             if (dailies == null)
             {
                 LoadDailies(() =>
@@ -293,6 +290,8 @@ namespace ValnoDor
                     {
                         daily.LoadState();
                     }
+                    if (onLoaded != null)
+                        onLoaded.Invoke();
 
                     string ticks = PlayerPrefs.GetString("CativityDate");
                     if (ticks != string.Empty)
@@ -388,8 +387,8 @@ namespace ValnoDor
                 if (error == Utilities.DateTimeError.NoError)
                 {
                     // A server time earlier than the last update would give negative elapsed time,
-                    // so the mark is pulled back instead.
-                    if (lastUpdate > time)
+                    // and with no saved date the mark is unset, so the mark is moved to now instead.
+                    if (lastUpdate > time || lastUpdate == DateTime.MinValue)
                     {
                         lastUpdate = time;
                     }

@@ -126,6 +126,7 @@ namespace ValnoDor
 
     private void OnDestroy()
     {
+      GameState.CurrentState.GameLoaded -= OnUniverseReady;
       GameState.CurrentState.ResourceMap[76] -= OnRequirementUpdate;
       GameState.CurrentState.ResourceMap[52] -= OnLevelUpdate;
     }

@@ -175,6 +175,8 @@ namespace ValnoDor
                 }
             }
 
+            consumables.Sort();
+
             // Child objects are trimmed or added so the grid holds exactly one child per listed
             // craft before the children are filled by index.
             int size = 0;

@@ -35,15 +35,13 @@ namespace ValnoDor
             if (GameState.CurrentState.FirstSession)
                 return;
 
-            // The subscription is added on every call while logged out, so repeated calls stack
-            // handlers and each one reruns LoadState after login. The server-time check below
-            // still runs right away and is not skipped.
+            // While logged out one handler waits for the login and reruns LoadState once, however
+            // often this is called. The server-time check below still runs right away and is not
+            // skipped.
             if (!BlayFap.BlayFapClient.LoggedIn) //If not logged in, login first to check server time!
             {
-                BlayFap.BlayFapClient.Instance.OnBlayFapLogin += (result =>
-                {
-                    LoadState();
-                });
+                BlayFap.BlayFapClient.Instance.OnBlayFapLogin -= OnLogin;
+                BlayFap.BlayFapClient.Instance.OnBlayFapLogin += OnLogin;
             }
 
             Utilities.CheckCachedServerTime(
@@ -79,6 +77,12 @@ namespace ValnoDor
                         }
                     }
                 });
+        }
+
+        void OnLogin(BlayFapShared.LoginResponse result)
+        {
+            BlayFap.BlayFapClient.Instance.OnBlayFapLogin -= OnLogin;
+            LoadState();
         }
 
         public void StoreState()
@@ -239,7 +243,7 @@ namespace ValnoDor
             if (currentButton != null)
                 currentButton.transform.localScale = new Vector3(1 + 0.1f * Mathf.Sin(burstAnimation * 2),
                     1 + 0.1f * Mathf.Sin(burstAnimation * 2),
-                    0.0f);
+                    1.0f);
         }
     }
 }

@@ -67,6 +67,7 @@ namespace ValnoDor {
         public bool FirstSession = false;
         
         private DateTime lastTime = DateTime.Now;
+        private Action<bool> allowGameLoad;
 
         private Achievements achievements;
         private Catsanova catsanova;
@@ -264,7 +265,7 @@ namespace ValnoDor {
                     // All game initialization waits for the server to allow the load; the order
                     // matters because LoadState needs ResourceMap from InitState, and offline
                     // progress needs loaded resources and the Adwatch state.
-                    BlayFapClient.Instance.AllowGameLoad += (bool allowLoad) => {
+                    BlayFapClient.Instance.AllowGameLoad += allowGameLoad = (bool allowLoad) => {
                         if (allowLoad) {
                             // it is time to initialize the game
                             Settings.LoadState();
@@ -427,6 +428,11 @@ namespace ValnoDor {
 
         private void OnDestroy()
         {
+            // The login client and Kongregate may outlive the scene, so this scene's handlers
+            // leave them.
+            BlayFapClient.Instance.OnBlayFapLogin -= OnBlayFapLogin;
+            BlayFapClient.Instance.AllowGameLoad -= allowGameLoad;
+            KongregateManager.eventReady -= InitCommonAnalytics;
             JobManager.Dispose();
             CraftManager.Dispose();
             GiftShopManager.Dispose();
@@ -988,7 +994,7 @@ namespace ValnoDor {
 
         public void OpenRating()
         {
-            Application.OpenURL("market://details?id=" + Application.productName);
+            Application.OpenURL("market://details?id=" + Application.identifier);
         }
 
         public void SelectPanel(Panel panel)

@@ -596,8 +596,10 @@ namespace ValnoDor
                 prefab.GetComponent<Image>().color = background;
                 prefab.transform.Find("Icon").GetComponent<Image>().color = !job.Unlocked ? locked : !job.Enabled ? icon : active;
             }
-            // Toggle icon: lock when locked, play when stopped, pause when running.
-            jobToggleIcon.Object.sprite = job.Unlocked ? !job.Enabled ? Play : Pause : Lock;
+            // Toggle icon, shared, of the selected job: lock when locked, play when stopped, pause
+            // when running.
+            if (job == selectedJob)
+                jobToggleIcon.Object.sprite = job.Unlocked ? !job.Enabled ? Play : Pause : Lock;
         }
 
         public void EnablePanel()

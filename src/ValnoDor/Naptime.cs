@@ -57,7 +57,7 @@ namespace ValnoDor
 
 				// The full balance is moved: it is cleared and the same amount is added to two
 				// other resources, and a nap counter goes up by one.
-				int reward = (int)GameState.CurrentState.ResourceMap [66].Value;
+				double reward = GameState.CurrentState.ResourceMap [66].Value;
 				GameState.CurrentState.ResourceMap [66].Value = 0;
 				GameState.CurrentState.ResourceMap [65].Value += reward;
 				GameState.CurrentState.ResourceMap [68].Value += reward;

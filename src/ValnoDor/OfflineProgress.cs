@@ -65,9 +65,8 @@ namespace ValnoDor
 			var duration = new TimeSpan(0, 0, (int)seconds);
 
 			kashText.text = $"¢ {(kash > 0 ? Utilities.ToPrefixedNumber(kash, false) : "0")}";
-			// A gain of exactly one craft, or less, is shown as "0"; the check below still treats
-			// any gain as progress.
-			craftsText.text = finalCrafts > (crafts + 1) ? (finalCrafts - crafts).ToString("N0") : "0";
+			// No gain is shown as "0".
+			craftsText.text = finalCrafts > crafts ? (finalCrafts - crafts).ToString("N0") : "0";
 			datesText.text = DatesCompleted.ToString();
 			xpText.text = finalAchievements > achievements ? (finalAchievements - achievements).ToString() : "0";
 

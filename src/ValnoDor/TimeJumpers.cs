@@ -36,6 +36,7 @@ namespace ValnoDor
     public void Init()
     {
       this.selected = 1;
+      transform.Find("Dialog/Count Box/Text").GetComponent<TMP_Text>().text = this.selected.ToString();
 
       Button shopButton = transform.Find("Dialog/Buy Button").GetComponent<Button>();
       // Listeners are cleared before adding because Init can run many times on the same object.
@@ -50,7 +51,8 @@ namespace ValnoDor
       useButton.onClick.RemoveAllListeners();
       useButton.onClick.AddListener(() =>
       {
-        if (GameState.CurrentState.ResourceMap[74].Value >= this.selected)
+        // A jump still animating takes no second payment until it has granted its progress.
+        if (this.currentTime >= 5 && GameState.CurrentState.ResourceMap[74].Value >= this.selected)
         {
           GameState.CurrentState.ResourceMap[74].Value -= this.selected;
           // Resetting to zero starts the five-second animation in Update; items are already spent,

@@ -997,12 +997,12 @@ namespace ValnoDor
 		}
 
 		/// <summary>
-		/// The basket pulse runs only when TutorialState is exactly 4, so any set feature flag
-		/// stops it.
+		/// The basket pulse runs only when TutorialState is exactly 6, the gift basket step, so
+		/// any set feature flag stops it.
 		/// </summary>
 		void Update()
 		{
-			if (TutorialState == 4)
+			if (TutorialState == 6)
 			{
 				currentTime += Time.deltaTime;
 				// Scale swings between 0.95 and 1.05, one cycle about every 6.28 seconds.

@@ -369,7 +369,7 @@ namespace ValnoDor
                 }
             }
 
-            public static void DisplayNapTimeReward(int reward)
+            public static void DisplayNapTimeReward(double reward)
             {
                 ShowDialog("Naptime", string.Format("You got {0} {1}!", reward, ResourceName(Resource.SUGARBOOST, reward)), null, false);
             }

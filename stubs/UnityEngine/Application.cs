@@ -13,6 +13,7 @@ namespace UnityEngine
             OperatingSystem.IsMacOS() ? RuntimePlatform.OSXPlayer : RuntimePlatform.LinuxPlayer;
         public static string version => "1.0";
         public static string productName => "ValnoDor";
+        public static string identifier => "com.DefaultCompany." + productName;
         public static int targetFrameRate { get; set; } = -1;
         public static string streamingAssetsPath => Path.Combine(AppContext.BaseDirectory, "StreamingAssets");
         public static void OpenURL(string url) => Debug.Log("OpenURL: " + url);
