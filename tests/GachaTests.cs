@@ -163,6 +163,25 @@ namespace ValnoDor.Tests
         }
 
         [Fact]
+        public void APullAfterACatsanovaRankWithNoCenterRewardShowsAllThree()
+        {
+            Play();
+            Game.Resource(Resource.LEVEL).Value = 4;
+            Game.Resource(Resource.KASHEARNED).Value = 20000;
+            CraftManager.GetCrafts()[1].Level.Value = 5;
+            Game.Send("Popups/Catsanova", "SetActive", true);
+            Game.Send("Popups/Catsanova", "Init");
+            Game.Click("Popups/Catsanova/Dialog/Claim/Claim Button");
+            OpenPresents();
+            Assert.False(Game.Active(Results + "Baskets/Gacha Reward 2"));
+            Game.Click(Results + "Baskets/Claim");
+
+            Pull(GachaBasket.Basic, (1, 1), (2, 0), (0, 2));
+            OpenPresents();
+            Assert.True(Game.Active(Results + "Baskets/Gacha Reward 2"));
+        }
+
+        [Fact]
         public void AKittyComesNewThenAsADuplicateThatRaisesItsRarity()
         {
             Play();
@@ -318,6 +337,9 @@ namespace ValnoDor.Tests
             Game.Send(Collection, "SortBy", 0);
             Game.Frames(10);
             Game.Click(Collection + "/Dialog/Layout/Left Panel/Kitties/Content/CollectionPrefab(Clone)#2");
+            // Removing a kitty that is not in the slots does nothing.
+            Game.Component<KittyCollection>(Collection).RemoveKitty();
+            Assert.Equal("1:null:3:4:5:6", UPrefs.GetString("ActiveKitties"));
             Game.Send(Collection, "AddKitty");
             Assert.Equal("1:2:3:4:5:6", UPrefs.GetString("ActiveKitties"));
             GameState.CurrentState.ProcessTimeStep(10);
@@ -349,13 +371,13 @@ namespace ValnoDor.Tests
             var system = new GachaSystem(Data);
             UnityEngine.Random.InitState(7);
             var tiers = Enumerable.Range(0, 4000).Select(_ => system.Pull(GachaBasket.Basic)).ToList();
-            Assert.DoesNotContain(tiers, t => t[0].BasketType == GachaBasket.Uncommon);
+            Assert.Contains(tiers, t => t[0].BasketType == GachaBasket.Uncommon);
             double upgraded = tiers.Count(t => t[0].BasketType != GachaBasket.Basic) / 4000.0;
             Assert.InRange(upgraded, 0.08, 0.12);
             foreach (var pull in tiers.Take(200).Append(system.Pull(GachaBasket.Ultimate)))
                 for (int i = 0; i < 3; i++)
                 {
-                    int rank = pull[i].BasketType == GachaBasket.Basic ? Data.BasicRanks(i) : pull[i].BasketType == GachaBasket.Premium ? Data.PremiumRanks(i) : Data.UltimateRanks(i);
+                    int rank = pull[i].BasketType == GachaBasket.Basic ? Data.BasicRanks(i) : pull[i].BasketType == GachaBasket.Uncommon ? Data.UncommonRanks(i) : pull[i].BasketType == GachaBasket.Premium ? Data.PremiumRanks(i) : Data.UltimateRanks(i);
                     var table = Data.RankReward(rank - 1).Value;
                     Assert.Contains(Enumerable.Range(0, table.ItemsLength), j => table.Items(j).Value.Reward == pull[i].Reward.Reward && table.Items(j).Value.Level == pull[i].Reward.Level);
                 }

@@ -80,7 +80,7 @@ namespace ValnoDor
 						if (item.Reward == GachaReward.KP)
 							obj.transform.Find("Qty").GetComponent<TMP_Text>().text = Utilities.ToPrefixedNumber(value, true);
 						else
-							obj.transform.Find("Qty").GetComponent<TMP_Text>().text = (value & 0xFFFFL).ToString();
+							obj.transform.Find("Qty").GetComponent<TMP_Text>().text = (item.Reward == GachaReward.BHC ? value & 0xFFFFL : value).ToString();
 						
 						obj.transform.Find("Qty Background").gameObject.SetActive(true);
 						obj.transform.Find("Qty").gameObject.SetActive(true);

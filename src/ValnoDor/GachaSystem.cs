@@ -51,11 +51,6 @@ namespace ValnoDor {
 				}
 			}
 
-			// An upgrade that stops on Uncommon draws from the Premium tables instead.
-			if (rollType == GachaBasket.Uncommon) {
-				rollType = GachaBasket.Premium;
-			}
-
 			for (int i = 0; i < 3; i++) {
 				int rank;
 				switch (rollType) {

@@ -273,7 +273,8 @@ namespace ValnoDor
 			loadingIcon = true;
 			LoadAssetBundle((bundle) =>
 			{
-				Icon = bundle.LoadAsset<Sprite>("icon");
+				// A bundle that failed to load leaves the icon missing, to be asked for again.
+				if (bundle != null) Icon = bundle.LoadAsset<Sprite>("icon");
 				loadingIcon = false;
 			});
 		}
@@ -294,10 +295,10 @@ namespace ValnoDor
 				loadingIcon = true;
 				LoadAssetBundle((bundle) =>
 				{
-					Icon = AssetBundle.LoadAsset<Sprite>("icon");
+					if (bundle != null) Icon = bundle.LoadAsset<Sprite>("icon");
+					loadingIcon = false;
 					if (onLoad != null) onLoad(this);
 				});
-				loadingIcon = false;
 			}
 
 			yield return null;
@@ -473,9 +474,10 @@ namespace ValnoDor
 			prefDuplicates.Set(Duplicates);
 			prefCativity.Set(Cativity);
 			prefWornOutfit.Set(WornOutfit);
-			// Version is always written as 1, marking the selection as assigned so later calls
+			// Version is always 1 once stored, marking the selection as assigned so later calls
 			// keep it.
-			prefRequirementVersion.Set(1);
+			requirementVersion = 1;
+			prefRequirementVersion.Set(requirementVersion);
 		}
 
 		public void Naptime()

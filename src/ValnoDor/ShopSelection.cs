@@ -360,7 +360,8 @@ namespace ValnoDor
 
             transform.Find("Dialog/Purchase").gameObject.SetActive(true);
             transform.Find("Dialog/Purchase/Dialog/Item/Icon").GetComponent<Image>().sprite = icon;
-            // Added on every opening, so the handler can run more than once per slider change.
+            // Taken off before it is added, so each opening leaves one handler per slider change.
+            transform.Find("Dialog/Purchase/Dialog/Slider/Slider Handle").GetComponent<Slider>().Value -= PurchaseSliderValueChanged;
             transform.Find("Dialog/Purchase/Dialog/Slider/Slider Handle").GetComponent<Slider>().Value += PurchaseSliderValueChanged;
             transform.Find("Dialog/Purchase/Dialog/Slider/Slider Handle").GetComponent<Slider>().Value.Value = (float)(quantity / availableQuantity);
             purchaseAmount.Object.text = string.Format("x{0}", quantity.ToString("N0"));

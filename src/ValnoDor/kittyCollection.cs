@@ -109,7 +109,7 @@ namespace ValnoDor
                     // Level is zero-based and 10 is shown as the max label; for example, Level 4
                     // displays as 5.
                     button.transform.Find("Heart/Level").GetComponent<TMP_Text>().text = kitty.Level != 10 ? (kitty.Level + 1).ToString() : Localization.GetTextFromToken("KittyCollection_MaxLevel");
-                    button.transform.Find("Background/Active").gameObject.SetActive(false);
+                    button.transform.Find("Background/Active").gameObject.SetActive(active);
                     button.transform.Find ("Name").GetComponent<TMP_Text> ().text = Localization.GetTextFromToken(kitty.Data.NameToken());
 					button.transform.Find ("Rarity").GetComponent<Image> ().sprite = panel.Rarities [Utilities.SpriteIndexFromRarity (kitty.DuplicateRarity)];
 					// The lambda captures the per-iteration local, so each button selects its own
@@ -372,7 +372,7 @@ namespace ValnoDor
                 if(selectedKitty == data)
                 {
                     Transform kittyDetails = transform.Find ("Dialog/Layout/Cat Panel");
-                    kittyDetails.Find ("Background/Cat").GetComponent<Image> ().sprite = data.Icon;
+                    kittyDetails.Find ("Background/Cat").GetComponent<Image> ().sprite = data.AssetBundle.LoadAsset<Sprite>("date");
                 }
             }
         }
