@@ -275,7 +275,7 @@ namespace ValnoDor
                         n++;
                     }
                 }
-                GameState.CurrentState.ResourceMap[(short)51].Value = n;
+                GameState.CurrentState.ResourceMap[Resource.XP].Value = n;
             }
         }
 
@@ -349,7 +349,7 @@ namespace ValnoDor
                         n++;
                     }
                 }
-                GameState.CurrentState.ResourceMap[(short)51].Value = n;
+                GameState.CurrentState.ResourceMap[Resource.XP].Value = n;
             }
         }
 
@@ -483,8 +483,8 @@ namespace ValnoDor
                 achievements[achievement].Completed = true;
                 Utilities.Popups.DisplayToast(string.Format("You got {0} Fishy for an Achievement!\n<i>{1}</i>", this.achievements[achievement].Experience, Localization.GetTextFromToken(this.achievements[achievement].Data.NameToken())));
                 // The reward is added to both resource 4 and resource 63.
-                GameState.CurrentState.ResourceMap[(short)4].Value += this.achievements[achievement].Experience;
-                GameState.CurrentState.ResourceMap[(short)63].Value += this.achievements[achievement].Experience;
+                GameState.CurrentState.ResourceMap[Resource.TAIYAKI].Value += this.achievements[achievement].Experience;
+                GameState.CurrentState.ResourceMap[Resource.TAIYAKIEARNED].Value += this.achievements[achievement].Experience;
                 return true;
             }
             return false;

@@ -221,7 +221,7 @@ public class Adwatch : MonoBehaviour
             case 1:
                 // The int overload excludes the upper bound, giving 5 to 25.
                 int reward = UnityEngine.Random.Range(5, 26);
-                GameState.CurrentState.ResourceMap[4].Value += reward;
+                GameState.CurrentState.ResourceMap[Resource.TAIYAKI].Value += reward;
                 Utilities.Popups.DisplayItemAwarded(reward);
                 lastTaiyakiBoost = DateTime.UtcNow;
                 break;

@@ -127,8 +127,8 @@ namespace ValnoDor
     private void OnDestroy()
     {
       GameState.CurrentState.GameLoaded -= OnUniverseReady;
-      GameState.CurrentState.ResourceMap[76] -= OnRequirementUpdate;
-      GameState.CurrentState.ResourceMap[52] -= OnLevelUpdate;
+      GameState.CurrentState.ResourceMap[Resource.LEVELREQUIREMENT] -= OnRequirementUpdate;
+      GameState.CurrentState.ResourceMap[Resource.LEVEL] -= OnLevelUpdate;
     }
 
     private void OnEnable()
@@ -142,8 +142,8 @@ namespace ValnoDor
       if (ready)
       {
         GameState.CurrentState.GameLoaded -= OnUniverseReady;
-        GameState.CurrentState.ResourceMap[76] += OnRequirementUpdate;
-        GameState.CurrentState.ResourceMap[52] += OnLevelUpdate;
+        GameState.CurrentState.ResourceMap[Resource.LEVELREQUIREMENT] += OnRequirementUpdate;
+        GameState.CurrentState.ResourceMap[Resource.LEVEL] += OnLevelUpdate;
         currentTime = 1;
       }
     }

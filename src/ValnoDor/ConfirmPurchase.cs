@@ -68,8 +68,8 @@ namespace ValnoDor
             {
                 // The click takes the price from one resource entry and adds the same amount to
                 // another, then queues a high-priority save so the spend is persisted soon.
-                GameState.CurrentState.ResourceMap[1].Value -= kash;
-                GameState.CurrentState.ResourceMap[70].Value += kash;
+                GameState.CurrentState.ResourceMap[Resource.KASH].Value -= kash;
+                GameState.CurrentState.ResourceMap[Resource.KASHSPENT].Value += kash;
                 GameState.CurrentState.QueueHighPrioritySave();
                 // onSuccess runs after the resources change and before the dialog hides, so
                 // callbacks see updated balances.
@@ -110,8 +110,8 @@ namespace ValnoDor
             purchaseButton.Object.onClick.RemoveAllListeners();
             purchaseButton.Object.onClick.AddListener(() =>
             {
-                GameState.CurrentState.ResourceMap[19].Value -= bell;
-                GameState.CurrentState.ResourceMap[59].Value += bell;
+                GameState.CurrentState.ResourceMap[Resource.BELL].Value -= bell;
+                GameState.CurrentState.ResourceMap[Resource.BELLSSPENT].Value += bell;
                 GameState.CurrentState.QueueHighPrioritySave();
                 if (onSuccess != null) { onSuccess(); }
                 gameObject.SetActive(false);
@@ -147,8 +147,8 @@ namespace ValnoDor
             purchaseButton.Object.onClick.RemoveAllListeners();
             purchaseButton.Object.onClick.AddListener(() =>
             {
-                GameState.CurrentState.ResourceMap[4].Value -= taiyaki;
-                GameState.CurrentState.ResourceMap[62].Value += taiyaki;
+                GameState.CurrentState.ResourceMap[Resource.TAIYAKI].Value -= taiyaki;
+                GameState.CurrentState.ResourceMap[Resource.TAIYAKISPENT].Value += taiyaki;
                 GameState.CurrentState.QueueHighPrioritySave();
                 if (onSuccess != null) { onSuccess(); }
                 gameObject.SetActive(false);

@@ -15,7 +15,7 @@ namespace ValnoDor
             // current game state.
             Kitties kitties = GameState.CurrentState.transform.Find("Kitty Panel").GetComponent<Kitties>();
             transform.Find("Kitties/Text").GetComponent<TMP_Text>().text = string.Format(Localization.GetTextFromToken("CoolStats_Kitties"), kitties.UnlockedKitties.Count.ToString("N0"));
-            transform.Find("Boosters/Text").GetComponent<TMP_Text>().text = string.Format(Localization.GetTextFromToken("CoolStats_Boosters"), GameState.CurrentState.ResourceMap[68].Value.ToString("N0"));
+            transform.Find("Boosters/Text").GetComponent<TMP_Text>().text = string.Format(Localization.GetTextFromToken("CoolStats_Boosters"), GameState.CurrentState.ResourceMap[Resource.BOOSTEARNED].Value.ToString("N0"));
             int unlockedJobs = 0;
             foreach (Job job in JobManager.GetJobs())
             {
@@ -25,14 +25,14 @@ namespace ValnoDor
                 }
             }
             transform.Find("Jobs/Text").GetComponent<TMP_Text>().text = string.Format(Localization.GetTextFromToken("CoolStats_Jobs"), unlockedJobs.ToString("N0"));
-            transform.Find("Cativities/Text").GetComponent<TMP_Text>().text = string.Format(Localization.GetTextFromToken("CoolStats_Cativities"), GameState.CurrentState.ResourceMap[77].Value.ToString("N0"));
+            transform.Find("Cativities/Text").GetComponent<TMP_Text>().text = string.Format(Localization.GetTextFromToken("CoolStats_Cativities"), GameState.CurrentState.ResourceMap[Resource.COMPLETEDCATIVITY].Value.ToString("N0"));
 
             // These handlers must be removed in OnDisable with the same entries, or a disabled
             // screen would keep receiving updates.
-            GameState.CurrentState.ResourceMap[54] += UpdateDate;
-            GameState.CurrentState.ResourceMap[56] += UpdateHearts;
-            GameState.CurrentState.ResourceMap[78] += UpdateCrafts;
-            GameState.CurrentState.ResourceMap[69] += UpdateKash;
+            GameState.CurrentState.ResourceMap[Resource.TOTALDATES] += UpdateDate;
+            GameState.CurrentState.ResourceMap[Resource.TOTALHEARTS] += UpdateHearts;
+            GameState.CurrentState.ResourceMap[Resource.TOTALCRAFTS] += UpdateCrafts;
+            GameState.CurrentState.ResourceMap[Resource.KASHEARNED] += UpdateKash;
         }
 
         private void UpdateDate(double value)
@@ -54,10 +54,10 @@ namespace ValnoDor
 
         private void OnDisable()
         {
-            GameState.CurrentState.ResourceMap[54] -= UpdateDate;
-            GameState.CurrentState.ResourceMap[56] -= UpdateHearts;
-            GameState.CurrentState.ResourceMap[78] -= UpdateCrafts;
-            GameState.CurrentState.ResourceMap[69] -= UpdateKash;
+            GameState.CurrentState.ResourceMap[Resource.TOTALDATES] -= UpdateDate;
+            GameState.CurrentState.ResourceMap[Resource.TOTALHEARTS] -= UpdateHearts;
+            GameState.CurrentState.ResourceMap[Resource.TOTALCRAFTS] -= UpdateCrafts;
+            GameState.CurrentState.ResourceMap[Resource.KASHEARNED] -= UpdateKash;
         }
     }
 }

@@ -172,16 +172,16 @@ namespace ValnoDor
 
             switch (day)
             {
-                case 1: //25 Universal Consumable Points + 25 Hard Currency Dust
-                    GameState.CurrentState.ResourceMap[4].Value += 25; //UniversalConsumablePoints
-                    GameState.CurrentState.ResourceMap[63].Value += 25; //HardCurrencyDust
+                case 1: //25 Taiyaki
+                    GameState.CurrentState.ResourceMap[Resource.TAIYAKI].Value += 25;
+                    GameState.CurrentState.ResourceMap[Resource.TAIYAKIEARNED].Value += 25;
 
-                    popupCanvas.Find("Text").GetComponent<TMP_Text>().text = string.Format("You got {0} {1}!", 25, Localization.GetTextFromToken(GameState.Universe.ResourcesByKey(4).Value.PluralToken()));
+                    popupCanvas.Find("Text").GetComponent<TMP_Text>().text = string.Format("You got {0} {1}!", 25, Localization.GetTextFromToken(GameState.Universe.ResourcesByKey(Resource.TAIYAKI).Value.PluralToken()));
                     break;
-                case 2: //Food
-                    GameState.CurrentState.ResourceMap[74].Value += 4; //FoodItem
+                case 2: //4 Hourglasses
+                    GameState.CurrentState.ResourceMap[Resource.HOURGLASS].Value += 4;
 
-                    popupCanvas.Find("Text").GetComponent<TMP_Text>().text = string.Format("You got {0} {1}!", 4, Localization.GetTextFromToken(GameState.Universe.ResourcesByKey(74).Value.PluralToken()));
+                    popupCanvas.Find("Text").GetComponent<TMP_Text>().text = string.Format("You got {0} {1}!", 4, Localization.GetTextFromToken(GameState.Universe.ResourcesByKey(Resource.HOURGLASS).Value.PluralToken()));
                     break;
                 case 3: //Normal Kitten Basket
 
@@ -191,23 +191,23 @@ namespace ValnoDor
                     //Show popup
                     GameState.CurrentState.transform.Find("Popups/Gacha").GetComponent<GachaResults>().Pull(rolledItems, GachaBasket.Basic);
                     break;
-                case 4: //5 Adult Decoration
-                    GameState.CurrentState.ResourceMap[19].Value += 5; //AdultDecoration
-                    // Key 60 receives the same amount, but the popup text names only resource 19.
-                    GameState.CurrentState.ResourceMap[60].Value += 5;
+                case 4: //5 Bells
+                    GameState.CurrentState.ResourceMap[Resource.BELL].Value += 5;
+                    // BELLSEARNED receives the same amount, but the popup text names only the Bells.
+                    GameState.CurrentState.ResourceMap[Resource.BELLSEARNED].Value += 5;
 
-                    popupCanvas.Find("Text").GetComponent<TMP_Text>().text = string.Format("You got {0} {1}!", 5, Localization.GetTextFromToken(GameState.Universe.ResourcesByKey(19).Value.PluralToken()));
+                    popupCanvas.Find("Text").GetComponent<TMP_Text>().text = string.Format("You got {0} {1}!", 5, Localization.GetTextFromToken(GameState.Universe.ResourcesByKey(Resource.BELL).Value.PluralToken()));
                     break;
-                case 5: //75 Universal Consumable Points + 75 Hard Currency Dust
-                    GameState.CurrentState.ResourceMap[4].Value += 75; //UniversalConsumablePoints
-                    GameState.CurrentState.ResourceMap[63].Value += 75; //HardCurrencyDust
+                case 5: //75 Taiyaki
+                    GameState.CurrentState.ResourceMap[Resource.TAIYAKI].Value += 75;
+                    GameState.CurrentState.ResourceMap[Resource.TAIYAKIEARNED].Value += 75;
 
-                    popupCanvas.Find("Text").GetComponent<TMP_Text>().text = string.Format("You got {0} {1}!", 75, Localization.GetTextFromToken(GameState.Universe.ResourcesByKey(4).Value.PluralToken()));
+                    popupCanvas.Find("Text").GetComponent<TMP_Text>().text = string.Format("You got {0} {1}!", 75, Localization.GetTextFromToken(GameState.Universe.ResourcesByKey(Resource.TAIYAKI).Value.PluralToken()));
                     break;
-                case 6: //Hard Currency
-                    GameState.CurrentState.ResourceMap[3].Value += 1; //HardCurrency
+                case 6: //1 Time Block
+                    GameState.CurrentState.ResourceMap[Resource.TIMEBLOCK].Value += 1;
 
-                    popupCanvas.Find("Text").GetComponent<TMP_Text>().text = string.Format("You got {0} {1}!", 1, Localization.GetTextFromToken(GameState.Universe.ResourcesByKey(3).Value.SingularToken()));
+                    popupCanvas.Find("Text").GetComponent<TMP_Text>().text = string.Format("You got {0} {1}!", 1, Localization.GetTextFromToken(GameState.Universe.ResourcesByKey(Resource.TIMEBLOCK).Value.SingularToken()));
                     break;
                 case 7: //Premium Kitten Basket
 

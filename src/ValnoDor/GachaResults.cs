@@ -446,7 +446,7 @@ namespace ValnoDor
             {
                 // The amount is added to resource 49 directly in ResourceMap, not through
                 // AddSoftCurrency.
-                GameState.CurrentState.ResourceMap[(short)49].Value += rewardId;
+                GameState.CurrentState.ResourceMap[Resource.TIMESKIP].Value += rewardId;
                 // Integer division: a rewardId of 30 shows "10m", and 31 also shows "10m".
                 rewardString = string.Format("{0}m Time Surge!", (rewardId / 3).ToString());
             }
@@ -457,7 +457,7 @@ namespace ValnoDor
             }
             else if (reward.Reward.Reward == GachaReward.TR)
             {
-                GameState.CurrentState.ResourceMap[(short)3].Value += rewardId;
+                GameState.CurrentState.ResourceMap[Resource.TIMEBLOCK].Value += rewardId;
                 rewardString = string.Format("{0} Time Tokens!", rewardId);
             }
             else if (reward.Reward.Reward == GachaReward.KR)
@@ -542,8 +542,8 @@ namespace ValnoDor
             else if (reward.Reward.Reward == GachaReward.KP)
             {
                 // The same amount is added to both resource 69 and resource 1.
-                GameState.CurrentState.ResourceMap[(short)69].Value += rewardId;
-                GameState.CurrentState.ResourceMap[(short)1].Value += rewardId;
+                GameState.CurrentState.ResourceMap[Resource.KASHEARNED].Value += rewardId;
+                GameState.CurrentState.ResourceMap[Resource.KASH].Value += rewardId;
                 rewardString = string.Format("{0} Kash!", Utilities.ToPrefixedNumber(rewardId, true));
             }
             else if (reward.Reward.Reward == GachaReward.HGP)

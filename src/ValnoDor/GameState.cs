@@ -330,11 +330,11 @@ namespace ValnoDor {
                     // then saved so the credit is not lost.
                     if (currencyResult.ConsumedCurrency.TryGetValue(CurrencyType.BellRefunds, out int addedBells))
                     {
-                        ResourceMap[19].Value += addedBells;
+                        ResourceMap[Resource.BELL].Value += addedBells;
                     }
                     if (currencyResult.ConsumedCurrency.TryGetValue(CurrencyType.TaiyakiRefunds, out int addedTaiyaki))
                     {
-                        ResourceMap[4].Value += addedTaiyaki;
+                        ResourceMap[Resource.TAIYAKI].Value += addedTaiyaki;
                     }
                     if (currencyResult.ConsumedCurrency.Count > 0)
                     {
@@ -512,7 +512,7 @@ namespace ValnoDor {
             }
             if (gachaPanel.Object != null)
             {
-                gachaAlert.SetActive(gachaPanel.Object.GetComponent<Gacha>().PullAvailable && Tutorial.TutorialState >= 64 && ResourceMap[52].Value >= 3);
+                gachaAlert.SetActive(gachaPanel.Object.GetComponent<Gacha>().PullAvailable && Tutorial.TutorialState >= 64 && ResourceMap[Resource.LEVEL].Value >= 3);
             }
 
             if (adAlert == null)
@@ -521,7 +521,7 @@ namespace ValnoDor {
             }
             if (adwatch != null)
             {
-                adAlert.gameObject.SetActive(adwatch.AdAvailable && Tutorial.TutorialState >= 64 && ResourceMap[52].Value >= 4);
+                adAlert.gameObject.SetActive(adwatch.AdAvailable && Tutorial.TutorialState >= 64 && ResourceMap[Resource.LEVEL].Value >= 4);
             }
 
             if (cativityAlert == null)
@@ -554,7 +554,7 @@ namespace ValnoDor {
                 // remainder stays in seconds and is paid out one per later frame. Example: a 150 s
                 // stall adds 1 at once and leaves 90, which adds another on the next frame.
                 if (seconds > 60) {
-                    ResourceMap[53].Value += 1;
+                    ResourceMap[Resource.TOTALTIME].Value += 1;
                     seconds -= 60;
                 }
                 
@@ -754,18 +754,18 @@ namespace ValnoDor {
         private void SubscribeCatsanova()
         {
             catsanovaDisposables.DisposeAll();
-            transform.Find("Popups/Catsanova").GetComponent<Catsanova>().CurrentExperience = (int)ResourceMap[51].Value;
+            transform.Find("Popups/Catsanova").GetComponent<Catsanova>().CurrentExperience = (int)ResourceMap[Resource.XP].Value;
 
             // Total time follows resource 3 with a base of 6, e.g. a value of 2 gives a total of
             // 8.
             var timeblockDelegate = new ReactiveProperty<double>.Changed((v)=> TotalTime.Value = 6 + (int)v);
-            ResourceMap[3] += timeblockDelegate;
+            ResourceMap[Resource.TIMEBLOCK] += timeblockDelegate;
                 
-            catsanovaDisposables.Add(Disposable.Create(() => ResourceMap[3] -= timeblockDelegate));
+            catsanovaDisposables.Add(Disposable.Create(() => ResourceMap[Resource.TIMEBLOCK] -= timeblockDelegate));
 
             var prestigeDelegate = new ReactiveProperty<double>.Changed((v) => {
-                float currentPrestigeMultiplier = 1 + (float)ResourceMap[65].Value * 0.01f;
-                float prestigeMultiplier = 1 + (float)(ResourceMap[65].Value + ResourceMap[66].Value) * 0.01f;
+                float currentPrestigeMultiplier = 1 + (float)ResourceMap[Resource.SUGARBOOST].Value * 0.01f;
+                float prestigeMultiplier = 1 + (float)(ResourceMap[Resource.SUGARBOOST].Value + ResourceMap[Resource.PENDING_SUGAR].Value) * 0.01f;
                 // The prestige alert shows once pending points (66) would at least double the
                 // current multiplier. Example: 100 held gives 2.0; 200 pending gives 4.0, so the
                 // alert fires.
@@ -774,8 +774,8 @@ namespace ValnoDor {
                     transform.Find("Prestige Panel").GetComponent<Prestige>().SetAlert();
                 }
             });
-            ResourceMap[66] += prestigeDelegate;
-            catsanovaDisposables.Add(Disposable.Create(() => ResourceMap[66] -= prestigeDelegate));
+            ResourceMap[Resource.PENDING_SUGAR] += prestigeDelegate;
+            catsanovaDisposables.Add(Disposable.Create(() => ResourceMap[Resource.PENDING_SUGAR] -= prestigeDelegate));
             
             var levelDelegate = new ReactiveProperty<double>.Changed((v) => {
                 transform.Find("UI/Top Bar/Level/Text").GetComponent<TMP_Text>().text = "Lvl " + ((int)v + 1);
@@ -809,11 +809,11 @@ namespace ValnoDor {
                 }
                 
             });
-            ResourceMap[52] += levelDelegate;
-            catsanovaDisposables.Add(Disposable.Create(() => ResourceMap[52] -= levelDelegate));
+            ResourceMap[Resource.LEVEL] += levelDelegate;
+            catsanovaDisposables.Add(Disposable.Create(() => ResourceMap[Resource.LEVEL] -= levelDelegate));
 
-            ResourceMap[74] += UpdateHourGlassText;
-            catsanovaDisposables.Add(Disposable.Create(() => ResourceMap[74] -= UpdateHourGlassText));
+            ResourceMap[Resource.HOURGLASS] += UpdateHourGlassText;
+            catsanovaDisposables.Add(Disposable.Create(() => ResourceMap[Resource.HOURGLASS] -= UpdateHourGlassText));
         }
 
         private void UpdateDebugText(double value)
@@ -855,24 +855,24 @@ namespace ValnoDor {
                 var bellUpdate = new ReactiveProperty<double>.Changed((v) => {
                     textBells.text = ((int)v).ToString("n0");
                 });
-                ResourceMap[19] += bellUpdate;
-                resourceMonitoringDisposables.Add(Disposable.Create(() => ResourceMap[19] -= bellUpdate));
+                ResourceMap[Resource.BELL] += bellUpdate;
+                resourceMonitoringDisposables.Add(Disposable.Create(() => ResourceMap[Resource.BELL] -= bellUpdate));
             }
 
             {
                 var taiyakiUpdate = new ReactiveProperty<double>.Changed((v) => {
                     textTaiyaki.text = ((int)v).ToString("n0");
                 });
-                ResourceMap[4] += taiyakiUpdate;
-                resourceMonitoringDisposables.Add(Disposable.Create(() => ResourceMap[4] -= taiyakiUpdate));
+                ResourceMap[Resource.TAIYAKI] += taiyakiUpdate;
+                resourceMonitoringDisposables.Add(Disposable.Create(() => ResourceMap[Resource.TAIYAKI] -= taiyakiUpdate));
             }
 
             {
-                // Reads ResourceMap[1] directly rather than the passed value; both refer to the
+                // Reads ResourceMap[Resource.KASH] directly rather than the passed value; both refer to the
                 // same property.
-                var kashUpdate = new ReactiveProperty<double>.Changed((v) => textMoney.Object.text = Utilities.ToPrefixedNumber(ResourceMap[1].Value, false));
-                ResourceMap[1] += kashUpdate;
-                resourceMonitoringDisposables.Add(Disposable.Create(() => ResourceMap[1] -= kashUpdate));
+                var kashUpdate = new ReactiveProperty<double>.Changed((v) => textMoney.Object.text = Utilities.ToPrefixedNumber(ResourceMap[Resource.KASH].Value, false));
+                ResourceMap[Resource.KASH] += kashUpdate;
+                resourceMonitoringDisposables.Add(Disposable.Create(() => ResourceMap[Resource.KASH] -= kashUpdate));
             }
 
             SubscribeCatsanova();
@@ -906,7 +906,7 @@ namespace ValnoDor {
                 }
 
                 transform.Find("Kitty Panel/Side Bar/Timejumpers").GetComponent<Button>().interactable = (Tutorial.TutorialState & 131072) != 0;
-                transform.Find("Kitty Panel/Side Bar/Ad Watch Button").GetComponent<Button>().interactable = ResourceMap[52].Value >= 4;
+                transform.Find("Kitty Panel/Side Bar/Ad Watch Button").GetComponent<Button>().interactable = ResourceMap[Resource.LEVEL].Value >= 4;
                 transform.Find("Kitty Panel/Side Bar/Achievements").GetComponent<Button>().interactable = true;
                 transform.Find("Kitty Panel/Side Bar/Cativities").GetComponent<Button>().interactable = true;
                 transform.Find("Kitty Panel/Collection Button").GetComponent<Button>().interactable = true;
@@ -946,7 +946,7 @@ namespace ValnoDor {
                 } else
                 {
                     transform.Find("Kitty Panel/Side Bar/Timejumpers").GetComponent<Button>().interactable = (Tutorial.TutorialState & 131072) != 0;
-                    transform.Find("Kitty Panel/Side Bar/Ad Watch Button").GetComponent<Button>().interactable = ResourceMap[52].Value >= 4;
+                    transform.Find("Kitty Panel/Side Bar/Ad Watch Button").GetComponent<Button>().interactable = ResourceMap[Resource.LEVEL].Value >= 4;
                     transform.Find("Kitty Panel/Side Bar/Achievements").GetComponent<Button>().interactable = true;
                     transform.Find("Kitty Panel/Side Bar/Cativities").GetComponent<Button>().interactable = true;
                 }
@@ -956,7 +956,7 @@ namespace ValnoDor {
 
         public float TimeMultiplier {
             get {
-                float multiplierMemberCount = 1 + (float)ResourceMap[65].Value * 0.01f;
+                float multiplierMemberCount = 1 + (float)ResourceMap[Resource.SUGARBOOST].Value * 0.01f;
                 if (adwatch != null && DateTime.UtcNow < adwatch.BoostEndTime)
                 {
                     multiplierMemberCount *= 2;
@@ -968,7 +968,7 @@ namespace ValnoDor {
         public void ProcessTimeStep(float dt) {
             // Same formula as TimeMultiplier: 1% per point of resource 65, doubled while the ad
             // boost runs. Example: 50 points with an active boost gives (1 + 0.5) * 2 = 3.
-            float multiplierMemberCount = 1 + (float)ResourceMap[65].Value * 0.01f;
+            float multiplierMemberCount = 1 + (float)ResourceMap[Resource.SUGARBOOST].Value * 0.01f;
             if (adwatch != null && DateTime.UtcNow < adwatch.BoostEndTime)
             {
                 multiplierMemberCount *= 2;

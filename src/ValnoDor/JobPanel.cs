@@ -88,7 +88,7 @@ namespace ValnoDor
 
             // Subscribing on enable and unsubscribing on disable keeps upgrade prices current only
             // while visible and avoids a handler on a disabled panel.
-            GameState.CurrentState.ResourceMap[1] += OnKashUpdate;
+            GameState.CurrentState.ResourceMap[Resource.KASH] += OnKashUpdate;
         }
 
         void OnDisable()
@@ -98,7 +98,7 @@ namespace ValnoDor
             if (selectedJob != null)
                 selectedJob.PointerDown = false;
 
-            GameState.CurrentState.ResourceMap[1] -= OnKashUpdate;
+            GameState.CurrentState.ResourceMap[Resource.KASH] -= OnKashUpdate;
         }
 
         private void OnKashUpdate(double kash)
@@ -481,7 +481,7 @@ namespace ValnoDor
 
                 // When even one level is unaffordable, Max still reports 1 so the label and price
                 // show the next level.
-                if (cost > GameState.CurrentState.ResourceMap[1].Value)
+                if (cost > GameState.CurrentState.ResourceMap[Resource.KASH].Value)
                     return 1;
 
                 // Sums successive level costs until the total exceeds the balance; i is then the
@@ -490,7 +490,7 @@ namespace ValnoDor
                 {
                     cost += selectedJob.Data.CostToUpgrade * System.Math.Pow(1 + selectedJob.Data.UpgradeCostRate, selectedJob.Level.Value + i);
 
-                    if (cost > GameState.CurrentState.ResourceMap[1].Value)
+                    if (cost > GameState.CurrentState.ResourceMap[Resource.KASH].Value)
                         return i;
                 }
 
@@ -526,7 +526,7 @@ namespace ValnoDor
             
             jobUpgradePrice.Object.text = !job.Unlocked ? "N/A" : string.Format("₵{0}", Utilities.ToPrefixedNumber(cost, true));
             // The button is enabled only for an unlocked job whose cost the balance covers.
-            jobUpgrade.Object.interactable = job.Unlocked && GameState.CurrentState.ResourceMap[1].Value >= cost;
+            jobUpgrade.Object.interactable = job.Unlocked && GameState.CurrentState.ResourceMap[Resource.KASH].Value >= cost;
             SetUpgradeQtyText();
         }
 		

@@ -61,7 +61,7 @@ namespace ValnoDor
 				GameState.CurrentState.ResourceMap [66].Value = 0;
 				GameState.CurrentState.ResourceMap [65].Value += reward;
 				GameState.CurrentState.ResourceMap [68].Value += reward;
-                GameState.CurrentState.ResourceMap[64].Value += 1;
+                GameState.CurrentState.ResourceMap[Resource.PRESTIGECOUNT].Value += 1;
                 Utilities.Popups.DisplayNapTimeReward (reward);
 
 				Kitties kittyPanel = GameState.CurrentState.transform.Find ("Kitty Panel").GetComponent<Kitties> ();

@@ -13,7 +13,7 @@ namespace ValnoDor
     {
       // Subscribed per enable and removed in OnDisable, so the count label and Use button follow
       // the item balance without stacking handlers.
-      GameState.CurrentState.ResourceMap[74] += UpdateQuantity;
+      GameState.CurrentState.ResourceMap[Resource.HOURGLASS] += UpdateQuantity;
 
       if ((Tutorial.TutorialState & 131072) == 0)
       {
@@ -23,7 +23,7 @@ namespace ValnoDor
 
     void OnDisable()
     {
-      GameState.CurrentState.ResourceMap[74] -= UpdateQuantity;
+      GameState.CurrentState.ResourceMap[Resource.HOURGLASS] -= UpdateQuantity;
     }
 
     void UpdateQuantity(double value)
@@ -52,9 +52,9 @@ namespace ValnoDor
       useButton.onClick.AddListener(() =>
       {
         // A jump still animating takes no second payment until it has granted its progress.
-        if (this.currentTime >= 5 && GameState.CurrentState.ResourceMap[74].Value >= this.selected)
+        if (this.currentTime >= 5 && GameState.CurrentState.ResourceMap[Resource.HOURGLASS].Value >= this.selected)
         {
-          GameState.CurrentState.ResourceMap[74].Value -= this.selected;
+          GameState.CurrentState.ResourceMap[Resource.HOURGLASS].Value -= this.selected;
           // Resetting to zero starts the five-second animation in Update; items are already spent,
           // so closing early still keeps the deduction.
           this.currentTime = 0;
@@ -66,11 +66,11 @@ namespace ValnoDor
       incrementButton.onClick.AddListener(() =>
       {
         // Selection never exceeds the current balance and never drops below one.
-        if (GameState.CurrentState.ResourceMap[74].Value >= (this.selected + 1))
+        if (GameState.CurrentState.ResourceMap[Resource.HOURGLASS].Value >= (this.selected + 1))
         {
           this.selected++;
           transform.Find("Dialog/Count Box/Text").GetComponent<TMP_Text>().text = this.selected.ToString();
-          UpdateQuantity(GameState.CurrentState.ResourceMap[74].Value);
+          UpdateQuantity(GameState.CurrentState.ResourceMap[Resource.HOURGLASS].Value);
         }
       });
 
@@ -82,7 +82,7 @@ namespace ValnoDor
         {
           this.selected--;
           transform.Find("Dialog/Count Box/Text").GetComponent<TMP_Text>().text = this.selected.ToString();
-          UpdateQuantity(GameState.CurrentState.ResourceMap[74].Value);
+          UpdateQuantity(GameState.CurrentState.ResourceMap[Resource.HOURGLASS].Value);
         }
       });
 
@@ -128,7 +128,7 @@ namespace ValnoDor
           // Selection returns to one after use so a smaller remaining balance cannot leave it too
           // high.
           this.selected = 1;
-          this.UpdateQuantity(GameState.CurrentState.ResourceMap[74].Value);
+          this.UpdateQuantity(GameState.CurrentState.ResourceMap[Resource.HOURGLASS].Value);
           this.transform.Find("Dialog/Count Box/Text").GetComponent<TMP_Text>().text = this.selected.ToString();
         }
 

@@ -406,15 +406,15 @@ namespace ValnoDor
 
 					// Chains into the first follow-up walkthrough, by resource 52, that is not
 					// finished yet.
-					if (GameState.CurrentState.ResourceMap[52].Value >= 3 && (TutorialState & 0x80) == 0)
+					if (GameState.CurrentState.ResourceMap[Resource.LEVEL].Value >= 3 && (TutorialState & 0x80) == 0)
 					{
 						GameState.CurrentState.transform.Find("Popups/Tutorial").GetComponent<Tutorial>().ShowGachaTutorial(0);
 					}
-					else if (GameState.CurrentState.ResourceMap[52].Value >= 4 && (TutorialState & 0x40000) == 0)
+					else if (GameState.CurrentState.ResourceMap[Resource.LEVEL].Value >= 4 && (TutorialState & 0x40000) == 0)
 					{
 						GameState.CurrentState.transform.Find("Popups/Tutorial").GetComponent<Tutorial>().AdWatchTutorial(0);
 					}
-					else if (GameState.CurrentState.ResourceMap[52].Value >= 5 && (TutorialState & 0x8000) == 0)
+					else if (GameState.CurrentState.ResourceMap[Resource.LEVEL].Value >= 5 && (TutorialState & 0x8000) == 0)
 					{
 						GameState.CurrentState.transform.Find("Popups/Tutorial").GetComponent<Tutorial>().ShowNaptimeUnlockTutorial();
 					}
@@ -760,8 +760,8 @@ namespace ValnoDor
 			navButtons[0].interactable = tutorialState == 7 || tutorialState == 11 || tutorialState == 19 || tutorialState >= 27;
 			navButtons[1].interactable = tutorialState == 8 || tutorialState >= 27;
 			navButtons[2].interactable = tutorialState == 15 || tutorialState >= 27;
-			navButtons[3].interactable = (GameState.CurrentState.ResourceMap[52].Value >= 3);
-			navButtons[4].interactable = (GameState.CurrentState.ResourceMap[52].Value >= 5);
+			navButtons[3].interactable = (GameState.CurrentState.ResourceMap[Resource.LEVEL].Value >= 3);
+			navButtons[4].interactable = (GameState.CurrentState.ResourceMap[Resource.LEVEL].Value >= 5);
 			navButtons[5].interactable = tutorialState >= 27;
 
 			talkButton.interactable = tutorialState >= 20;
@@ -1084,7 +1084,7 @@ namespace ValnoDor
 			KittyTabArrow.gameObject.SetActive(false);
 			navButtons[0].onClick.RemoveListener(KittyPanelTutorial3);
 			GiftButtonArrow.gameObject.SetActive(true);
-			GameState.CurrentState.ResourceMap[1].Value += 200;
+			GameState.CurrentState.ResourceMap[Resource.KASH].Value += 200;
 			treatButton.onClick.AddListener(GiveTreatTutorial);
 			gameObject.SetActive(false);
 		}
@@ -1154,7 +1154,7 @@ namespace ValnoDor
 			GameState.CurrentState.transform.Find("Craft Panel/Right/Information/Toggle Button").GetComponent<Button>().onClick.RemoveListener(CraftTutorial);
 			GameState.CurrentState.transform.Find("Craft Panel/Right/Information/Toggle Button").GetComponent<Button>().interactable = false;
 			CraftPlayArrow.gameObject.SetActive(false);
-			GameState.CurrentState.ResourceMap[6] += CraftCreatedTutorial;
+			GameState.CurrentState.ResourceMap[Resource.CRANE] += CraftCreatedTutorial;
 		}
 
 		/// <summary>
@@ -1166,7 +1166,7 @@ namespace ValnoDor
 			if (value >= 1)
 			{
 				GameState.CurrentState.transform.Find("Craft Panel/Right/Information/Toggle Button").GetComponent<Button>().interactable = true;
-				GameState.CurrentState.ResourceMap[6] -= CraftCreatedTutorial;
+				GameState.CurrentState.ResourceMap[Resource.CRANE] -= CraftCreatedTutorial;
 
 				Next();
 			}
@@ -1188,14 +1188,14 @@ namespace ValnoDor
 			CraftsTabArrow.gameObject.SetActive(false);
 			navButtons[1].onClick.RemoveListener(CraftFinalTutorial);
 
-			if (GameState.CurrentState.ResourceMap[6].Value >= 1)
+			if (GameState.CurrentState.ResourceMap[Resource.CRANE].Value >= 1)
 			{
 				Next();
 			}
 			else
 			{
 				GameState.CurrentState.transform.Find("Craft Panel/Right/Information/Toggle Button").GetComponent<Button>().interactable = false;
-				GameState.CurrentState.ResourceMap[6] += CraftFinalTutorialWait;
+				GameState.CurrentState.ResourceMap[Resource.CRANE] += CraftFinalTutorialWait;
 			}
 		}
 
@@ -1203,7 +1203,7 @@ namespace ValnoDor
 		{
 			if (value >= 1)
 			{
-				GameState.CurrentState.ResourceMap[6] -= CraftFinalTutorialWait;
+				GameState.CurrentState.ResourceMap[Resource.CRANE] -= CraftFinalTutorialWait;
 				Next();
 				GameState.CurrentState.transform.Find("Craft Panel/Right/Information/Toggle Button").GetComponent<Button>().interactable = true;
 			}
@@ -1299,7 +1299,7 @@ namespace ValnoDor
 			if (value >= 1)
 			{
 				BreadRollArrow1.gameObject.SetActive(false);
-				GameState.CurrentState.ResourceMap[28] -= BreadRollTutorial;
+				GameState.CurrentState.ResourceMap[Resource.BREADROLL] -= BreadRollTutorial;
 				Next();
 			}
 		}
