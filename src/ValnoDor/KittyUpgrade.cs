@@ -13,7 +13,7 @@ namespace ValnoDor
 		// Use this for initialization
 		void Start ()
         {
-            var popups = transform.Find("Dialog/Rarities");
+            var rarities = transform.Find("Dialog/Rarities");
 
             // Keys 1 to 5 match the "Rarity 1" to "Rarity 5" rows; missing keys leave that row's
             // default text.
@@ -21,26 +21,26 @@ namespace ValnoDor
             {
                 var rarityReward = GameState.Universe.RarityRewardsByKey(i);
                 if (!rarityReward.HasValue) continue;
-                Transform rarityText = popups.transform.Find("Rarity " + i + "/Items");
-                rarityText.transform.Find("Text 1").GetComponent<TMP_Text>().text = string.Format("+{0}", rarityReward.Value.TaiyakiReward.ToString());
-                rarityText.transform.Find("Text 2").GetComponent<TMP_Text>().text = string.Format("+{0}%", rarityReward.Value.SugarReward.ToString());
-                rarityText.transform.Find("Text 3").GetComponent<TMP_Text>().text = string.Format("x{0}", rarityReward.Value.CativityImpact.ToString());
+                Transform rarityItems = rarities.transform.Find("Rarity " + i + "/Items");
+                rarityItems.transform.Find("Text 1").GetComponent<TMP_Text>().text = string.Format("+{0}", rarityReward.Value.TaiyakiReward.ToString());
+                rarityItems.transform.Find("Text 2").GetComponent<TMP_Text>().text = string.Format("+{0}%", rarityReward.Value.SugarReward.ToString());
+                rarityItems.transform.Find("Text 3").GetComponent<TMP_Text>().text = string.Format("x{0}", rarityReward.Value.CativityImpact.ToString());
             }
         }
-        private bool particlesActive;
+        private bool arrowsWereActive;
         private void OnEnable()
         {
             // Remembers whether the arrows were visible, so closing only restores them when they
             // were on before.
-            particlesActive = GameState.CurrentState.transform.Find("Popups/Gacha/Duplicate/Gacha Reward/Arrows").gameObject.activeSelf;
+            arrowsWereActive = GameState.CurrentState.transform.Find("Popups/Gacha/Duplicate/Gacha Reward/Arrows").gameObject.activeSelf;
             GameState.CurrentState.transform.Find("Popups/Gacha/Duplicate/Gacha Reward/Arrows").gameObject.SetActive(false);
         }
 
         private void OnDisable()
         {
-            if (particlesActive)
+            if (arrowsWereActive)
             {
-                GameState.CurrentState.transform.Find("Popups/Gacha/Duplicate/Gacha Reward/Arrows").gameObject.SetActive(particlesActive);
+                GameState.CurrentState.transform.Find("Popups/Gacha/Duplicate/Gacha Reward/Arrows").gameObject.SetActive(arrowsWereActive);
             }
         }
     }
