@@ -287,12 +287,12 @@ namespace ValnoDor
                 // by earlier iterations; the last match wins if two children share an id.
                 for (int j = i; j < kittySlots.Object.transform.childCount; j++)
                 {
-                    var find = kittySlots.Object.transform.GetChild(j).GetComponent<Kitty>();
+                    var childKitty = kittySlots.Object.transform.GetChild(j).GetComponent<Kitty>();
                     // Every child under the content transform must carry a Kitty component with
                     // Data set, otherwise this lookup throws.
-                    if (find.Data.Id == slotted[i].Id)
+                    if (childKitty.Data.Id == slotted[i].Id)
                     {
-                        instance = find;
+                        instance = childKitty;
                     }
                 }
 
@@ -307,10 +307,10 @@ namespace ValnoDor
                 {
                     KittyData data = slotted[i];
 
-                    Kitty prefab = GameObject.Instantiate(KittyPrefab, kittySlots.Object.transform);
-                    GameState.CurrentState.Subscribe(prefab);
-                    prefab.Init(data);
-                    ActiveKitties[i] = prefab;
+                    Kitty newKitty = GameObject.Instantiate(KittyPrefab, kittySlots.Object.transform);
+                    GameState.CurrentState.Subscribe(newKitty);
+                    newKitty.Init(data);
+                    ActiveKitties[i] = newKitty;
 
                     // Kitties whose icon is not loaded yet get their button wired later by
                     // LoadKittyAssets; the button stays as the prefab left it until then.
@@ -320,21 +320,21 @@ namespace ValnoDor
                     }
                     else
                     {
-                        Image icon = prefab.transform.Find("Icon").GetComponent<Image>();
-                        icon.sprite = prefab.Data.Icon;
-                        var iconButton = prefab.transform.Find("Icon").GetComponent<Button>();
+                        Image icon = newKitty.transform.Find("Icon").GetComponent<Image>();
+                        icon.sprite = newKitty.Data.Icon;
+                        var iconButton = newKitty.transform.Find("Icon").GetComponent<Button>();
                         iconButton.interactable = true;
-                        iconButton.onClick.AddListener(() => SetKitty(prefab));
+                        iconButton.onClick.AddListener(() => SetKitty(newKitty));
                         iconButton.onClick.AddListener(() => gameAudio.PlayOnce(Audio.BuiltInSounds.ClickKitty));
                         // The first kitty with a ready icon becomes the selection when nothing is
                         // selected yet.
                         if (CurrentKitty == null)
                         {
-                            SetKitty(prefab);
+                            SetKitty(newKitty);
                         }
                     }
 
-                    prefab.transform.SetSiblingIndex(i);
+                    newKitty.transform.SetSiblingIndex(i);
                 }
             }
 
@@ -658,19 +658,19 @@ namespace ValnoDor
             {
                 // cleanup from old kitty
                 reactiveProgress[i].RemoveAllListeners();
-                var irequirements = CurrentKitty.Data.LevelRequirement(i);
+                var levelRequirement = CurrentKitty.Data.LevelRequirement(i);
                 // A zero amount or zero target at the next level means the requirement does not
                 // apply, so its row is hidden and the slot is marked None.
-                if (irequirements.Value.Value(level + 1) == 0 || irequirements.Value.Target(level + 1) == 0)
+                if (levelRequirement.Value.Value(level + 1) == 0 || levelRequirement.Value.Target(level + 1) == 0)
                 {
                     cachedRequirements[i].Type = RequirementType.None;
                     transform.Find("UI/Bottom Dialog/Requirements/Kitty Requirement " + (i + 1)).gameObject.SetActive(false);
                     continue;
                 }
 
-                cachedRequirements[i].Type = irequirements.Value.Requirement;
-                cachedRequirements[i].Target = irequirements.Value.Target(level + 1);
-                cachedRequirements[i].Value = irequirements.Value.Value(level + 1);
+                cachedRequirements[i].Type = levelRequirement.Value.Requirement;
+                cachedRequirements[i].Target = levelRequirement.Value.Target(level + 1);
+                cachedRequirements[i].Value = levelRequirement.Value.Value(level + 1);
                 cachedRequirements[i].Index = i;
 
                 bool isTreat = false;
@@ -726,13 +726,13 @@ namespace ValnoDor
                 // The remaining amount is stored as a whole count, clamped at zero so overshoot
                 // does not show as negative.
                 reactiveProgress[i].Value = Math.Max(0, (long)(cachedRequirements[i].Value - CurrentKitty.Requirements[cachedRequirements[i].Index]));
-                reactiveProgress[i] += value => { requirementProgress.text = GetRequirementDescription(irequirements.Value.Requirement, cachedRequirement); var fill = GetFillAmount(cachedRequirement); progressBar.fillAmount = fill; progressIcon.sprite = fill != 1.0f ? icon : ProgressComplete; progressIcon.color = fill == 1.0f || icon != ProgressIncomplete ? Color.white : new Color(0.9490196f, 0.5411765f, 0.6627451f); };
+                reactiveProgress[i] += value => { requirementProgress.text = GetRequirementDescription(levelRequirement.Value.Requirement, cachedRequirement); var fill = GetFillAmount(cachedRequirement); progressBar.fillAmount = fill; progressIcon.sprite = fill != 1.0f ? icon : ProgressComplete; progressIcon.color = fill == 1.0f || icon != ProgressIncomplete ? Color.white : new Color(0.9490196f, 0.5411765f, 0.6627451f); };
 
                 Image progressFill = child.Find("Container/Fill").GetComponent<Image>();
                 // Colours: date rows use the date colour, heart rows the heart colour,
                 // soft-currency rows that match a craft the gift colour, and all other rows the
                 // treat colour.
-                progressFill.color = irequirements.Value.Requirement != RequirementType.Date ? cachedRequirements[i].Target != Resource.HEART ? isTreat ? GiftProgressColor : TreatProgressColor : HeartProgressColor : DateProgressColor;
+                progressFill.color = levelRequirement.Value.Requirement != RequirementType.Date ? cachedRequirements[i].Target != Resource.HEART ? isTreat ? GiftProgressColor : TreatProgressColor : HeartProgressColor : DateProgressColor;
                 var progressOutline = child.Find("Container").GetComponent<Outline>();
                 progressOutline.effectColor = progressFill.color;
             }
@@ -790,27 +790,27 @@ namespace ValnoDor
         float GetFillAmount(RequirementPair requirement)
         {
             var resource = requirement.Target;
-            var target = requirement.Value;
+            var requiredAmount = requirement.Value;
             switch (requirement.Type)
             {
                 case RequirementType.Date:
                     // Fill is progress divided by the required amount, clamped to 0..1; a zero
                     // amount is filtered out earlier as a hidden row.
-                    return Mathf.Clamp01((float)(CurrentKitty.Requirements[requirement.Index] / target));
+                    return Mathf.Clamp01((float)(CurrentKitty.Requirements[requirement.Index] / requiredAmount));
                 case RequirementType.SoftCurrencyLifetime:
                     switch (resource)
                     {
                         case Resource.HEART:
-                            return Mathf.Clamp01((float)(CurrentKitty.Requirements[requirement.Index] / target));
+                            return Mathf.Clamp01((float)(CurrentKitty.Requirements[requirement.Index] / requiredAmount));
                         case Resource.TIMEBLOCK:
                             // Session-time requirements are measured against the game's free time,
                             // not a per-kitty counter.
-                            return Mathf.Clamp01((float)((GameState.CurrentState.FreeTime) / target));
+                            return Mathf.Clamp01((float)((GameState.CurrentState.FreeTime) / requiredAmount));
                         default:
-                            return Mathf.Clamp01((float)(GameState.CurrentState.ResourceMap[resource].Value / target));
+                            return Mathf.Clamp01((float)(GameState.CurrentState.ResourceMap[resource].Value / requiredAmount));
                     }
                 case RequirementType.SoftCurrency:
-                    return Mathf.Clamp01((float)(CurrentKitty.Requirements[requirement.Index] / target));
+                    return Mathf.Clamp01((float)(CurrentKitty.Requirements[requirement.Index] / requiredAmount));
             }
             return 0f;
         }
@@ -1047,11 +1047,11 @@ namespace ValnoDor
 
         int GetDateTaiyakiCost(float timeRemaining)
         {
-            var date = GameState.Universe.GetKittyTaiyakiBoost(CurrentKitty.CurrentDate);
+            var boost = GameState.Universe.GetKittyTaiyakiBoost(CurrentKitty.CurrentDate);
             // The cost is one Taiyaki per Discount seconds left, capped at MaximumCost; e.g. 600 s
             // left with Discount 60 and cap 5 gives 5, and a Discount of zero or less makes it
             // free.
-            return (date.Discount <= 0) ? 0 : (Mathf.Min((int)date.MaximumCost, Mathf.FloorToInt(timeRemaining / date.Discount)));
+            return (boost.Discount <= 0) ? 0 : (Mathf.Min((int)boost.MaximumCost, Mathf.FloorToInt(timeRemaining / boost.Discount)));
         }
 
         public void TaiyakiCompleteDate()
@@ -1302,11 +1302,11 @@ namespace ValnoDor
         {
             for (int i = 0; i < kitty.Data.Data.LevelRequirementLength; i++)
             {
-                var requirements = kitty.Data.LevelRequirement(i);
-                RequirementType type = requirements.Value.Requirement;
+                var requirement = kitty.Data.LevelRequirement(i);
+                RequirementType type = requirement.Value.Requirement;
                 // Only a date requirement for the currently running date id matches; -1 means
                 // none.
-                short target = requirements.Value.Target(kitty.Level + 1);
+                short target = requirement.Value.Target(kitty.Level + 1);
 
                 if (type == RequirementType.Date && target == kitty.CurrentDate)
                 {
@@ -1399,10 +1399,10 @@ namespace ValnoDor
                 var prev = kitty.Data.LevelRequirement(kitty.Level - 1);
                 for (int i = 0; i < kitty.Data.Data.LevelRequirementLength; i++)
                 {
-                    var requirements = kitty.Data.LevelRequirement(i);
-                    RequirementType type = requirements.Value.Requirement;
-                    short target = requirements.Value.Target(kitty.Level + 1);
-                    double value = requirements.Value.Value(kitty.Level + 1);
+                    var requirement = kitty.Data.LevelRequirement(i);
+                    RequirementType type = requirement.Value.Requirement;
+                    short target = requirement.Value.Target(kitty.Level + 1);
+                    double value = requirement.Value.Value(kitty.Level + 1);
 
                     // Date progress only grows while below the required amount; the count is added
                     // whole, so a batch can overshoot the amount.
@@ -1620,10 +1620,10 @@ namespace ValnoDor
             {
                 for (int i = 0; i < kitty.Data.Data.LevelRequirementLength; i++)
                 {
-                    var requirements = kitty.Data.LevelRequirement(i);
-                    RequirementType type = requirements.Value.Requirement;
-                    short target = requirements.Value.Target(kitty.Level + 1);
-                    double value = requirements.Value.Value(kitty.Level + 1);
+                    var requirement = kitty.Data.LevelRequirement(i);
+                    RequirementType type = requirement.Value.Requirement;
+                    short target = requirement.Value.Target(kitty.Level + 1);
+                    double value = requirement.Value.Value(kitty.Level + 1);
 
                     if (type != RequirementType.Date && target == Resource.HEART)
                     {
@@ -1719,8 +1719,8 @@ namespace ValnoDor
                 {
                     // The slot child index is assumed to match the ActiveKitties index, as kept by
                     // UpdateKittySlots.
-                    Transform traversal = transform.Find("Slots/Viewport/Content").GetChild(i);
-                    traversal.Find("Exclamation").gameObject.SetActive(visible);
+                    Transform slot = transform.Find("Slots/Viewport/Content").GetChild(i);
+                    slot.Find("Exclamation").gameObject.SetActive(visible);
                 }
             }
         }
