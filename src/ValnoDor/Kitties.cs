@@ -418,8 +418,7 @@ namespace ValnoDor
                 transform.Find("UI").gameObject.SetActive(true);
             }
 
-            var data = CurrentKitty.Data.Data;
-            SpeechBox(Localization.GetTextFromToken(data.PopupToken()));
+            SpeechBox(Localization.GetTextFromToken(CurrentKitty.Data.Data.PopupToken()));
 
             // SelectedOutfit is 1-based with 0 meaning the default look, so outfit n loads bundle
             // index n-1.
@@ -776,8 +775,7 @@ namespace ValnoDor
             switch (type)
             {
                 case RequirementType.Date:
-                    var data = GameState.Universe.GetDate(requirement.Target);
-                    return string.Format("{0} {1}", value.ToString("n0"), Localization.GetTextFromToken(data.NameToken()));
+                    return string.Format("{0} {1}", value.ToString("n0"), Localization.GetTextFromToken(GameState.Universe.GetDate(requirement.Target).NameToken()));
                 case RequirementType.SoftCurrency:
                     return value.ToString("n0") + " " + resourceName;
                 case RequirementType.SoftCurrencyLifetime:
@@ -1156,8 +1154,7 @@ namespace ValnoDor
                 transform.Find("UI/Date Progress/Requirement Status").GetComponent<TMP_Text>().text = string.Format("{0}/{1}", Mathf.Min(progress + ((CurrentKitty.DateCooldown.Value != 0.0f) ? 0 : 1), requirement), requirement);
             }
 
-            int earnPerDate = date.Value.MinimumAward;
-            transform.Find("UI/Date Progress/Hearts").GetComponent<TMP_Text>().text = string.Format(Localization.GetTextFromToken("KittyPanel_DateReward"), earnPerDate.ToString("n0"));
+            transform.Find("UI/Date Progress/Hearts").GetComponent<TMP_Text>().text = string.Format(Localization.GetTextFromToken("KittyPanel_DateReward"), date.Value.MinimumAward.ToString("n0"));
 
             // Clearing first stops repeated calls from stacking listeners on the cost text.
             dateTaiyakiCost.RemoveAllListeners();
@@ -1230,8 +1227,7 @@ namespace ValnoDor
         {
             if (kitty == CurrentKitty)
             {
-                short dateId = CurrentKitty.CurrentDate;
-                var date = GameState.Universe.DatesByKey(dateId);
+                var date = GameState.Universe.DatesByKey(CurrentKitty.CurrentDate);
                 dateProgress.Object.transform.Find("Complete Button").GetComponent<Button>().interactable = true;
                 // Going again costs the date's Kash price, so the button is enabled only when the
                 // player can afford it.
@@ -1419,8 +1415,7 @@ namespace ValnoDor
 
                     if (CurrentKitty == kitty)
                     {
-                        var data = kitty.Data.Data;
-                        SpeechBox(Localization.GetTextFromToken(data.DateToken(kitty.Level >= 5 ? SuccessRating.Great : SuccessRating.Good)));
+                        SpeechBox(Localization.GetTextFromToken(kitty.Data.Data.DateToken(kitty.Level >= 5 ? SuccessRating.Great : SuccessRating.Good)));
                     }
                 }
             }
@@ -1480,8 +1475,7 @@ namespace ValnoDor
 
             if (spriteTime <= 0)
             {
-                var data = CurrentKitty.Data.Data;
-                SpeechBox(Localization.GetTextFromToken(data.TickleToken(CurrentKitty.Level >= 4 ? (CurrentKitty.Level >= 7 ? SuccessRating.Great : SuccessRating.Good) : SuccessRating.Bad)));
+                SpeechBox(Localization.GetTextFromToken(CurrentKitty.Data.Data.TickleToken(CurrentKitty.Level >= 4 ? (CurrentKitty.Level >= 7 ? SuccessRating.Great : SuccessRating.Good) : SuccessRating.Bad)));
             }
 
             var craft = CraftManager.GetCrafts().Find(c => c.Data.Id == CurrentKitty.Data.Data.FavoriteCraft);
@@ -1519,9 +1513,8 @@ namespace ValnoDor
             gameAudio.PlayOnce(Audio.BuiltInSounds.Talk);
             CurrentKitty.PlaySound(Kitty.KittySound.GreetGreat);
 
-            var data = CurrentKitty.Data.Data;
             // Talk and upgrade lines are chosen by Level / 2, so every two levels share one line.
-            SpeechBox(Localization.GetTextFromToken(data.TalkToken(CurrentKitty.Level / 2)));
+            SpeechBox(Localization.GetTextFromToken(CurrentKitty.Data.Data.TalkToken(CurrentKitty.Level / 2)));
 
             QueueSprite(CurrentKitty.GetSprite(Kitty.KittyPose.Talk));
             emote.SetEmote(CurrentKitty, Emote.EmoteType.Talk);
@@ -1691,8 +1684,7 @@ namespace ValnoDor
                 SetKitty(CurrentKitty);
                 CurrentKitty.DateSprite = Fireworks;
 
-                var data = CurrentKitty.Data.Data;
-                SpeechBox(Localization.GetTextFromToken(data.UpgradeToken(CurrentKitty.Level / 2)));
+                SpeechBox(Localization.GetTextFromToken(CurrentKitty.Data.Data.UpgradeToken(CurrentKitty.Level / 2)));
 
                 emote.SetEmote(CurrentKitty, Emote.EmoteType.LevelUp);
 
