@@ -1850,7 +1850,7 @@ namespace ValnoDor
                 }
             }
 
-            // Unlocks are rebuilt from every claimed Catsanova reward; a reward with Id 50 and Qty below 1024 carries
+            // Unlocks are rebuilt from every claimed Catsanova reward; a STARTINGKITTY reward with Qty below 1024 carries
             // the kitty id in Qty, so claiming rewards 1..N re-adds those kitties even if the
             // saved list lacks them.
             for (int i = 0; i < (int)GameState.CurrentState.ResourceMap[Resource.LEVEL].Value; i++)
@@ -1863,7 +1863,7 @@ namespace ValnoDor
                         var reward = item.Value.Reward(r);
                         if (!reward.HasValue) continue;
                         ResourceBundle resource = reward.Value;
-                        if (resource.Id == 50 && resource.Qty < 1024)
+                        if (resource.Id == Resource.STARTINGKITTY && resource.Qty < 1024)
                         {
                             if (!UnlockedKitties.Contains(reward.Value.Qty))
                             {
