@@ -8,7 +8,7 @@ namespace ValnoDor {
 
 	public class Catsanova : MonoBehaviour {
 		public GameObject RewardIcon;
-		public int CurrentLevel { get { return (int) GameState.CurrentState.ResourceMap [(short) Resource.LEVEL].Value; } }
+		public int CurrentLevel { get { return (int) GameState.CurrentState.ResourceMap [Resource.LEVEL].Value; } }
 		public int CurrentExperience { get; set; }
 		public Sprite KittyQuestion;
 		public Sprite[] Baskets;
@@ -48,7 +48,7 @@ namespace ValnoDor {
 			}
 
 			// This counts requirements passing right now, not the persisted Completed flags.
-			GameState.CurrentState.ResourceMap [(short) Resource.LEVELREQUIREMENT].Value = count;
+			GameState.CurrentState.ResourceMap [Resource.LEVELREQUIREMENT].Value = count;
 
 			transform.Find ("Dialog/Claim").gameObject.SetActive (meetsRequirements);
 			if (meetsRequirements) {
@@ -61,7 +61,7 @@ namespace ValnoDor {
 				button.onClick.AddListener (() => {
 					transform.Find ("Dialog/Claim").gameObject.SetActive (false);
 
-					GameState.CurrentState.ResourceMap [(short) Resource.LEVEL].Value = CurrentLevel + 1;
+					GameState.CurrentState.ResourceMap [Resource.LEVEL].Value = CurrentLevel + 1;
 					// The bitmask must be cleared before Init. InitRequirements reads it for the
 					// new rank's tasks.
 					PlayerPrefs.SetInt ("CompletedCatsanovaReqs", 0);
@@ -221,7 +221,7 @@ namespace ValnoDor {
 					var obj = Instantiate (RewardIcon, parent);
 					// For baskets, Qty below 1024 is a kitty key. Otherwise Qty >> 10 is a rarity,
 					// e.g. 2048 >> 10 = 2. Any other Qty keeps the prefab's sprite.
-					if (bundle.Value.Id == (short) Resource.STARTINGKITTY) {
+					if (bundle.Value.Id == Resource.STARTINGKITTY) {
 						if (bundle.Value.Qty < 1024) {
 							obj.GetComponent<Image> ().sprite = KittyQuestion;
 						} else if (bundle.Value.Qty == 1024) {
@@ -238,7 +238,7 @@ namespace ValnoDor {
 					}
 					var resource = GameState.Universe.ResourcesByKey (bundle.Value.Id);
 
-					if (bundle.Value.Id == (short) Resource.STARTINGKITTY) {
+					if (bundle.Value.Id == Resource.STARTINGKITTY) {
 						// A basket's Qty is an encoding, not a count, so it always reads +1.
 						obj.transform.Find ("Quantity").GetComponent<TMP_Text> ().text = "+1";
 					} else {
@@ -274,7 +274,7 @@ namespace ValnoDor {
 				// Food rewards always take the adept slot and push the previous adept into
 				// artisan. Rewards [X, YARN_BALL, YARN_BALL] give master X, adept and artisan
 				// YARN_BALL.
-				if (bundle.Value.Id == (int) Resource.YARN_BALL) {
+				if (bundle.Value.Id == Resource.YARN_BALL) {
 					if (adeptKey != 0) {
 						artisanKey = adeptKey;
 						artisanQty = adeptQty;
@@ -284,7 +284,7 @@ namespace ValnoDor {
 
 					continue;
 				}
-				if (bundle.Value.Id == (short) Resource.STARTINGKITTY) {
+				if (bundle.Value.Id == Resource.STARTINGKITTY) {
 					if (bundle.Value.Qty < 1024) {
 						guaranteedKittyKey = bundle.Value.Qty;
 					} else {
