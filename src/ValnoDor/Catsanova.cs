@@ -291,10 +291,10 @@ namespace ValnoDor {
 						var rarity = (Rarity) (bundle.Value.Qty >> 10);
 						var guaranteedKitty = GachaSystem.KittyFromRarity (rarity, true, false);
 
-						// If no kitty of that rarity is available, the master slot gets key 19
-						// with quantity 1. This replaces any master already chosen.
+						// If no kitty of that rarity is available, the master slot gets one
+						// bell. This replaces any master already chosen.
 						if (guaranteedKitty == null) {
-							masterKey = 19;
+							masterKey = Resource.BELL;
 							masterQty = 1;
 						} else {
 							guaranteedKittyKey = guaranteedKitty.Id;
