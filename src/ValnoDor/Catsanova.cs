@@ -76,13 +76,13 @@ namespace ValnoDor {
 						}
 
 						Tutorial.TutorialState = PlayerPrefs.GetInt ("TutorialState", 0);
-						bool flag = false;
+						bool speedBoostShown = false;
 						// Init has already rebuilt requirements, so these are the new rank's
 						// tasks.
-						foreach (var obj in requirements) {
-							if (obj.Requirement == RequirementType.CraftLevel && obj.Craft.Level.Value < obj.Value && (Tutorial.TutorialState & 0x10000) == 0) {
-								flag = true;
-								GameState.CurrentState.transform.Find ("Craft Panel").GetComponent<CraftPanel> ().Select (obj.Craft.Data.Id);
+						foreach (var requirement in requirements) {
+							if (requirement.Requirement == RequirementType.CraftLevel && requirement.Craft.Level.Value < requirement.Value && (Tutorial.TutorialState & 0x10000) == 0) {
+								speedBoostShown = true;
+								GameState.CurrentState.transform.Find ("Craft Panel").GetComponent<CraftPanel> ().Select (requirement.Craft.Data.Id);
 
 								if (GameState.CurrentState.transform.Find ("Craft Panel").gameObject.activeSelf) {
 									gameObject.SetActive (false);
@@ -96,7 +96,7 @@ namespace ValnoDor {
 						// At most one tutorial is shown, tried in this order, and each only while
 						// its bit in TutorialState is clear. At rank 5 with the gacha bit clear,
 						// the gacha tutorial wins.
-						if (!flag) {
+						if (!speedBoostShown) {
 							if (CurrentLevel >= 3 && (Tutorial.TutorialState & 128) == 0) {
 								GameState.CurrentState.transform.Find ("Popups/Tutorial").GetComponent<Tutorial> ().ShowGachaTutorial (0);
 							} else if (CurrentLevel >= 4 && (Tutorial.TutorialState & 262144) == 0) {
@@ -137,9 +137,9 @@ namespace ValnoDor {
 				var completed = PlayerPrefs.GetInt ("CompletedCatsanovaReqs", 0);
 
 				for (int i = 0; i < bundle.RequirementLength; i++) {
-					RequirementBundle requirure = bundle.Requirement (i).Value;
+					RequirementBundle requirementBundle = bundle.Requirement (i).Value;
 
-					var requirement = new Achievement (requirure);
+					var requirement = new Achievement (requirementBundle);
 					requirements [i] = requirement;
 					if ((completed & (1 << i)) != 0) {
 						requirement.Completed = true;
@@ -218,31 +218,31 @@ namespace ValnoDor {
 				Utilities.DestroyChildrenImmediate (parent);
 				for (int i = 0; i < nextBundle.Value.RewardLength; i += 1) {
 					var bundle = nextBundle.Value.Reward (i);
-					var obj = Instantiate (RewardIcon, parent);
+					var icon = Instantiate (RewardIcon, parent);
 					// For baskets, Qty below 1024 is a kitty key. Otherwise Qty >> 10 is a rarity,
 					// e.g. 2048 >> 10 = 2. Any other Qty keeps the prefab's sprite.
 					if (bundle.Value.Id == Resource.STARTINGKITTY) {
 						if (bundle.Value.Qty < 1024) {
-							obj.GetComponent<Image> ().sprite = KittyQuestion;
+							icon.GetComponent<Image> ().sprite = KittyQuestion;
 						} else if (bundle.Value.Qty == 1024) {
-							obj.GetComponent<Image> ().sprite = Baskets [0];
+							icon.GetComponent<Image> ().sprite = Baskets [0];
 						} else if (bundle.Value.Qty == 2048) {
-							obj.GetComponent<Image> ().sprite = Baskets [1];
+							icon.GetComponent<Image> ().sprite = Baskets [1];
 						} else if (bundle.Value.Qty == 4096) {
-							obj.GetComponent<Image> ().sprite = Baskets [2];
+							icon.GetComponent<Image> ().sprite = Baskets [2];
 						} else if (bundle.Value.Qty == 8192 || bundle.Value.Qty == 16384) {
-							obj.GetComponent<Image> ().sprite = Baskets [3];
+							icon.GetComponent<Image> ().sprite = Baskets [3];
 						}
 					} else {
-						obj.GetComponent<Image> ().sprite = Utilities.SpriteFromResource (bundle.Value.Id);
+						icon.GetComponent<Image> ().sprite = Utilities.SpriteFromResource (bundle.Value.Id);
 					}
 					var resource = GameState.Universe.ResourcesByKey (bundle.Value.Id);
 
 					if (bundle.Value.Id == Resource.STARTINGKITTY) {
 						// A basket's Qty is an encoding, not a count, so it always reads +1.
-						obj.transform.Find ("Quantity").GetComponent<TMP_Text> ().text = "+1";
+						icon.transform.Find ("Quantity").GetComponent<TMP_Text> ().text = "+1";
 					} else {
-						obj.transform.Find ("Quantity").GetComponent<TMP_Text> ().text = "+" + bundle.Value.Qty;
+						icon.transform.Find ("Quantity").GetComponent<TMP_Text> ().text = "+" + bundle.Value.Qty;
 					}
 				}
 			} else {
