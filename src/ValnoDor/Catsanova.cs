@@ -271,7 +271,7 @@ namespace ValnoDor {
 
 			for (int i = 0; i < catsanovaBundle.Value.RewardLength; i += 1) {
 				var bundle = catsanovaBundle.Value.Reward (i);
-				// Food rewards always take the adept slot and push the previous adept into
+				// Yarn ball rewards always take the adept slot and push the previous adept into
 				// artisan. Rewards [X, YARN_BALL, YARN_BALL] give master X, adept and artisan
 				// YARN_BALL.
 				if (bundle.Value.Id == Resource.YARN_BALL) {

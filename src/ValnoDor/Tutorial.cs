@@ -404,7 +404,7 @@ namespace ValnoDor
 					PlayerPrefs.SetInt("TutorialState", TutorialState);
 					GameState.CurrentState.QueueSave();
 
-					// Chains into the first follow-up walkthrough, by resource 52, that is not
+					// Chains into the first follow-up walkthrough, by Catsanova level, that is not
 					// finished yet.
 					if (GameState.CurrentState.ResourceMap[Resource.LEVEL].Value >= 3 && (TutorialState & 0x80) == 0)
 					{
@@ -1077,7 +1077,7 @@ namespace ValnoDor
 		}
 
 		/// <summary>
-		/// Grants 200 of resource 1 so the player can afford the treat this step requires.
+		/// Grants 200 Kash so the player can afford the treat this step requires.
 		/// </summary>
 		void KittyPanelTutorial3()
 		{
@@ -1146,7 +1146,7 @@ namespace ValnoDor
 
 		/// <summary>
 		/// Locks the toggle while the first craft is produced. CraftCreatedTutorial unlocks it and
-		/// advances when resource 6 reaches 1.
+		/// advances when the crane count reaches 1.
 		/// </summary>
 		void CraftTutorial()
 		{
