@@ -428,8 +428,8 @@ namespace ValnoDor
 		/// </summary>
 		void SpeedBoostCraft()
 		{
-			Achievements.Achievement[] craftAchievements = GameState.CurrentState.transform.Find("Popups/Catsanova").GetComponent<Catsanova>().Requirements;
-			foreach (Achievements.Achievement achievement in craftAchievements)
+			Achievements.Achievement[] requirements = GameState.CurrentState.transform.Find("Popups/Catsanova").GetComponent<Catsanova>().Requirements;
+			foreach (Achievements.Achievement achievement in requirements)
 			{
 				if (achievement.Requirement == RequirementType.CraftLevel)
 				{
