@@ -56,17 +56,17 @@ namespace ValnoDor
 
         // The ease runs over a fixed 1 second, whatever the distance between startValue and
         // targetValue.
-        float v = Utilities.Easing.CubicEaseInOut(currentTime, 0.00f, 1.0f, 1.0f);
-        v = Mathf.Min(1.0f, v);
+        float progress = Utilities.Easing.CubicEaseInOut(currentTime, 0.00f, 1.0f, 1.0f);
+        progress = Mathf.Min(1.0f, progress);
         if (currentTime >= 1.0f)
         {
-          v = 1.0f;
-          // Setting startValue to targetValue ends the tween; the fill keeps targetValue because v
+          progress = 1.0f;
+          // Setting startValue to targetValue ends the tween; the fill keeps targetValue because progress
           // is 1.
           startValue = targetValue;
         }
 
-        fillImage.fillAmount = startValue + (targetValue - startValue) * v;
+        fillImage.fillAmount = startValue + (targetValue - startValue) * progress;
       }
       // Once the last pulse has run past 3 seconds it restarts, so an enabled icon repeats every 3
       // seconds. A disabled icon keeps advancing only until 0.7333 seconds, which lets a running
@@ -106,21 +106,21 @@ namespace ValnoDor
           break;
       }
 
-      // Stars pulse between 0.7 and 1.3 in scale; s2 cancels the parent's growth s1 so the stars
+      // Stars pulse between 0.7 and 1.3 in scale; inverseSpread cancels the parent's growth by spread so the stars
       // keep their own size while spreading out.
-      float s = 1 + 0.3f * Mathf.Sin(frame / 2.1f);
-      float a = Mathf.Min(1.0f, Mathf.Max(0.0f, 1.5f - frame / 8.0f));
-      float s1 = 1 + frame / 12.0f;
-      float s2 = 1.0f / s1;
-      float r = 30 * frame / 12.0f;
-      starTransform.localScale = new Vector3(s1, s1, 1.0f);
+      float starScale = 1 + 0.3f * Mathf.Sin(frame / 2.1f);
+      float alpha = Mathf.Min(1.0f, Mathf.Max(0.0f, 1.5f - frame / 8.0f));
+      float spread = 1 + frame / 12.0f;
+      float inverseSpread = 1.0f / spread;
+      float angle = 30 * frame / 12.0f;
+      starTransform.localScale = new Vector3(spread, spread, 1.0f);
       for (int i = 0; i < stars.Length; i++)
       {
-        var t = stars[i];
-        t.localScale = new Vector3(s * s2, s * s2, 1.0f);
-        t.GetComponent<Image>().color = new Color(1, 1, 1, a);
+        var star = stars[i];
+        star.localScale = new Vector3(starScale * inverseSpread, starScale * inverseSpread, 1.0f);
+        star.GetComponent<Image>().color = new Color(1, 1, 1, alpha);
         // The first three stars spin one way and the rest the opposite way, 2.5 degrees per frame.
-        t.localEulerAngles = new Vector3(0, 0, i < 3 ? -r : r);
+        star.localEulerAngles = new Vector3(0, 0, i < 3 ? -angle : angle);
       }
     }
 
