@@ -35,7 +35,7 @@ namespace ValnoDor
 
         private short allJobsId = 0, allHobbiesId = 0;
 
-        private int achievementStatus = 0;
+        private int nextCheckIndex = 0;
 
         private void OnEnable()
         {
@@ -50,10 +50,10 @@ namespace ValnoDor
             int completedCount = 0;
             // Each pair links one instantiated row to one category. Init creates exactly one pair
             // per category, so every lookup here finds a key.
-            foreach (AchievementPair shit in achievementPairs)
+            foreach (AchievementPair pair in achievementPairs)
             {
-                List<Achievement> list = categories[shit.Category];
-                GameObject prefab = shit.Prefab;
+                List<Achievement> list = categories[pair.Category];
+                GameObject prefab = pair.Prefab;
                 int i = 0;
                 // Counts the leading completed entries and stops at the first open one. On exit, i
                 // is the number of tiers finished in a row; it equals list.Count when every tier
@@ -73,8 +73,8 @@ namespace ValnoDor
                 // Clamped so a fully completed category still shows its last tier. For example,
                 // with 4 tiers all done, i is 4 and the row shows list[3].
                 Achievement achievement = list[Mathf.Min(list.Count - 1, i)];
-                int bagTotal = achievement.Experience;
-                string displayText = achievement.Data.NameToken();
+                int reward = achievement.Experience;
+                string nameToken = achievement.Data.NameToken();
                 // The clamped tier looks like an open one, so completion has to be tested against
                 // i, not against achievement.Completed.
                 if (i >= list.Count)
@@ -142,8 +142,8 @@ namespace ValnoDor
                     }
                     prefab.transform.Find("Left/Description").GetComponent<TMP_Text>().text = description;
                 }
-                prefab.transform.Find("Left/Title").GetComponent<TMP_Text>().text = Localization.GetTextFromToken(displayText);
-                prefab.transform.Find("Right/KP").GetComponent<TMP_Text>().text = string.Format("{0} <sprite index=3>", bagTotal);
+                prefab.transform.Find("Left/Title").GetComponent<TMP_Text>().text = Localization.GetTextFromToken(nameToken);
+                prefab.transform.Find("Right/KP").GetComponent<TMP_Text>().text = string.Format("{0} <sprite index=3>", reward);
 
                 if (achievement.Requirement == RequirementType.KittyLevel)
                 {
@@ -305,17 +305,17 @@ namespace ValnoDor
                         // that is the same on every run.
                         categoryId = data.SpecialTarget == null ? 0 : System.Linq.Enumerable.Aggregate(data.SpecialTarget, 0, (h, c) => h * 31 + c);
                     }
-                    Achievement pair = new Achievement(data, categoryId);
-                    achievements[i] = pair;
+                    Achievement achievement = new Achievement(data, categoryId);
+                    achievements[i] = achievement;
                     // We've already searched this requirement type. These are called "categories"
                     if (categories.ContainsKey(categoryId))
                     {
-                        categories[categoryId].Add(pair);
+                        categories[categoryId].Add(achievement);
                     }
                     else
                     {
                         // New category created.
-                        categories.Add(categoryId, new List<Achievement> { pair });
+                        categories.Add(categoryId, new List<Achievement> { achievement });
                     }
                 }
             }
@@ -365,8 +365,8 @@ namespace ValnoDor
         private void InitAchievementPrefab(KeyValuePair<int, List<Achievement>> category, Transform content, Kitties kittyPanel)
         {
             // Kitty categories use a separate prefab that has a progress bar instead of hearts.
-            GameObject shit = category.Value[0].Requirement == RequirementType.KittyLevel ? AchievementKittyPrefab : AchievementPrefab;
-            GameObject prefab = Instantiate(shit, content);
+            GameObject template = category.Value[0].Requirement == RequirementType.KittyLevel ? AchievementKittyPrefab : AchievementPrefab;
+            GameObject prefab = Instantiate(template, content);
 
             achievementPairs.Add(new AchievementPair { Category = category.Key, Prefab = prefab });
 
@@ -456,15 +456,15 @@ namespace ValnoDor
                         updateState = true;
                     }
                 }
-                achievementStatus = 0;
+                nextCheckIndex = 0;
             }
             else
             {
-                updateState = CheckAchievement(achievementStatus);
+                updateState = CheckAchievement(nextCheckIndex);
 
                 // Steps through all achievements one per call, wrapping around at the end. The
                 // array must not be empty, or the modulo throws DivideByZeroException.
-                achievementStatus = (achievementStatus + 1) % achievements.Length;
+                nextCheckIndex = (nextCheckIndex + 1) % achievements.Length;
             }
             if (updateState)
             {
@@ -476,15 +476,15 @@ namespace ValnoDor
         /// The only place that marks an achievement completed and pays its reward, and it pays at
         /// most once per achievement because it checks Completed first.
         /// </summary>
-        private bool CheckAchievement(int achievement)
+        private bool CheckAchievement(int index)
         {
-            if (!achievements[achievement].Completed && achievements[achievement].CheckAchievement(cachedKittyPanel))
+            if (!achievements[index].Completed && achievements[index].CheckAchievement(cachedKittyPanel))
             {
-                achievements[achievement].Completed = true;
-                Utilities.Popups.DisplayToast(string.Format("You got {0} Fishy for an Achievement!\n<i>{1}</i>", this.achievements[achievement].Experience, Localization.GetTextFromToken(this.achievements[achievement].Data.NameToken())));
+                achievements[index].Completed = true;
+                Utilities.Popups.DisplayToast(string.Format("You got {0} Fishy for an Achievement!\n<i>{1}</i>", this.achievements[index].Experience, Localization.GetTextFromToken(this.achievements[index].Data.NameToken())));
                 // The reward is added to both resource 4 and resource 63.
-                GameState.CurrentState.ResourceMap[Resource.TAIYAKI].Value += this.achievements[achievement].Experience;
-                GameState.CurrentState.ResourceMap[Resource.TAIYAKIEARNED].Value += this.achievements[achievement].Experience;
+                GameState.CurrentState.ResourceMap[Resource.TAIYAKI].Value += this.achievements[index].Experience;
+                GameState.CurrentState.ResourceMap[Resource.TAIYAKIEARNED].Value += this.achievements[index].Experience;
                 return true;
             }
             return false;
@@ -821,7 +821,7 @@ namespace ValnoDor
                     progress = total;
                 }
                 Achievement achievement = category != null ? category[Mathf.Min(category.Count - 1, i)] : this;
-                int bagTotal = achievement.Experience;
+                int reward = achievement.Experience;
                 
                 prefab.Find("Icon").gameObject.SetActive(progress < total);
                 prefab.Find("Check").gameObject.SetActive(progress >= total);
@@ -909,7 +909,7 @@ namespace ValnoDor
                     progress = total;
                 }
                 Achievement achievement = category != null ? category[Mathf.Min(category.Count - 1, i)] : this;
-                int bagTotal = achievement.Experience;
+                int reward = achievement.Experience;
                 if (category == null)
                 {
                     prefab.transform.Find("Right/Checkbox").gameObject.SetActive(progress >= total);
@@ -1007,9 +1007,9 @@ namespace ValnoDor
                     prefab.Find("Left/Title").GetComponent<TMP_Text>().text = "Missing Title";
                 }
                 // A zero reward leaves the prefab's existing reward text in place.
-                if (bagTotal != 0)
+                if (reward != 0)
                 {
-                    prefab.Find("Right/KP").GetComponent<TMP_Text>().text = string.Format("{0} <sprite index=3>", bagTotal);
+                    prefab.Find("Right/KP").GetComponent<TMP_Text>().text = string.Format("{0} <sprite index=3>", reward);
                 }
 
                 // Single goals, with no category, always use the progress bar. Their heart text
