@@ -179,7 +179,7 @@ namespace ValnoDor
                 {
                     if (achievement.Requirement == RequirementType.KittyLevel)
                     {
-                        Kitties kittyPanel = ((Transform)GameState.CurrentState.transform.Find("Kitty Panel")).GetComponent<Kitties>();
+                        Kitties kittyPanel = GameState.CurrentState.transform.Find("Kitty Panel").GetComponent<Kitties>();
                         if (kittyPanel.UnlockedKitties.Contains(achievement.Target))
                         {
                             // The icon may load later. The callback captures this row's prefab so
@@ -321,7 +321,7 @@ namespace ValnoDor
             }
             Transform content = transform.Find("Dialog/Achievements/Content");
 
-            cachedKittyPanel = ((Transform)GameState.CurrentState.transform.Find("Kitty Panel")).GetComponent<Kitties>();
+            cachedKittyPanel = GameState.CurrentState.transform.Find("Kitty Panel").GetComponent<Kitties>();
             List<Achievement> sortedCategories = new List<Achievement>();
             // Each category is represented by its first entry, and rows are created in SortedId
             // order of those entries.
@@ -414,7 +414,7 @@ namespace ValnoDor
                 }
                 else if (category.Value[0].Target < SoftCurrencySprites.Length)
                 {
-                    prefab.transform.Find("Left/Icon/Mask/Image").GetComponent<Image>().sprite = SoftCurrencySprites[(int)category.Value[0].Target];
+                    prefab.transform.Find("Left/Icon/Mask/Image").GetComponent<Image>().sprite = SoftCurrencySprites[category.Value[0].Target];
                 }
             }
         }
@@ -784,8 +784,7 @@ namespace ValnoDor
                         return false;
                     default:
                         {
-                            double targetValue = GetTargetValue(cachedKittyPanel);
-                            return targetValue >= this.Value;
+                            return GetTargetValue(cachedKittyPanel) >= this.Value;
                         }
                 }
             }
@@ -830,7 +829,7 @@ namespace ValnoDor
                 Image image = prefab.transform.Find("Icon/Mask/Image").GetComponent<Image>();
                 if (achievement.Requirement == RequirementType.KittyLevel)
                 {
-                    Kitties kittyPanel = ((Transform)GameState.CurrentState.transform.Find("Kitty Panel")).GetComponent<Kitties>();
+                    Kitties kittyPanel = GameState.CurrentState.transform.Find("Kitty Panel").GetComponent<Kitties>();
                     // The indexer throws if the target kitty is missing. When the icon is not
                     // loaded yet, the placeholder is shown, the callback is registered, and then
                     // the load is started.
@@ -864,10 +863,10 @@ namespace ValnoDor
                 {
                     // Looks up the screen instance by path to reach its sprites, because this
                     // nested class holds no reference to it.
-                    Achievements cachedAchievements = ((Transform)GameState.CurrentState.transform.Find("Popups/Achievements")).GetComponent<Achievements>();
+                    Achievements cachedAchievements = GameState.CurrentState.transform.Find("Popups/Achievements").GetComponent<Achievements>();
                     if (Target < cachedAchievements.SoftCurrencySprites.Length)
                     {
-                        image.sprite = cachedAchievements.SoftCurrencySprites[(int)Target];
+                        image.sprite = cachedAchievements.SoftCurrencySprites[Target];
                     }
                 }
                 else if (achievement.Requirement == RequirementType.AnyKittyLevel
@@ -1035,7 +1034,7 @@ namespace ValnoDor
                 Image image = prefab.transform.Find("Left/Icon/Mask/Image").GetComponent<Image>();
                 if (achievement.Requirement == RequirementType.KittyLevel)
                 {
-                    Kitties kittyPanel = ((Transform)GameState.CurrentState.transform.Find("Kitty Panel")).GetComponent<Kitties>();
+                    Kitties kittyPanel = GameState.CurrentState.transform.Find("Kitty Panel").GetComponent<Kitties>();
                     if (kittyPanel.AllKitties[achievement.Target].Icon == null)
                     {
                         kittyPanel.AllKitties[achievement.Target].OnIconLoad((sprite) =>
@@ -1063,10 +1062,10 @@ namespace ValnoDor
                 }
                 else if (achievement.Requirement == RequirementType.SoftCurrency)
                 {
-                    Achievements cachedAchievements = ((Transform)GameState.CurrentState.transform.Find("Popups/Achievements")).GetComponent<Achievements>();
+                    Achievements cachedAchievements = GameState.CurrentState.transform.Find("Popups/Achievements").GetComponent<Achievements>();
                     if (Target < cachedAchievements.SoftCurrencySprites.Length)
                     {
-                        image.sprite = cachedAchievements.SoftCurrencySprites[(int)Target];
+                        image.sprite = cachedAchievements.SoftCurrencySprites[Target];
                     }
                 }
                 else if (achievement.Requirement == RequirementType.AnyKittyLevel
