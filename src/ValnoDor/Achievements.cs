@@ -92,7 +92,7 @@ namespace ValnoDor
                             {
                                 description = string.Format("Level {0} {1}.", achievement.Value.ToString("n0"), Localization.GetTextFromToken(achievement.Craft.Data.NameToken()));
                             }
-                            else if (achievement.Target == 53)
+                            else if (achievement.Target == Resource.TOTALTIME)
                             {
                                 description = string.Format("Play {0} hours.", (achievement.Value / 60d).ToString("n0"));
                             }
@@ -925,11 +925,11 @@ namespace ValnoDor
                             {
                                 description = string.Format("Level {0} {1}.", achievement.Value.ToString("n0"), Localization.GetTextFromToken(craft.Data.NameToken()));
                             }
-                            else if (achievement.Target == 53)
+                            else if (achievement.Target == Resource.TOTALTIME)
                             {
                                 description = string.Format("Play {0} hours.", (achievement.Value / 60d).ToString("n0"));
                             }
-                            else if (achievement.Target == 56 || achievement.Target == 65)
+                            else if (achievement.Target == Resource.TOTALHEARTS || achievement.Target == Resource.SUGARBOOST)
                             {
                                 description = string.Format("Collect {0} {1}.", achievement.Value.ToString("n0"), Localization.GetTextFromToken(GameState.Universe.ResourcesByKey(achievement.Target).Value.PluralToken()));
                             }
