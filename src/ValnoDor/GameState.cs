@@ -389,30 +389,30 @@ namespace ValnoDor {
 
                 var dict = new Dictionary<string, object>
                 {
-                    {"hard_currency_balance", (int)resources[19].Value},
-                    {"hard_currency_bought", (int)resources[58].Value},
-                    {"hard_currency_spent", (int)resources[59].Value },
-                    {"hard_currency_earned", (int)resources[60].Value },
+                    {"hard_currency_balance", (int)resources[Resource.BELL].Value},
+                    {"hard_currency_bought", (int)resources[Resource.BELLSBOUGHT].Value},
+                    {"hard_currency_spent", (int)resources[Resource.BELLSSPENT].Value },
+                    {"hard_currency_earned", (int)resources[Resource.BELLSEARNED].Value },
 
-                    {"soft_currency_balance", (int)resources[4].Value },
-                    {"soft_currency_bought", (int)resources[61].Value },
-                    {"soft_currency_spent", (int)resources[62].Value },
-                    {"soft_currency_earned", (int)resources[63].Value },
+                    {"soft_currency_balance", (int)resources[Resource.TAIYAKI].Value },
+                    {"soft_currency_bought", (int)resources[Resource.TAIYAKIBOUGHT].Value },
+                    {"soft_currency_spent", (int)resources[Resource.TAIYAKISPENT].Value },
+                    {"soft_currency_earned", (int)resources[Resource.TAIYAKIEARNED].Value },
 
                     {"tutorial_completed", Tutorial.TutorialState >= 64},
-                    {"num_prestige", (int)resources[64].Value},
+                    {"num_prestige", (int)resources[Resource.PRESTIGECOUNT].Value},
                     {"platform", AssetBundles.Utility.GetPlatformName()},
                     {"server_player_id", BlayFapClient.BlayFapId.ToString()},
 
-                    {"soft_currency_2_balance", (int)resources[65].Value },
-                    {"soft_currency_2_bought", (int)resources[67].Value },
-                    {"soft_currency_2_earned", (int)resources[68].Value },
+                    {"soft_currency_2_balance", (int)resources[Resource.SUGARBOOST].Value },
+                    {"soft_currency_2_bought", (int)resources[Resource.BOOSTBOUGHT].Value },
+                    {"soft_currency_2_earned", (int)resources[Resource.BOOSTEARNED].Value },
 
-                    {"soft_currency_3_balance", (int)resources[1].Value },
-                    {"soft_currency_3_earned", (int)resources[69].Value },
-                    {"soft_currency_3_spent", (int)resources[70].Value },
+                    {"soft_currency_3_balance", (int)resources[Resource.KASH].Value },
+                    {"soft_currency_3_earned", (int)resources[Resource.KASHEARNED].Value },
+                    {"soft_currency_3_spent", (int)resources[Resource.KASHSPENT].Value },
 
-                    {"player_level", (int)resources[52].Value + 1},
+                    {"player_level", (int)resources[Resource.LEVEL].Value + 1},
 
                     {"wave1_kitties", bitField}
                 };
@@ -1017,9 +1017,9 @@ namespace ValnoDor {
             if (tutorial == null) {
                 tutorial = transform.Find("Popups/Tutorial").GetComponent<Tutorial>();
             }
-            // Panel 0 is Kitty; the wake-up tutorial only appears when the current kitty is
+            // On the Kitty panel the wake-up tutorial only appears when the current kitty is
             // asleep.
-            if ((byte)panel == 0 && Kitties.CurrentKitty != null && Kitties.CurrentKitty.Asleep > 0) {
+            if (panel == Panel.Kitty && Kitties.CurrentKitty != null && Kitties.CurrentKitty.Asleep > 0) {
                 tutorial.ShowWakeUpTutorial(1);
             }
             else if (panel == Panel.Gacha) { // Start When Player Arrive to Gacha Panel
