@@ -197,7 +197,7 @@ namespace ValnoDor {
             }
         }
 
-        private void UpdateFreeTime(int totalTime) {
+        private void UpdateFreeTime(int value) {
             textFreeTime.Object.text = FreeTime + "/" + TotalTime.Value;
         }
 
@@ -956,22 +956,22 @@ namespace ValnoDor {
 
         public float TimeMultiplier {
             get {
-                float multiplierMemberCount = 1 + (float)ResourceMap[Resource.SUGARBOOST].Value * 0.01f;
+                float multiplier = 1 + (float)ResourceMap[Resource.SUGARBOOST].Value * 0.01f;
                 if (adwatch != null && DateTime.UtcNow < adwatch.BoostEndTime)
                 {
-                    multiplierMemberCount *= 2;
+                    multiplier *= 2;
                 }
-                return multiplierMemberCount;
+                return multiplier;
             }
         }
 
         public void ProcessTimeStep(float dt) {
             // Same formula as TimeMultiplier: 1% per point of resource 65, doubled while the ad
             // boost runs. Example: 50 points with an active boost gives (1 + 0.5) * 2 = 3.
-            float multiplierMemberCount = 1 + (float)ResourceMap[Resource.SUGARBOOST].Value * 0.01f;
+            float multiplier = 1 + (float)ResourceMap[Resource.SUGARBOOST].Value * 0.01f;
             if (adwatch != null && DateTime.UtcNow < adwatch.BoostEndTime)
             {
-                multiplierMemberCount *= 2;
+                multiplier *= 2;
             }
 
             // An update that reports Removed has taken itself out of the list during
@@ -979,7 +979,7 @@ namespace ValnoDor {
             // into its slot. This relies on the removal being of the current item only.
             for (int i = 0; i < updates.Count; i++)
             {
-                UpdateType result = updates[i].PerformUpdate(dt, multiplierMemberCount);
+                UpdateType result = updates[i].PerformUpdate(dt, multiplier);
                 if ((result & UpdateType.Removed) == UpdateType.Removed)
                 {
                     i--;
