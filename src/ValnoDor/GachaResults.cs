@@ -294,7 +294,7 @@ namespace ValnoDor
             if (kitty == null)
             {
                 // Stupid Catsanova don't load. Just reward a bit of FS and BB and call it a day here.
-                short resId = reward.BasketType == GachaBasket.Basic || reward.BasketType == GachaBasket.Uncommon ? (short)19 : (short)4;
+                short resId = reward.BasketType == GachaBasket.Basic || reward.BasketType == GachaBasket.Uncommon ? Resource.BELL : Resource.TAIYAKI;
                 int count = reward.BasketType == GachaBasket.Basic ? 1 : reward.BasketType == GachaBasket.Uncommon ? 3 : reward.BasketType == GachaBasket.Premium ? 200 : 400;
                 rewardString = string.Format("{0} {1}", count, Localization.GetTextFromToken(GameState.Universe.ResourcesByKey(resId).Value.PluralToken()));
                 prefab.Find("Reward").GetComponent<Image>().sprite = Utilities.SpriteFromResource(resId);
@@ -444,7 +444,7 @@ namespace ValnoDor
             }
             else if (reward.Reward.Reward == GachaReward.SCS)
             {
-                // The amount is added to resource 49 directly in ResourceMap, not through
+                // The amount is added to TIMESKIP directly in ResourceMap, not through
                 // AddSoftCurrency.
                 GameState.CurrentState.ResourceMap[Resource.TIMESKIP].Value += rewardId;
                 // Integer division: a rewardId of 30 shows "10m", and 31 also shows "10m".
@@ -452,7 +452,7 @@ namespace ValnoDor
             }
             else if (reward.Reward.Reward == GachaReward.TG)
             {
-                Utilities.AddSoftCurrency((short)4, (int)rewardId);
+                Utilities.AddSoftCurrency(Resource.TAIYAKI, (int)rewardId);
                 rewardString = string.Format("{0} Fishies!", rewardId);
             }
             else if (reward.Reward.Reward == GachaReward.TR)
@@ -536,24 +536,24 @@ namespace ValnoDor
             }
             else if (reward.Reward.Reward == GachaReward.CB)
             {
-                Utilities.AddSoftCurrency((short)19, (int)rewardId);
+                Utilities.AddSoftCurrency(Resource.BELL, (int)rewardId);
                 rewardString = string.Format("{0} Cat Bells!", rewardId);
             }
             else if (reward.Reward.Reward == GachaReward.KP)
             {
-                // The same amount is added to both resource 69 and resource 1.
+                // The same amount is added to both KASHEARNED and KASH.
                 GameState.CurrentState.ResourceMap[Resource.KASHEARNED].Value += rewardId;
                 GameState.CurrentState.ResourceMap[Resource.KASH].Value += rewardId;
                 rewardString = string.Format("{0} Kash!", Utilities.ToPrefixedNumber(rewardId, true));
             }
             else if (reward.Reward.Reward == GachaReward.HGP)
             {
-                Utilities.AddSoftCurrency((short)74, (int)rewardId);
+                Utilities.AddSoftCurrency(Resource.HOURGLASS, (int)rewardId);
                 rewardString = string.Format("{0} Time Skippers!", rewardId);
             }
             else if (reward.Reward.Reward == GachaReward.SBP)
             {
-                Utilities.AddSoftCurrency((short)65, (int)rewardId);
+                Utilities.AddSoftCurrency(Resource.SUGARBOOST, (int)rewardId);
                 rewardString = string.Format("+{0} Boosters!", rewardId);
             }
 

@@ -111,7 +111,7 @@ namespace ValnoDor {
 		public static KittyData KittyFromRarity(Rarity rarity, bool searchHigherRarities = false, bool guaranteed = false) {
 
 			// Filled once and kept for later calls: id 1 plus each Qty below 1024 from rewards
-			// with Id 50.
+			// with Id STARTINGKITTY.
 			if (startingKitties.Count == 0) {
 				startingKitties.Add(1);
 				for (int i = 0; i < GameState.Universe.CatsanovaLength; i++) {
@@ -122,7 +122,7 @@ namespace ValnoDor {
 						var reward = current.Value.Reward(j);
 						if (reward == null) continue;
 
-						if (reward.Value.Id == 50 && reward.Value.Qty < 1024) {
+						if (reward.Value.Id == Resource.STARTINGKITTY && reward.Value.Qty < 1024) {
 							startingKitties.Add(reward.Value.Qty);
 						}
 					}
