@@ -314,14 +314,12 @@ namespace ValnoDor
         {
             for (int itemIndex = 0; itemIndex < GameState.Universe.GachaStoreItemsLength; ++itemIndex)
             {
-                int index = itemIndex;
                 string basketName = string.Empty;
                 string priceButtonName = string.Empty;
             	// Gacha1 is the fallback if the basket value is outside the four known cases.
             	short resourceId = Resource.BASIC_PULL;
 
-                UniverseModel universe = GameState.Universe;
-                GachaStoreItemModel storeItem = universe.GetGachaStoreItem(index);
+                GachaStoreItemModel storeItem = GameState.Universe.GetGachaStoreItem(itemIndex);
 
                 switch(storeItem.Basket)
                 {

@@ -133,9 +133,7 @@ namespace ValnoDor {
 			Kitties kp = GameState.CurrentState.transform.Find("Kitty Panel").GetComponent<Kitties>();
 
 			foreach (var keyValue in kp.AllKitties) {
-				var w = keyValue.Value.Data;
-				KittyModel data = w;
-				if ((data.Rarity & rarity) != 0 && !startingKitties.Contains(keyValue.Key)) {
+				if ((keyValue.Value.Data.Rarity & rarity) != 0 && !startingKitties.Contains(keyValue.Key)) {
 					if(!kp.UnlockedKitties.Contains(keyValue.Value.Id) || (!searchHigherRarities && (keyValue.Value.IsDuplicateAvailable() && !guaranteed))) {
 						validKitties.Add(keyValue.Value);
 					}

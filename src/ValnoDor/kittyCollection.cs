@@ -160,8 +160,7 @@ namespace ValnoDor
             kittyDetails.Find ("Background/Cat").GetComponent<Image> ().sprite = loadSprite;
             kittyDetails.Find("Background/Cat").GetComponent<Image>().rectTransform.sizeDelta = loadSize;
 
-			TMP_Text temp = kittyUnlock.Find ("Text").GetComponent<TMP_Text> ();
-			temp.text = Localization.GetTextFromToken (kitty.Data.NameToken());
+			kittyUnlock.Find ("Text").GetComponent<TMP_Text> ().text = Localization.GetTextFromToken (kitty.Data.NameToken());
 
 			kittyUnlock.Find("Upgrade/Progress/Rarity").GetComponent<Image>().sprite = panel.Rarities[Utilities.SpriteIndexFromRarity(kitty.DuplicateRarity)];
             kittyDetails.Find("Rewards/Rarity").GetComponent<Image>().sprite = panel.Rarities[Utilities.SpriteIndexFromRarity(kitty.DuplicateRarity)];
