@@ -29,9 +29,9 @@ namespace ValnoDor
 			// one wins. If none match, the title is left unchanged.
 			for (int i = 0; i < GameState.Universe.GachaStoreItemsLength; i++)
 			{
-				GachaStoreItemModel gad = GameState.Universe.GetGachaStoreItem(i);
-				if (gad.Basket == basketType)
-					transform.Find("Dialog/Title").GetComponent<TMP_Text>().text = Localization.GetTextFromToken(gad.NameToken());
+				GachaStoreItemModel storeItem = GameState.Universe.GetGachaStoreItem(i);
+				if (storeItem.Basket == basketType)
+					transform.Find("Dialog/Title").GetComponent<TMP_Text>().text = Localization.GetTextFromToken(storeItem.NameToken());
 			}
 			
 			for (int i = 0; i < 3; i++)
@@ -41,30 +41,30 @@ namespace ValnoDor
 				// rows.
 				Utilities.DestroyChildrenImmediate(items);
 				
-				int ranks;
+				int rank;
 				switch (basketType)
 				{
 				case GachaBasket.Basic:
-					ranks = data.BasicRanks(i);
+					rank = data.BasicRanks(i);
 					break;
 				case GachaBasket.Uncommon:
-					ranks = data.UncommonRanks(i);
+					rank = data.UncommonRanks(i);
 					break;
 				case GachaBasket.Premium:
-					ranks = data.PremiumRanks(i);
+					rank = data.PremiumRanks(i);
 					break;
 				case GachaBasket.Ultimate:
-					ranks = data.UltimateRanks(i);
+					rank = data.UltimateRanks(i);
 					break;
 				default:
 					Debug.Log("rollType was out of range during Roll.");
-					ranks = 1;
+					rank = 1;
 					break;
 				}
 				
 				// Ranks are 1-based, so rank 1 reads RankReward(0). An unknown basket falls back
 				// to rank 1.
-				GachaRankRewardListModel rewards = data.RankReward(ranks - 1).Value;
+				GachaRankRewardListModel rewards = data.RankReward(rank - 1).Value;
 				for (int r = 0; r < rewards.ItemsLength; r++)
 				{
 					GachaRankRewardModel item = rewards.Items(r).Value;
@@ -119,19 +119,19 @@ namespace ValnoDor
 					
 					if (sprite != null)
 					{
-						float multiple = item.Reward == GachaReward.HGP || item.Reward == GachaReward.TR || item.Reward == GachaReward.KSR ? (60f)
+						float targetSize = item.Reward == GachaReward.HGP || item.Reward == GachaReward.TR || item.Reward == GachaReward.KSR ? (60f)
 							: item.Reward == GachaReward.KR || item.Reward == GachaReward.TG ? (80f)
 							: (100f);
 						
 						float denominator;
-						// HGP and TR fit their shorter side to multiple; the others fit their
-						// longer side. For a 120x60 sprite with multiple 100, the denominator is
-						// 1.2, giving 100x50. For an HGP sprite of 120x60 (multiple 60), it stays
+						// HGP and TR fit their shorter side to targetSize; the others fit their
+						// longer side. For a 120x60 sprite with targetSize 100, the denominator is
+						// 1.2, giving 100x50. For an HGP sprite of 120x60 (targetSize 60), it stays
 						// 120x60.
 						if (item.Reward == GachaReward.HGP || item.Reward == GachaReward.TR)
-							denominator = Mathf.Min(sprite.rect.width / multiple, sprite.rect.height / multiple);
+							denominator = Mathf.Min(sprite.rect.width / targetSize, sprite.rect.height / targetSize);
 						else
-							denominator = Mathf.Max(sprite.rect.width / multiple, sprite.rect.height / multiple);
+							denominator = Mathf.Max(sprite.rect.width / targetSize, sprite.rect.height / targetSize);
 						
 						obj.transform.Find("Icon").GetComponent<Image>().sprite = sprite;
 						obj.transform.Find("Icon").GetComponent<Image>().rectTransform.sizeDelta = new Vector2(sprite.rect.width, sprite.rect.height) / denominator;

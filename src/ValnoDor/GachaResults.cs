@@ -313,43 +313,43 @@ namespace ValnoDor
                 {
                     rewardString = Localization.GetTextFromToken(kitty.Data.NameToken());
 
-                    int bcs = 0;
+                    int duplicates = 0;
                     switch (kitty.Data.Rarity)
                     {
                         case Rarity.Common:
                             // UnityEngine.Random.Range with int arguments excludes its maximum,
                             // hence the "+ 1". Range(1, 3 + 1) yields 1 to 3, and Range(1, 1 + 1)
                             // always yields 1. A basket type with no branch here, such as
-                            // Uncommon, leaves bcs at 0 for non-legendary kitties.
-                            if (reward.BasketType == GachaBasket.Basic) { bcs = UnityEngine.Random.Range(1, 3 + 1); }
-                            else if (reward.BasketType == GachaBasket.Premium) { bcs = UnityEngine.Random.Range(3, 10 + 1); }
-                            else if (reward.BasketType == GachaBasket.Ultimate) { bcs = UnityEngine.Random.Range(20, 40 + 1); }
+                            // Uncommon, leaves duplicates at 0 for non-legendary kitties.
+                            if (reward.BasketType == GachaBasket.Basic) { duplicates = UnityEngine.Random.Range(1, 3 + 1); }
+                            else if (reward.BasketType == GachaBasket.Premium) { duplicates = UnityEngine.Random.Range(3, 10 + 1); }
+                            else if (reward.BasketType == GachaBasket.Ultimate) { duplicates = UnityEngine.Random.Range(20, 40 + 1); }
                             break;
                         case Rarity.Uncommon:
-                            if (reward.BasketType == GachaBasket.Basic) { bcs = UnityEngine.Random.Range(1, 1 + 1); }
-                            else if (reward.BasketType == GachaBasket.Premium) { bcs = UnityEngine.Random.Range(3, 5 + 1); }
-                            else if (reward.BasketType == GachaBasket.Ultimate) { bcs = UnityEngine.Random.Range(8, 15 + 1); }
+                            if (reward.BasketType == GachaBasket.Basic) { duplicates = UnityEngine.Random.Range(1, 1 + 1); }
+                            else if (reward.BasketType == GachaBasket.Premium) { duplicates = UnityEngine.Random.Range(3, 5 + 1); }
+                            else if (reward.BasketType == GachaBasket.Ultimate) { duplicates = UnityEngine.Random.Range(8, 15 + 1); }
                             break;
                         case Rarity.Rare:
-                            if (reward.BasketType == GachaBasket.Basic) { bcs = UnityEngine.Random.Range(1, 1 + 1); }
-                            else if (reward.BasketType == GachaBasket.Premium) { bcs = UnityEngine.Random.Range(1, 1 + 1); }
-                            else if (reward.BasketType == GachaBasket.Ultimate) { bcs = UnityEngine.Random.Range(3, 7 + 1); }
+                            if (reward.BasketType == GachaBasket.Basic) { duplicates = UnityEngine.Random.Range(1, 1 + 1); }
+                            else if (reward.BasketType == GachaBasket.Premium) { duplicates = UnityEngine.Random.Range(1, 1 + 1); }
+                            else if (reward.BasketType == GachaBasket.Ultimate) { duplicates = UnityEngine.Random.Range(3, 7 + 1); }
                             break;
                         case Rarity.Legendary:
-                            bcs = 1;
+                            duplicates = 1;
                             break;
                     }
 
                     // Attempt to supply the Player with the Boxes they need to win. Good luck!
                     UnityEngine.Transform duplicateTransform = this.transform.Find("Duplicate/Dialog");
                     UnityEngine.Transform rewardTransform = this.transform.Find("Duplicate/Gacha Reward");
-                    this.transform.Find("Duplicate").GetComponent<DuplicateReward>().Init(kitty, bcs);
+                    this.transform.Find("Duplicate").GetComponent<DuplicateReward>().Init(kitty, duplicates);
 
                     // Must be stored here explicitly
                     kitty.StoreState();
 
                     // The super special transform, yes! MOST IMPORTANT PART OF THE SCRIPT UR WELCOME OP
-                    rewardTransform.Find("Duplicates").GetComponent<TMP_Text>().text = string.Format("+{0}", bcs.ToString());
+                    rewardTransform.Find("Duplicates").GetComponent<TMP_Text>().text = string.Format("+{0}", duplicates.ToString());
 
                     // Our reward string
                     rewardTransform.Find("Title/Text").GetComponent<TMP_Text>().text = rewardString;
@@ -407,7 +407,7 @@ namespace ValnoDor
         private void UpdatePrefab(Transform prefab, GachaSystem.RolledReward reward)
         {
             GachaSystem gacha = GameState.CurrentState.transform.Find("Gacha Panel").GetComponent<Gacha>().GachaSystem;
-            long rewardId = gacha.GetReward(reward);
+            long rewardValue = gacha.GetReward(reward);
             // RewardSprite is indexed by the GachaReward value minus one. The enum's values must
             // start at 1, and the array order must follow the enum.
             Sprite rewardSprite = this.RewardSprite[(int)reward.Reward.Reward - 1];
@@ -421,12 +421,12 @@ namespace ValnoDor
             // Run through the logic of what has to be displayed
             if (reward.Reward.Reward == GachaReward.BHC)
             {
-                // rewardId packs two values: the rarity in the bits above 16 and the quantity in
+                // rewardValue packs two values: the rarity in the bits above 16 and the quantity in
                 // the low 16 bits. For example, 131077 (0x20005) gives rarity value 2 and quantity
                 // 5. Because of the mask, the quantity is at most 65535, so the int cast at the
                 // AddSoftCurrency call cannot overflow.
-                Rarity rarity = (Rarity)(rewardId >> 16);
-                long qty = rewardId & 0xFFFF;
+                Rarity rarity = (Rarity)(rewardValue >> 16);
+                long qty = rewardValue & 0xFFFF;
 
                 // A random craft!
                 List<Craft> crafts = CraftManager.GetCrafts();
@@ -446,23 +446,23 @@ namespace ValnoDor
             {
                 // The amount is added to TIMESKIP directly in ResourceMap, not through
                 // AddSoftCurrency.
-                GameState.CurrentState.ResourceMap[Resource.TIMESKIP].Value += rewardId;
-                // Integer division: a rewardId of 30 shows "10m", and 31 also shows "10m".
-                rewardString = string.Format("{0}m Time Surge!", (rewardId / 3).ToString());
+                GameState.CurrentState.ResourceMap[Resource.TIMESKIP].Value += rewardValue;
+                // Integer division: a rewardValue of 30 shows "10m", and 31 also shows "10m".
+                rewardString = string.Format("{0}m Time Surge!", (rewardValue / 3).ToString());
             }
             else if (reward.Reward.Reward == GachaReward.TG)
             {
-                Utilities.AddSoftCurrency(Resource.TAIYAKI, (int)rewardId);
-                rewardString = string.Format("{0} Fishies!", rewardId);
+                Utilities.AddSoftCurrency(Resource.TAIYAKI, (int)rewardValue);
+                rewardString = string.Format("{0} Fishies!", rewardValue);
             }
             else if (reward.Reward.Reward == GachaReward.TR)
             {
-                GameState.CurrentState.ResourceMap[Resource.TIMEBLOCK].Value += rewardId;
-                rewardString = string.Format("{0} Time Tokens!", rewardId);
+                GameState.CurrentState.ResourceMap[Resource.TIMEBLOCK].Value += rewardValue;
+                rewardString = string.Format("{0} Time Tokens!", rewardValue);
             }
             else if (reward.Reward.Reward == GachaReward.KR)
             {
-                Rarity rarity = (Rarity)(rewardId >> 16);
+                Rarity rarity = (Rarity)(rewardValue >> 16);
                 if (reward.Reward.Level == 4)
                 {
                     // Legendary Guarantee, just assign it to a real legendary.
@@ -519,10 +519,10 @@ namespace ValnoDor
             {
                 Kitties kitties = GameState.CurrentState.transform.Find("Kitty Panel").GetComponent<Kitties>();
                 KittyData[] current = kitties.KittySlots;
-                // Grows the slot array by rewardId and copies the existing slots into the same
+                // Grows the slot array by rewardValue and copies the existing slots into the same
                 // positions. The new slots stay null; 5 slots plus a reward of 2 gives 7 slots,
                 // with the last two empty.
-                kitties.KittySlots = new KittyData[current.Length + rewardId];
+                kitties.KittySlots = new KittyData[current.Length + rewardValue];
                 for (int i = 0; i < current.Length; i++)
                 {
                     kitties.KittySlots[i] = current[i];
@@ -532,29 +532,29 @@ namespace ValnoDor
                 // enlarged array.
                 kitties.StoreState();
                 kitties.UpdateKittySlots();
-                rewardString = string.Format("{0} Kitty Slots!", rewardId);
+                rewardString = string.Format("{0} Kitty Slots!", rewardValue);
             }
             else if (reward.Reward.Reward == GachaReward.CB)
             {
-                Utilities.AddSoftCurrency(Resource.BELL, (int)rewardId);
-                rewardString = string.Format("{0} Cat Bells!", rewardId);
+                Utilities.AddSoftCurrency(Resource.BELL, (int)rewardValue);
+                rewardString = string.Format("{0} Cat Bells!", rewardValue);
             }
             else if (reward.Reward.Reward == GachaReward.KP)
             {
                 // The same amount is added to both KASHEARNED and KASH.
-                GameState.CurrentState.ResourceMap[Resource.KASHEARNED].Value += rewardId;
-                GameState.CurrentState.ResourceMap[Resource.KASH].Value += rewardId;
-                rewardString = string.Format("{0} Kash!", Utilities.ToPrefixedNumber(rewardId, true));
+                GameState.CurrentState.ResourceMap[Resource.KASHEARNED].Value += rewardValue;
+                GameState.CurrentState.ResourceMap[Resource.KASH].Value += rewardValue;
+                rewardString = string.Format("{0} Kash!", Utilities.ToPrefixedNumber(rewardValue, true));
             }
             else if (reward.Reward.Reward == GachaReward.HGP)
             {
-                Utilities.AddSoftCurrency(Resource.HOURGLASS, (int)rewardId);
-                rewardString = string.Format("{0} Time Skippers!", rewardId);
+                Utilities.AddSoftCurrency(Resource.HOURGLASS, (int)rewardValue);
+                rewardString = string.Format("{0} Time Skippers!", rewardValue);
             }
             else if (reward.Reward.Reward == GachaReward.SBP)
             {
-                Utilities.AddSoftCurrency(Resource.SUGARBOOST, (int)rewardId);
-                rewardString = string.Format("+{0} Boosters!", rewardId);
+                Utilities.AddSoftCurrency(Resource.SUGARBOOST, (int)rewardValue);
+                rewardString = string.Format("+{0} Boosters!", rewardValue);
             }
 
             // No Sprite = no change, probably awarded kitties

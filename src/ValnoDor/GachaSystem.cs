@@ -130,14 +130,14 @@ namespace ValnoDor {
 			}
 
 			List<KittyData> validKitties = new List<KittyData>();
-			Kitties kp = GameState.CurrentState.transform.Find("Kitty Panel").GetComponent<Kitties>();
+			Kitties kittyPanel = GameState.CurrentState.transform.Find("Kitty Panel").GetComponent<Kitties>();
 
-			foreach (var keyValue in kp.AllKitties) {
+			foreach (var keyValue in kittyPanel.AllKitties) {
 				if ((keyValue.Value.Data.Rarity & rarity) != 0 && !startingKitties.Contains(keyValue.Key)) {
-					if(!kp.UnlockedKitties.Contains(keyValue.Value.Id) || (!searchHigherRarities && (keyValue.Value.IsDuplicateAvailable() && !guaranteed))) {
+					if(!kittyPanel.UnlockedKitties.Contains(keyValue.Value.Id) || (!searchHigherRarities && (keyValue.Value.IsDuplicateAvailable() && !guaranteed))) {
 						validKitties.Add(keyValue.Value);
 					}
-				} else if ((keyValue.Value.Data.Rarity & rarity) != 0 && startingKitties.Contains(keyValue.Key) && kp.UnlockedKitties.Contains(keyValue.Value.Id) && keyValue.Value.IsDuplicateAvailable() && !guaranteed){
+				} else if ((keyValue.Value.Data.Rarity & rarity) != 0 && startingKitties.Contains(keyValue.Key) && kittyPanel.UnlockedKitties.Contains(keyValue.Value.Id) && keyValue.Value.IsDuplicateAvailable() && !guaranteed){
 					validKitties.Add(keyValue.Value);
 				}
 			}

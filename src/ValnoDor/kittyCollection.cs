@@ -73,21 +73,21 @@ namespace ValnoDor
                 GameState.CurrentState.StartCoroutine(LoadMissingIcons(panel, kittyContent));
             }
 
-			List<KittyData> temp = new List<KittyData>();
+			List<KittyData> filteredKitties = new List<KittyData>();
 			foreach (var kvp in panel.AllKitties)
 			{
 				// DuplicateRarity is tested as a flag, so Rarity.All has to cover every rarity bit
 				// for the unfiltered list to show everything.
 				if((kvp.Value.DuplicateRarity & rarity) != 0)
 				{
-                    temp.Add(kvp.Value);
+                    filteredKitties.Add(kvp.Value);
 				}
 			}
 
             Utilities.DestroyChildrenImmediate(kittyContent);
-            for (int i = 0;  i < temp.Count; i++)
+            for (int i = 0;  i < filteredKitties.Count; i++)
 			{
-                var kitty = temp[i];
+                var kitty = filteredKitties[i];
                 // Selects the first listed kitty with a loaded asset bundle when nothing is
                 // selected, because SelectKitty loads its portrait from that bundle.
                 if (selectedKitty == null && kitty.AssetBundle != null)
@@ -123,12 +123,12 @@ namespace ValnoDor
 
             // Kept in the same order as the created children, so SetIcon can map a list index to a
             // child index.
-            displayedKitties = temp.ToArray();
+            displayedKitties = filteredKitties.ToArray();
             currentRarity = rarity;
 
 			// Three buttons per row at 160 units each; for example, 7 kitties give ceil(7 / 3) = 3
 			// rows and a height of 480.
-			kittyContent.GetComponent<RectTransform> ().sizeDelta = new Vector2 (kittyContent.GetComponent<RectTransform> ().sizeDelta.x, 160 * Mathf.Ceil ((float)temp.Count / 3));
+			kittyContent.GetComponent<RectTransform> ().sizeDelta = new Vector2 (kittyContent.GetComponent<RectTransform> ().sizeDelta.x, 160 * Mathf.Ceil ((float)filteredKitties.Count / 3));
 
 			transform.Find ("Dialog/Layout/Left Panel/Icon/Unlocked").GetComponent<TMP_Text> ().text = string.Format (Localization.GetTextFromToken ("KittyCollection_Unlocked"), panel.UnlockedKitties.Count.ToString (), panel.AllKitties.Count.ToString ());
 			gameObject.SetActive (true);
@@ -236,22 +236,22 @@ namespace ValnoDor
 				return;
 			}
 
-			bool spent = false;
+			bool hasProgress = false;
 			if (selectedKitty.Kitty != null) {
-				spent = selectedKitty.Kitty.CurrentDate != 0;
-				for (int i = 0; i < selectedKitty.Kitty.Requirements.Length && !spent; i++) {
-					spent = selectedKitty.Kitty.Requirements [i] > 0;
+				hasProgress = selectedKitty.Kitty.CurrentDate != 0;
+				for (int i = 0; i < selectedKitty.Kitty.Requirements.Length && !hasProgress; i++) {
+					hasProgress = selectedKitty.Kitty.Requirements [i] > 0;
 				}
 			}
-			if (spent) {
+			if (hasProgress) {
 				transform.Find ("Swap Warning/Dialog/Buttons/Yes Button").GetComponent<Button> ().onClick.RemoveAllListeners ();
 				transform.Find ("Swap Warning/Dialog/Buttons/Yes Button").GetComponent<Button> ().onClick.AddListener (() => {
                     selectedKitty.Kitty.CurrentDate = 0;
                     selectedKitty.Kitty.DateCooldown.Value = 0;
                     selectedKitty.Kitty.AutoRunDate = false;
                     selectedKitty.Kitty.SaveCurrentTime();
-                    for (int i1 = 0; i1 < selectedKitty.Kitty.Requirements.Length; i1++) {
-                        selectedKitty.Kitty.Requirements [i1] = 0;
+                    for (int i = 0; i < selectedKitty.Kitty.Requirements.Length; i++) {
+                        selectedKitty.Kitty.Requirements [i] = 0;
                     }
 					selectedKitty.Kitty.StoreState ();
                     GameState.CurrentState.transform.Find ("Kitty Panel").GetComponent<Kitties>().UpdatePlayTime();
@@ -285,15 +285,15 @@ namespace ValnoDor
                     // Picks the first remaining active kitty, or none when the set is empty.
                     if(Kitties.CurrentKitty == selectedKitty.Kitty)
                     {
-                        Kitty temp = null;
+                        Kitty firstActiveKitty = null;
                         foreach(var kitty in panel.ActiveKitties)
                         {
-                            if(temp == null)
+                            if(firstActiveKitty == null)
                             {
-                                temp = kitty;
+                                firstActiveKitty = kitty;
                             }
                         }
-                        panel.SetKitty(temp);
+                        panel.SetKitty(firstActiveKitty);
                     }
 				}
 			}
