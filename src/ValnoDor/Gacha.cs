@@ -8,7 +8,7 @@ namespace ValnoDor
 {
 	/// <summary>
 	/// Drives the gacha screen's four baskets: "Gacha Pull 1" to "Gacha Pull 4" map to Basic,
-	/// Uncommon, Premium and Ultimate, each with owned pulls in ResourceMap Gacha1 to Gacha4.
+	/// Uncommon, Premium and Ultimate, each with owned pulls in ResourceMap BASIC_PULL to ULTIMATE_PULL.
 	/// </summary>
 	public class Gacha : MonoBehaviour
 	{
@@ -196,8 +196,8 @@ namespace ValnoDor
 							PlayerPrefs.SetLong("GachaFreeDate", Utilities.CorrectedTime.ToBinary());
 							GachaSystem.RolledReward[] rewards = this.gachaSystem.Pull(GachaBasket.Basic, false);
 							GameState.CurrentState.transform.Find("Popups/Gacha").GetComponent<GachaResults>().Pull(rewards, GachaBasket.Basic);
-							// ResourceMap Gacha appears to count pulls made, not owned pulls;
-							// owned pulls live in Gacha1 to Gacha4.
+							// ResourceMap TOTALGACHA appears to count pulls made, not owned pulls;
+							// owned pulls live in BASIC_PULL to ULTIMATE_PULL.
 							GameState.CurrentState.ResourceMap[Resource.TOTALGACHA].Value += 1;
 							// The free pull is re-checked on click rather than trusted from when
 							// the button was shown, since the screen may have stayed open across
@@ -316,7 +316,7 @@ namespace ValnoDor
             {
                 string basketName = string.Empty;
                 string priceButtonName = string.Empty;
-            	// Gacha1 is the fallback if the basket value is outside the four known cases.
+            	// BASIC_PULL is the fallback if the basket value is outside the four known cases.
             	short resourceId = Resource.BASIC_PULL;
 
                 GachaStoreItemModel storeItem = GameState.Universe.GetGachaStoreItem(itemIndex);
@@ -436,7 +436,7 @@ namespace ValnoDor
 
         private void AttachListener(GachaBasket basketType)
         {
-        	// Any basket value other than the first three falls through to Gacha4.
+        	// Any basket value other than the first three falls through to ULTIMATE_PULL.
         	short resourceId = (basketType == GachaBasket.Basic) ? Resource.BASIC_PULL : (basketType == GachaBasket.Uncommon) ? Resource.UNCOMMON_PULL : (basketType == GachaBasket.Premium) ? Resource.PREMIUM_PULL : Resource.ULTIMATE_PULL;
 
         	ReactiveProperty<double>.Changed callback;

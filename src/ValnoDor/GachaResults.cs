@@ -134,13 +134,13 @@ namespace ValnoDor
             prefab.transform.Find("Kitty/Background").GetComponent<Image>().sprite = this.KittyBackgrounds[Utilities.SpriteIndexFromRarity(Rarity.Common)];
             prefab.transform.Find("Kitty/Border").GetComponent<Image>().color = this.RarityColors[Utilities.SpriteIndexFromRarity(Rarity.Common)];
 
-            // (Part 1) Award the Kitty
+            // Award the Kitty
             if (!kittyController.UnlockedKitties.Contains(kitty.Id))
             {
                 kittyController.UnlockedKitties.Add(kitty.Id);
             }
 
-            // (Part 2) Invoke Update and store state to disk
+            // Invoke Update and store state to disk
             if (kittyController.OnKittyUpdate != null) { kittyController.OnKittyUpdate(); }
             kittyController.StoreState();
 
@@ -369,10 +369,10 @@ namespace ValnoDor
                 prefab.Find("Kitty/Border").GetComponent<Image>().color = this.RarityColors[Utilities.SpriteIndexFromRarity(rarity)];
                 prefab.Find("Present").GetComponent<Image>().sprite = this.Presents[Utilities.SpriteIndexFromRarity(kitty.Data.Rarity)];
 
-                // (Part 1) Award the Kitty
+                // Award the Kitty
                 kittyController.UpdateKittySlots();
 
-                // (Part 2) Invoke Update and store state to disk
+                // Invoke Update and store state to disk
                 if (kittyController.OnKittyUpdate != null) { kittyController.OnKittyUpdate(); }
                 kittyController.StoreState();
 
@@ -712,8 +712,8 @@ namespace ValnoDor
         /// <summary>
         /// Transition from Phase 1 (basket) to Phase 2 (colored / confetti burst)
         /// </summary>
-        /// <param name="rewards">Passthrough completer for PullAsync</param>
-        /// <param name="basketType">Passthrough completer for PullAsync</param>
+        /// <param name="rewards">The rewards that have been won</param>
+        /// <param name="basketType">What basket was used during the pull</param>
         private IEnumerator RollAsync(GachaSystem.RolledReward[] rewards, GachaBasket basketType, UnityAction onComplete)
         {
             // Makes the basket tappable again; CompleteRoll disables it on the first tap.
