@@ -138,8 +138,8 @@ namespace ValnoDor {
         /// OnUnlock fires only on the first change from locked to unlocked. The craft listener is
         /// then removed, so it cannot fire again.
         /// </summary>
-        void CheckLock(int value) {
-            if (value >= Data.UnlockLevel) {
+        void CheckLock(int craftLevel) {
+            if (craftLevel >= Data.UnlockLevel) {
                 if (Unlocked == false && OnUnlock != null) {
                     OnUnlock(this);
                 }
@@ -223,7 +223,7 @@ namespace ValnoDor {
         }
 
         /// <summary>
-        /// If there are not enough Credits for the whole batch, nothing is bought and nothing
+        /// If there is not enough Kash for the whole batch, nothing is bought and nothing
         /// changes.
         /// </summary>
         public void Upgrade(int qty = 1) {
@@ -247,18 +247,18 @@ namespace ValnoDor {
                 return UpdateType.None;
             }
 
-            float boostCoef;
+            float boostedTime;
             
             // Only the part of dt still covered by BoostTime is multiplied, so a boost running out
             // mid-frame is honoured exactly.
             if (BoostTime.Value > 0) {
-                boostCoef = Mathf.Min(dt, BoostTime.Value);
+                boostedTime = Mathf.Min(dt, BoostTime.Value);
                 if (reduceBoost) {
-                    BoostTime.Value -= boostCoef;
+                    BoostTime.Value -= boostedTime;
                 }
                 // Boosted seconds count BoostAmount times: with dt 1, 0.5 s of boost left and
                 // BoostAmount 3, dt becomes 1 + 0.5 × 2 = 2.
-                dt += boostCoef * (BoostAmount - 1);
+                dt += boostedTime * (BoostAmount - 1);
                 if (BoostTime.Value <= 0) {
                     GameState.CurrentState.transform.Find("Job Panel").GetComponent<JobPanel>().RemoveBoostUI(this);
                 }

@@ -173,16 +173,16 @@ namespace ValnoDor
             {
                 GameObject p = prefab;
 
-                int job = i;
-                if (job == 0)
+                int jobIndex = i;
+                if (jobIndex == 0)
                 {
                     p = Instantiate(p);
                     p.transform.SetParent(content);
                     p.transform.localScale = Vector3.one;
                     prefabs[i] = p;
                     selectedPrefab = p;
-                    selectedJob = jobs[job];
-                    Select(p, jobs[job]);
+                    selectedJob = jobs[jobIndex];
+                    Select(p, jobs[jobIndex]);
                 }
                 else
                 {
@@ -195,7 +195,7 @@ namespace ValnoDor
                 // Order is one-based: job i is given position i + 1.
                 SetOrder(p, i + 1);
 
-                InitPrefab(p, jobs[job]);
+                InitPrefab(p, jobs[jobIndex]);
             }
 
             progressBars = new CachedObject<Image>[jobs.Count];
@@ -509,10 +509,10 @@ namespace ValnoDor
             
             // Milestone index before upgrading; both sides use integer division, so at milestone
             // 25, levels 24 and 25 give 0 and 1.
-            int level = Mathf.FloorToInt(selectedJob.Level.Value / selectedJob.Data.MilestoneForMultiplier);
+            int milestone = Mathf.FloorToInt(selectedJob.Level.Value / selectedJob.Data.MilestoneForMultiplier);
             selectedJob.Upgrade(GetUpgradeQty());
             // Bonus feedback fires only when the upgrade crossed into a new milestone.
-            if(level != Mathf.FloorToInt(selectedJob.Level.Value / selectedJob.Data.MilestoneForMultiplier))
+            if(milestone != Mathf.FloorToInt(selectedJob.Level.Value / selectedJob.Data.MilestoneForMultiplier))
             {
                 upgradeAnimation = 0;
                 gameAudio.PlayOnce(Audio.BuiltInSounds.UpgradeJob);
