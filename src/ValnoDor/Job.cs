@@ -109,7 +109,7 @@ namespace ValnoDor {
         public double Payout {
             // Payout grows linearly with level and is multiplied by Multiplier once for each full
             // milestone. With base 5, level 25, milestone 10 and multiplier 2: 5 × 26 × 2² = 520.
-            get { return Data.Payout*(Level.Value + 1) * Math.Pow(Data.Multiplier, Math.Floor((double)Level.Value/ (double)Data.MilestoneForMultiplier)); }
+            get { return Data.Payout*(Level.Value + 1) * Math.Pow(Data.Multiplier, Math.Floor((double)Level.Value/ Data.MilestoneForMultiplier)); }
         }
     
         public double PayoutPerSecond {
@@ -121,8 +121,7 @@ namespace ValnoDor {
                 // boost then doubles it.
                 var multiplier = 1 + (float)GameState.CurrentState.ResourceMap[Resource.SUGARBOOST].Value / 100F;
                 if (adwatch != null) {
-                    var now = DateTime.UtcNow;
-                    if (now < adwatch.BoostEndTime) {
+                    if (DateTime.UtcNow < adwatch.BoostEndTime) {
                         multiplier = multiplier * 2;
                     }
                 }

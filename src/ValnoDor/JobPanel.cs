@@ -660,8 +660,7 @@ namespace ValnoDor
             if (Tutorial.TutorialState < 64)
                 return;
 
-            Sprite iconSprite =  selectedPrefab.transform.Find("Icon").GetComponent<Image>().sprite;
-            Utilities.Popups.ConfirmTaiyakiBoost(Utilities.Popups.BoostType.Job, iconSprite, (boost) =>
+            Utilities.Popups.ConfirmTaiyakiBoost(Utilities.Popups.BoostType.Job, selectedPrefab.transform.Find("Icon").GetComponent<Image>().sprite, (boost) =>
             {
                 boostButton.Object.gameObject.SetActive(false);
                 boostActive.Object.gameObject.SetActive(true);
