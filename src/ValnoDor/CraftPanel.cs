@@ -161,10 +161,10 @@ namespace ValnoDor
         {
         	if (craftTitle == null)
         		Init();
-        	var asz = AssetBundles.AssetBundleManager.LoadAssetBundleAsync("craftbundle");
-			yield return StartCoroutine(asz);
+        	var bundleRequest = AssetBundles.AssetBundleManager.LoadAssetBundleAsync("craftbundle");
+			yield return StartCoroutine(bundleRequest);
 
-			var craftBundle = asz.AssetBundle;
+			var craftBundle = bundleRequest.AssetBundle;
 
 			var iconsPath = string.Format("craft_icons.prefab");
 			var iconRequest = craftBundle.LoadAssetAsync<GameObject>(iconsPath);
@@ -268,7 +268,7 @@ namespace ValnoDor
 			}
 		}
 
-		private void OnCountChanged(double a)
+		private void OnCountChanged(double count)
 		{
 			// The completion sound plays only without a boost, so a boosted craft does not replay
 			// it on every count change.
