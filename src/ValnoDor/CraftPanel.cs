@@ -196,8 +196,7 @@ namespace ValnoDor
 				var prefab = prefabRequest.asset as GameObject;
 				
 				var craft = crafts[i];
-				var prefabCraft = Instantiate(prefab);
-				var prefabTransform = prefabCraft.transform;
+				var prefabTransform = Instantiate(prefab).transform;
 				prefabTransform.SetParent(contentTransform, false);
 				// Child 0 of each instantiated button is what gets stored, wired and recoloured,
 				// not the root.
