@@ -29,20 +29,19 @@ namespace ValnoDor
         private CachedObject<TMP_Text> heartAmount;
 
         /// <summary>
-        /// Sorts by quantity with the largest first, then by Cost; Display stores the craft's list
-        /// index as Cost.
+        /// Sorts by quantity with the largest first, then by the craft's list index.
         /// </summary>
         private class ResourcePair : IComparable<ResourcePair>
         {
             public short Id;
             public double Quantity;
-            public double Cost;
+            public double ListIndex;
 
-            public ResourcePair(short id, double qty, double cost)
+            public ResourcePair(short id, double qty, double listIndex)
             {
                 Id = id;
                 Quantity = qty;
-                Cost = cost;
+                ListIndex = listIndex;
             }
 
             public int CompareTo(ResourcePair other)
@@ -51,7 +50,7 @@ namespace ValnoDor
                 {
                     return -this.Quantity.CompareTo(other.Quantity);
                 }
-                return this.Cost.CompareTo(other.Cost);
+                return this.ListIndex.CompareTo(other.ListIndex);
             }
         }
 
@@ -281,11 +280,11 @@ namespace ValnoDor
 
             popup.gameObject.SetActive(true);
             this.ConfirmCommonUse(craft.Data.Resource, sprite, Localization.GetTextFromToken(craft.Data.NameToken()), quantity);
-            Button buyButt = popup.transform.Find("Dialog/Buttons/Buy").GetComponent<Button>();
+            Button buyButton = popup.transform.Find("Dialog/Buttons/Buy").GetComponent<Button>();
 
             // Clearing the Buy listeners keeps an earlier item from being consumed too.
-            buyButt.onClick.RemoveAllListeners();
-            buyButt.onClick.AddListener(() =>
+            buyButton.onClick.RemoveAllListeners();
+            buyButton.onClick.AddListener(() =>
             {
                 if(Kitties.CurrentKitty == null)
                 {
