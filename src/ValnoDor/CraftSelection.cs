@@ -126,7 +126,7 @@ namespace ValnoDor
 
         /// <summary>
         /// Before tutorial state 64 nothing is bound, scrolling and Close are disabled, and only
-        /// resource 6 is listed.
+        /// the crane is listed.
         /// </summary>
         private void OnEnable()
         {
@@ -163,7 +163,7 @@ namespace ValnoDor
 
                 if (Tutorial.TutorialState < 64)
                 {
-                    if (resource.Id == 6)
+                    if (resource.Id == Resource.CRANE)
                     {
                         consumables.Add(new ResourcePair(resource.Id, resourceQty, i));
                     }
@@ -319,12 +319,12 @@ namespace ValnoDor
                         {
                             // Progress goes to each non-date requirement that targets this
                             // resource. Hearts are added once for each requirement that targets
-                            // resource 2.
+                            // hearts.
                             kitty.Requirements[i] += quantityToUse;
                             kitty.StoreState();
                         }
 
-                        if (requirement.Target(kitty.Level + 1) == 2)
+                        if (requirement.Target(kitty.Level + 1) == Resource.HEART)
                         {
                             GameState.CurrentState.transform.Find("Kitty Panel").GetComponent<Kitties>().AddHearts(kitty, heartsPerItem * quantityToUse, true);
                         }
