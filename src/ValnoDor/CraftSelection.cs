@@ -99,7 +99,7 @@ namespace ValnoDor
                 // Example: if the requirement is 12 and 5 are already given, the quantity is 7.
                 return new KittyResourceRequirement()
                 {
-                    Quantity = (double)requirement.Value(currentKitty.Level + 1) - currentKitty.Requirements[i],
+                    Quantity = requirement.Value(currentKitty.Level + 1) - currentKitty.Requirements[i],
                     ResourceId = requirement.Target(currentKitty.Level + 1)
                 };
             }
@@ -157,8 +157,7 @@ namespace ValnoDor
             for (int i = 0; i < CraftManager.GetCrafts().Count; i++)
             {
                 Craft craft = CraftManager.GetCrafts()[i];
-                UniverseModel universe = GameState.Universe;
-                ResourceModel resource = universe.GetResource(craft.Data.Resource);
+                ResourceModel resource = GameState.Universe.GetResource(craft.Data.Resource);
                 double resourceQty = craft.Count.Value;
 
                 if (Tutorial.TutorialState < 64)
