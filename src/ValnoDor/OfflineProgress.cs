@@ -37,7 +37,7 @@ namespace ValnoDor
 			// Coins, craft totals and Xp are sampled before the time step so the dialog can show
 			// only what this step added; moving these reads below ProcessTimeStep makes every
 			// delta zero.
-			var previousKash = GameState.CurrentState.ResourceMap[(short)Resource.KASH].Value;
+			var previousKash = GameState.CurrentState.ResourceMap[Resource.KASH].Value;
 			var crafts = 0.0;
 			foreach (var craft in CraftManager.GetCrafts())
             {
@@ -46,20 +46,20 @@ namespace ValnoDor
 			// Reset here because the time step is expected to raise this static counter; whatever
 			// it holds afterwards is shown as dates completed.
 			DatesCompleted = 0;
-			var achievements = (int) GameState.CurrentState.ResourceMap[(short)Resource.XP].Value;
+			var achievements = (int) GameState.CurrentState.ResourceMap[Resource.XP].Value;
 
 			GameState.CurrentState.ProcessTimeStep(seconds);
 			// Achievements are checked after the step so any Xp they grant is counted in the delta
 			// below.
 			GameState.CurrentState.transform.Find("Popups/Achievements").GetComponent<Achievements>().CheckAchievements(RequirementType.All, true);
 			
-			var kash = GameState.CurrentState.ResourceMap[(short)Resource.KASH].Value - previousKash;
+			var kash = GameState.CurrentState.ResourceMap[Resource.KASH].Value - previousKash;
 			var finalCrafts = 0.0;
 			foreach (var craft in CraftManager.GetCrafts())
 			{
 				finalCrafts += craft.Count.Value;
 			}
-			var finalAchievements = (int)GameState.CurrentState.ResourceMap[(short)Resource.XP].Value;
+			var finalAchievements = (int)GameState.CurrentState.ResourceMap[Resource.XP].Value;
 			
 			// Fractions of a second are dropped, so 59.9 seconds shows as zero minutes.
 			var duration = new TimeSpan(0, 0, (int)seconds);
