@@ -57,10 +57,10 @@ namespace ValnoDor
 
 				// The full balance is moved: it is cleared and the same amount is added to two
 				// other resources, and a nap counter goes up by one.
-				double reward = GameState.CurrentState.ResourceMap [66].Value;
-				GameState.CurrentState.ResourceMap [66].Value = 0;
-				GameState.CurrentState.ResourceMap [65].Value += reward;
-				GameState.CurrentState.ResourceMap [68].Value += reward;
+				double reward = GameState.CurrentState.ResourceMap [Resource.PENDING_SUGAR].Value;
+				GameState.CurrentState.ResourceMap [Resource.PENDING_SUGAR].Value = 0;
+				GameState.CurrentState.ResourceMap [Resource.SUGARBOOST].Value += reward;
+				GameState.CurrentState.ResourceMap [Resource.BOOSTEARNED].Value += reward;
                 GameState.CurrentState.ResourceMap[Resource.PRESTIGECOUNT].Value += 1;
                 Utilities.Popups.DisplayNapTimeReward (reward);
 
@@ -74,7 +74,7 @@ namespace ValnoDor
 					kvp.Reset ();
 				}
 
-				GameState.CurrentState.ResourceMap [1].Value = 0;
+				GameState.CurrentState.ResourceMap [Resource.KASH].Value = 0;
 				GameState.CurrentState.JobTime.Value = 0;
 				GameState.CurrentState.CraftTime.Value = 0;
 				GameState.CurrentState.PlayTime.Value = 0;
