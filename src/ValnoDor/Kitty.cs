@@ -212,17 +212,17 @@ namespace ValnoDor {
 							if(remainingTime > date.Value.CompletionTime * 2) {
 
 								//at most start X dates (1 for the Y < X cooldown dates, and X-1 for the full dates)
-								var minDates = Mathf.Min(GameState.CurrentState.transform.Find("Kitty Panel").GetComponent<Kitties>().GetRemainingDateCount(this),
+								var datesToRun = Mathf.Min(GameState.CurrentState.transform.Find("Kitty Panel").GetComponent<Kitties>().GetRemainingDateCount(this),
 								                      Mathf.FloorToInt(remainingTime / date.Value.CompletionTime)) - 1;
 
-								if (minDates > 0) {
-									Debug.Log(minDates + " dates will be run automatically.");
+								if (datesToRun > 0) {
+									Debug.Log(datesToRun + " dates will be run automatically.");
 
-									remainingTime -= minDates * date.Value.CompletionTime;
+									remainingTime -= datesToRun * date.Value.CompletionTime;
 
-									OfflineProgress.DatesCompleted += minDates;
+									OfflineProgress.DatesCompleted += datesToRun;
 
-									GameState.CurrentState.transform.Find("Kitty Panel").GetComponent<Kitties>().RestartDate(this, true, false, minDates);
+									GameState.CurrentState.transform.Find("Kitty Panel").GetComponent<Kitties>().RestartDate(this, true, false, datesToRun);
 								}
 							}
 						}

@@ -7,10 +7,10 @@ namespace ValnoDor
 {
 	public class KittyData
 	{
-		private int[] duplicate1 = new int[] { 2, 15, 50, 100 };
-		private int[] duplicate2 = new int[] { 2, 15, 40 };
-		private int[] duplicate3 = new int[] { 2, 8 };
-		private int[] duplicate4 = new int[] { 1 };
+		private int[] commonDuplicateTiers = new int[] { 2, 15, 50, 100 };
+		private int[] uncommonDuplicateTiers = new int[] { 2, 15, 40 };
+		private int[] rareDuplicateTiers = new int[] { 2, 8 };
+		private int[] legendaryDuplicateTiers = new int[] { 1 };
 
 		private int requirementVersion = 0;
 
@@ -45,10 +45,10 @@ namespace ValnoDor
 			}
 		}
 
-		public LevelRequirementModel? LevelRequirement(int j)
+		public LevelRequirementModel? LevelRequirement(int index)
 		{
 			if (requirements != null && requirements.HasValue)
-				return requirements.Value.LevelRequirement(j);
+				return requirements.Value.LevelRequirement(index);
 			else if (requirementSelection != 0)
 			{
 				// Packed selection: bits 16-23 hold the rarity flag and the low 16 bits the
@@ -81,7 +81,7 @@ namespace ValnoDor
 
 				if (requirements != null && requirements.HasValue)
 				{
-					return requirements.Value.LevelRequirement(j);
+					return requirements.Value.LevelRequirement(index);
 				}
 				else
 				{
@@ -99,7 +99,7 @@ namespace ValnoDor
 
 			// Falls back to the model's own requirement when no selection exists or the selected
 			// one was missing.
-			return Data.LevelRequirement(j);
+			return Data.LevelRequirement(index);
 		}
 
 		public void AssignDecoupledRequirement()
@@ -204,7 +204,7 @@ namespace ValnoDor
 			set
 			{
 				duplicates = value;
-				GetDuplicateRarity();
+				UpdateDuplicateRarity();
 			}
 		}
 
@@ -323,17 +323,17 @@ namespace ValnoDor
 		{
 			switch (Data.Rarity)
 			{
-				case Rarity.Common: return duplicate1;
-				case Rarity.Uncommon: return duplicate2;
-				case Rarity.Rare: return duplicate3;
-				case Rarity.Legendary: return duplicate4;
+				case Rarity.Common: return commonDuplicateTiers;
+				case Rarity.Uncommon: return uncommonDuplicateTiers;
+				case Rarity.Rare: return rareDuplicateTiers;
+				case Rarity.Legendary: return legendaryDuplicateTiers;
 				default: return null;
 			}
 		}
 
 		public Rarity DuplicateRarity { get; private set; }
 
-		private void GetDuplicateRarity()
+		private void UpdateDuplicateRarity()
 		{
 			Rarity rarity = Data.Rarity;
 			int[] duplicateData = GetDuplicateData();
@@ -436,7 +436,7 @@ namespace ValnoDor
 			WornOutfit = PlayerPrefs.GetInt("c" + Data.Id + "wo", 0);
 			// Duplicates' setter already recomputes this; the repeat keeps the rarity current
 			// regardless of setter order.
-			GetDuplicateRarity();
+			UpdateDuplicateRarity();
 			requirementSelection = PlayerPrefs.GetInt("c" + Data.Id + "r", 0);
 			Cativity = (short)PlayerPrefs.GetInt("c" + Data.Id + "ct", 0);
 			requirementVersion = PlayerPrefs.GetInt("c" + Data.Id + "rv", 0);
