@@ -180,15 +180,15 @@ namespace ValnoDor
 
         private CativityModel FindCativity(System.Random generator)
         {
-            double number = generator.NextDouble();
-            double min = 0.0;
+            double roll = generator.NextDouble();
+            double cumulativeChance = 0.0;
 
             for (int i = 0; i < GameState.Universe.DailyCativitiesLength; ++i)
             {
                 // PercentChance values are summed as fractions; with weights 50, 30 and 20 a draw
                 // of 0.65 falls in the second entry because 0.5 <= 0.65 < 0.8.
-                min += GameState.Universe.DailyCativities(i).Value.PercentChance * 0.01;
-                if (number < min)
+                cumulativeChance += GameState.Universe.DailyCativities(i).Value.PercentChance * 0.01;
+                if (roll < cumulativeChance)
                     return GameState.Universe.DailyCativities(i).Value;
             }
 
@@ -215,29 +215,29 @@ namespace ValnoDor
 
                 for (int i = 0; i < dailies.Length; ++i)
                 {
-                    bool dup = false;
+                    bool redraw = false;
 
                     // Redraw until the pick is allowed: the first task may not need more than four
                     // kitties, and no two tasks may share a reward. If the weighted list cannot
                     // satisfy both rules, this loop never ends.
                     do
                     {
-                        dup = false;
+                        redraw = false;
                         models[i] = FindCativity(generator);
 
                         if (i == 0 && models[i].KittiesRequired > 4)
-                            dup = true;
+                            redraw = true;
 
                         for (int j = 0; j < i; ++j)
                         {
                             if (models[i].Reward == models[j].Reward)
                             {
-                                dup = true;
+                                redraw = true;
                                 break;
                             }
                         }
 
-                    } while (dup);
+                    } while (redraw);
                 }
 
                 // Saved keys of every task not picked today are removed, so progress from a
