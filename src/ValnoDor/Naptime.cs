@@ -66,12 +66,12 @@ namespace ValnoDor
 
 				Kitties kittyPanel = GameState.CurrentState.transform.Find ("Kitty Panel").GetComponent<Kitties> ();
 				kittyPanel.NapTime ();
-				foreach (var kvp in CraftManager.GetCrafts()) {
-					kvp.Reset ();
+				foreach (var craft in CraftManager.GetCrafts()) {
+					craft.Reset ();
 				}
 
-				foreach (var kvp in JobManager.GetJobs()) {
-					kvp.Reset ();
+				foreach (var job in JobManager.GetJobs()) {
+					job.Reset ();
 				}
 
 				GameState.CurrentState.ResourceMap [Resource.KASH].Value = 0;

@@ -46,7 +46,7 @@ namespace ValnoDor
 			// Reset here because the time step is expected to raise this static counter; whatever
 			// it holds afterwards is shown as dates completed.
 			DatesCompleted = 0;
-			var achievements = (int) GameState.CurrentState.ResourceMap[Resource.XP].Value;
+			var previousXp = (int) GameState.CurrentState.ResourceMap[Resource.XP].Value;
 
 			GameState.CurrentState.ProcessTimeStep(seconds);
 			// Achievements are checked after the step so any Xp they grant is counted in the delta
@@ -59,7 +59,7 @@ namespace ValnoDor
 			{
 				finalCrafts += craft.Count.Value;
 			}
-			var finalAchievements = (int)GameState.CurrentState.ResourceMap[Resource.XP].Value;
+			var finalXp = (int)GameState.CurrentState.ResourceMap[Resource.XP].Value;
 			
 			// Fractions of a second are dropped, so 59.9 seconds shows as zero minutes.
 			var duration = new TimeSpan(0, 0, (int)seconds);
@@ -68,7 +68,7 @@ namespace ValnoDor
 			// No gain is shown as "0".
 			craftsText.text = finalCrafts > crafts ? (finalCrafts - crafts).ToString("N0") : "0";
 			datesText.text = DatesCompleted.ToString();
-			xpText.text = finalAchievements > achievements ? (finalAchievements - achievements).ToString() : "0";
+			xpText.text = finalXp > previousXp ? (finalXp - previousXp).ToString() : "0";
 
 			// The footer is shown only for real offline time.
 			transform.Find("Dialog/Footer").gameObject.SetActive(type == ProgressType.Offline);
@@ -115,9 +115,9 @@ namespace ValnoDor
 			}
 			
 			// Don't Display if No Progress Made
-			var state = kash > 0 || finalCrafts > crafts || DatesCompleted > 0 || finalAchievements > achievements || type != ProgressType.Offline;
-			gameObject.SetActive(state);
-			if(state)
+			var show = kash > 0 || finalCrafts > crafts || DatesCompleted > 0 || finalXp > previousXp || type != ProgressType.Offline;
+			gameObject.SetActive(show);
+			if(show)
             {
 				GameState.GetAudioComponent().PlayOnce(Audio.BuiltInSounds.OfflineProgress);
             }

@@ -96,25 +96,25 @@ namespace ValnoDor
         void OnEnable()
         {
             // A nap is possible with at least 100 pending, or with any bonus already earned.
-            bool pendingTaiyaki = GameState.CurrentState.ResourceMap[Resource.PENDING_SUGAR].Value >= 100 || GameState.CurrentState.ResourceMap[Resource.SUGARBOOST].Value > 0;
-            if (pendingTaiyaki)
+            bool enoughSugar = GameState.CurrentState.ResourceMap[Resource.PENDING_SUGAR].Value >= 100 || GameState.CurrentState.ResourceMap[Resource.SUGARBOOST].Value > 0;
+            if (enoughSugar)
             {
                 // Only a disabled button is re-checked. One that is already interactable is left
                 // as it is.
                 if (transform.Find("Information/Interior/Start Container/Start").GetComponent<Button>().interactable == false)
                 {
-                    bool asleep = true;
+                    bool noneAsleep = true;
                     var kittyPanel = GameState.CurrentState.transform.Find("Kitty Panel").GetComponent<Kitties>();
-                    // Null slots are skipped. With no active kitties, asleep stays true and the
+                    // Null slots are skipped. With no active kitties, noneAsleep stays true and the
                     // button is enabled.
                     foreach (var kitty in kittyPanel.ActiveKitties)
                     {
                         if (kitty == null)
                             continue;
                         if(kitty.Asleep > 0)
-                            asleep = false;
+                            noneAsleep = false;
                     }
-                    if (asleep)
+                    if (noneAsleep)
                     {
                         transform.Find("Information/Interior/Start Container/Start").GetComponent<Button>().interactable = true;
                         transform.Find("Information/Interior/Start Container/Start/Text").GetComponent<TMP_Text>().text = Localization.GetTextFromToken("NaptimePanel_NapButton");
