@@ -251,8 +251,7 @@ namespace ValnoDor
 
                     for (int j = 0; j < models.Length && !stillActive; ++j)
                     {
-                        CativityModel model = current.Value;
-                        if (model.Id == models[j].Id)
+                        if (current.Value.Id == models[j].Id)
                             stillActive = true;
                     }
 

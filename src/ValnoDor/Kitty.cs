@@ -349,9 +349,8 @@ namespace ValnoDor {
 		public void LoadState() {
 
 			Data.LoadState();
-			var model = Data.Data;
 
-			Requirements = new double[model.LevelRequirementLength];
+			Requirements = new double[Data.Data.LevelRequirementLength];
 
 			for (int i = 0; i < Requirements.Length; i++) {
 				Requirements[i] = PlayerPrefs.GetDouble("c" + Data.Id + "r" + i, 0);
@@ -420,9 +419,7 @@ namespace ValnoDor {
 					continue;
 				}
 
-				var reward = rewardModel.Value;
-
-				if (reward.Rarity == rarity) {
+				if (rewardModel.Value.Rarity == rarity) {
 					return rewardModel.Value.TaiyakiReward;
 				}
 			}
@@ -439,9 +436,7 @@ namespace ValnoDor {
 					continue;
 				}
 
-				var reward = rewardModel.Value;
-
-				if (reward.Rarity == rarity) {
+				if (rewardModel.Value.Rarity == rarity) {
 					return rewardModel.Value.SugarReward;
 				}
 			}

@@ -410,8 +410,7 @@ namespace ValnoDor
 		{
 			// Mask with one bit per outfit, e.g. 3 outfits give 0b111; equality means every outfit
 			// is unlocked.
-			int myOutfits = (1 << Data.OutfitLength) - 1;
-			return UnlockedOutfits != myOutfits;
+			return UnlockedOutfits != (1 << Data.OutfitLength) - 1;
 		}
 
 		public OutfitModel GetRandomAvailableOutfit()
