@@ -23,7 +23,7 @@ namespace ValnoDor
 			}
 			// Each time block costs two bells, so 5 blocks cost 10.
 			int cost = requiredTimeBlocks * 2;
-			var qty = (int) GameState.CurrentState.ResourceMap[(short)Resource.BELL].Value;
+			var qty = (int) GameState.CurrentState.ResourceMap[Resource.BELL].Value;
 			inventoryText.Object.text = string.Format(Localization.GetTextFromToken("PurchaseTimeBlocks_Current"), qty.ToString());
 			purchaseText.Object.text = cost.ToString();
 			// The button is off when bells are short, for example 10 needed with 9 held.
@@ -34,7 +34,7 @@ namespace ValnoDor
 			{
 				Utilities.Popups.ConfirmBellPurchase(cost, () =>
 				{
-					GameState.CurrentState.ResourceMap[(short)Resource.TIMEBLOCK].Value += requiredTimeBlocks;
+					GameState.CurrentState.ResourceMap[Resource.TIMEBLOCK].Value += requiredTimeBlocks;
 					// A high-priority save keeps the bought blocks if the game stops right after.
 					GameState.CurrentState.QueueHighPrioritySave();
 					if(onPurchase != null)
@@ -42,7 +42,7 @@ namespace ValnoDor
 						onPurchase.Invoke();
                     }
 					this.gameObject.SetActive(false);
-				}, (short)Resource.TIMEBLOCK, (uint) requiredTimeBlocks, string.Empty);
+				}, Resource.TIMEBLOCK, (uint) requiredTimeBlocks, string.Empty);
 			});
 
 			this.gameObject.SetActive(true);

@@ -62,7 +62,7 @@ namespace ValnoDor
         {
             // Drops the Taiyaki handler that Display adds, so repeated opens do not pile up
             // handlers.
-            GameState.CurrentState.ResourceMap[(short)Resource.TAIYAKI] -= UpdateTaiyaki;
+            GameState.CurrentState.ResourceMap[Resource.TAIYAKI] -= UpdateTaiyaki;
             this.gameObject.SetActive(false);
         }
 
@@ -129,7 +129,7 @@ namespace ValnoDor
             }
             this.onPurchase = onPurchase;
             // Display adds this handler on every call; OnClose is where it is removed.
-            GameState.CurrentState.ResourceMap[(short)Resource.TAIYAKI] += UpdateTaiyaki;
+            GameState.CurrentState.ResourceMap[Resource.TAIYAKI] += UpdateTaiyaki;
             PopulateStore();
         }
 
@@ -200,7 +200,7 @@ namespace ValnoDor
                 int qty = 999;
                 var hearts = GameState.Universe.TreatsByKey(resourceId).Value.HeartsGenerated;
                 // Before the kibble tutorial step is complete, only kitty kibble is listed.
-                if (Tutorial.TutorialState < 20 && resourceId != (short)Resource.BREADROLL)
+                if (Tutorial.TutorialState < 20 && resourceId != Resource.BREADROLL)
                 {
                     continue;
                 }
@@ -263,7 +263,7 @@ namespace ValnoDor
 
                 // Nothing is charged or granted when coins are short or the count goes above the
                 // limit.
-                if (cost > GameState.CurrentState.ResourceMap[(short)Resource.KASH].Value)
+                if (cost > GameState.CurrentState.ResourceMap[Resource.KASH].Value)
                 {
                     return;
                 }
@@ -273,8 +273,8 @@ namespace ValnoDor
                 }
 
                 // Purchase and Milestone Progress
-                GameState.CurrentState.ResourceMap[(short)Resource.KASH].Value -= cost;
-                GameState.CurrentState.ResourceMap[(short)Resource.KASHSPENT].Value += cost;
+                GameState.CurrentState.ResourceMap[Resource.KASH].Value -= cost;
+                GameState.CurrentState.ResourceMap[Resource.KASHSPENT].Value += cost;
                 if (kitty.Level < 10)
                 {
                     for (var j = 0; j < kitty.Data.Data.LevelRequirementLength; j++)
@@ -291,7 +291,7 @@ namespace ValnoDor
                             kitty.Requirements[j] = kitty.Requirements[j] + count;
                             kitty.StoreState();
                         }
-                        if (requirement.Target(kitty.Level + 1) == (short)Resource.HEART)
+                        if (requirement.Target(kitty.Level + 1) == Resource.HEART)
                         {
                             // Hearts are added only when the kitty has a next-level hearts
                             // requirement, at heartsPerItem per unit.
@@ -375,7 +375,7 @@ namespace ValnoDor
             priceAmount.Object.text = "Costs: ₵" + Utilities.ToPrefixedNumber(costPerItem * quantity, false);
             heartAmount.Object.text = string.Format("Gives: {0} Hearts", (quantity * heartsPerItem).ToString("n0"));
             // Buying is allowed only for at least one unit the current coins can pay for.
-            buyButton.Object.interactable = (costPerItem * quantity <= GameState.CurrentState.ResourceMap[(short)Resource.KASH].Value) && quantity > 0;
+            buyButton.Object.interactable = (costPerItem * quantity <= GameState.CurrentState.ResourceMap[Resource.KASH].Value) && quantity > 0;
         }
 
         /* Refresh
