@@ -230,15 +230,15 @@ namespace ValnoDor
         }
 
         /// <summary>
-        /// Routes by cost resource: 44 is paid through the store, 19 is spent in-game. Any other
+        /// Routes by cost resource: REAL_MONEY is paid through the store, BELL is spent in-game. Any other
         /// value leaves the button with whatever listener it had.
         /// </summary>
         private void AttachPurchaseCallback(Transform button, GenericPurchase purchase)
         {
             switch (purchase.Item.CostResource)
             {
-                case 44: AttachPurchaseWithRealMoneyCallback(button, purchase); break;
-                case 19: AttachPurchaseWithBellCallback(button, purchase); break;
+                case Resource.REAL_MONEY: AttachPurchaseWithRealMoneyCallback(button, purchase); break;
+                case Resource.BELL: AttachPurchaseWithBellCallback(button, purchase); break;
                 default: Debug.LogErrorFormat("Item [{0}] has invalid cost resource [{1}]", purchase.ItemId, purchase.Item.CostResource); break;
             }
         }
@@ -258,10 +258,10 @@ namespace ValnoDor
                     for (var i = 0; i < purchase.Item.ResourceBundleLength; ++i)
                     {
                         var resource = purchase.Item.ResourceBundle(i).Value;
-                        // Resource 49 is not added to the resource map; its quantity is treated as
+                        // A time skip is not added to the resource map; its quantity is treated as
                         // hours and applied as an immediate time jump in seconds. Example: Qty 2
                         // jumps 7200 seconds.
-                        if (resource.Id == 49)
+                        if (resource.Id == Resource.TIMESKIP)
                         {
                             Utilities.Popups.CalculateProgress(resource.Qty * 60f * 60f, OfflineProgress.ProgressType.TimeSkip);
                             GameState.CurrentState.transform.Find("Cativities").GetComponent<Cativities>().TimeJump(resource.Qty * 60 * 60);
@@ -272,11 +272,11 @@ namespace ValnoDor
                             // and stops the grant partway through.
                             GameState.CurrentState.ResourceMap[resource.Id].Value += resource.Qty;
                             description += string.Format("{0} {1}, ", resource.Qty.ToString(), Localization.GetEnglishFromToken(GameState.Universe.ResourcesByKey(resource.Id).Value.SingularToken()));
-                            if (resource.Id == 4)
+                            if (resource.Id == Resource.TAIYAKI)
                             {
                                 hardCurrency = resource.Qty;
                             }
-                            else if (resource.Id == 65)
+                            else if (resource.Id == Resource.SUGARBOOST)
                             {
                                 softCurrency = resource.Qty;
                             }
@@ -291,8 +291,8 @@ namespace ValnoDor
                         datums.Add("type", purchase.ItemId);
                         datums.Add("resources_summary", description);
                         datums.Add("hard_currency_change", (-purchase.Cost).ToString());
-                        // Resource 4's quantity is logged as soft_currency_change and resource
-                        // 65's as soft_currency_2_change. If a bundle holds the same id twice,
+                        // The Taiyaki quantity is logged as soft_currency_change and the sugar
+                        // boost's as soft_currency_2_change. If a bundle holds the same id twice,
                         // only the last quantity is kept.
                         datums.Add("soft_currency_change", hardCurrency.ToString());
                         datums.Add("soft_currency_2_change", softCurrency.ToString());
@@ -322,9 +322,9 @@ namespace ValnoDor
         private void UpdatePrefab(Transform root, GenericPurchase data, float scaling = 1f)
         {
            
-            // 44 marks a real-money price; every other currency shows the raw cost as a grouped
+            // REAL_MONEY marks a store price; every other currency shows the raw cost as a grouped
             // whole number.
-            if (data.Currency == 44)
+            if (data.Currency == Resource.REAL_MONEY)
             {
                 root.Find("Button/Text").GetComponent<TMP_Text>().text = Kongregate.IsKongregate() ? (data.Cost / 10).ToString("n0") : string.Format("${0:0.00}", data.Cost / 100.0f);   
                 root.Find("Button/Text").GetComponent<TMP_Text>().alignment = Kongregate.IsKongregate() ? TextAlignmentOptions.Right : TextAlignmentOptions.Center;
