@@ -253,8 +253,8 @@ namespace ValnoDor
                 Utilities.Popups.ConfirmBellPurchase(purchase.Cost, () =>
                 {
                     var description = string.Empty;
-                    int hardCurrency = 0;
-                    int softCurrency = 0;
+                    int taiyakiQty = 0;
+                    int sugarBoostQty = 0;
                     for (var i = 0; i < purchase.Item.ResourceBundleLength; ++i)
                     {
                         var resource = purchase.Item.ResourceBundle(i).Value;
@@ -274,11 +274,11 @@ namespace ValnoDor
                             description += string.Format("{0} {1}, ", resource.Qty.ToString(), Localization.GetEnglishFromToken(GameState.Universe.ResourcesByKey(resource.Id).Value.SingularToken()));
                             if (resource.Id == Resource.TAIYAKI)
                             {
-                                hardCurrency = resource.Qty;
+                                taiyakiQty = resource.Qty;
                             }
                             else if (resource.Id == Resource.SUGARBOOST)
                             {
-                                softCurrency = resource.Qty;
+                                sugarBoostQty = resource.Qty;
                             }
                         }
                     }
@@ -294,8 +294,8 @@ namespace ValnoDor
                         // The Taiyaki quantity is logged as soft_currency_change and the sugar
                         // boost's as soft_currency_2_change. If a bundle holds the same id twice,
                         // only the last quantity is kept.
-                        datums.Add("soft_currency_change", hardCurrency.ToString());
-                        datums.Add("soft_currency_2_change", softCurrency.ToString());
+                        datums.Add("soft_currency_change", taiyakiQty.ToString());
+                        datums.Add("soft_currency_2_change", sugarBoostQty.ToString());
                         datums.Add("context_of_offer", "Store Purchase");
                         kong.Analytics.AddEvent("economy_transactions", datums);
                     }
@@ -385,7 +385,7 @@ namespace ValnoDor
             //Taiyaki
             List<GenericPurchase> taiyaki = new List<GenericPurchase>();
             //Time Skip
-            List<GenericPurchase> times = new List<GenericPurchase>();
+            List<GenericPurchase> timeBlocks = new List<GenericPurchase>();
             List<GenericPurchase> timeSkips = new List<GenericPurchase>();
             List<GenericPurchase> timeTurners = new List<GenericPurchase>();
 
@@ -421,7 +421,7 @@ namespace ValnoDor
                             taiyaki.Add(genericStorePackage);
                             break;
                         case "TimeBlock":
-                            times.Add(genericStorePackage);
+                            timeBlocks.Add(genericStorePackage);
                             break;
                         case "TimeSkip":
                             timeSkips.Add(genericStorePackage);
@@ -438,7 +438,7 @@ namespace ValnoDor
             bellPurchases = bells.ToArray();
             bundlePurchases = bundles.ToArray();
             taiyakiPurchases = taiyaki.ToArray();
-            timeBlockPurchases = times.ToArray();
+            timeBlockPurchases = timeBlocks.ToArray();
             timeSkipPurchases = timeSkips.ToArray();
             timeTurnerPurchases = timeTurners.ToArray();
         }
