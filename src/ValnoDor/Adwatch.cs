@@ -36,9 +36,9 @@ public class Adwatch : MonoBehaviour
         {
             // The copy gives each listener its own index. The loop variable itself is shared
             // across iterations.
-            int temp = i;
+            int adIndex = i;
             Ads[i] = adsTransform.GetChild(i);
-            Ads[i].Find("Watch Button").GetComponent<Button>().onClick.AddListener(() => WatchAd(temp));
+            Ads[i].Find("Watch Button").GetComponent<Button>().onClick.AddListener(() => WatchAd(adIndex));
             Ads[i].Find("Title/Text").GetComponent<TMP_Text>().text = Localization.GetTextFromToken(string.Format("Ads_Ad{0}_Title", i));
             Ads[i].Find("Description/Text").GetComponent<TMP_Text>().text = Localization.GetTextFromToken(string.Format("Ads_Ad{0}_Description", i));
         }
@@ -90,18 +90,18 @@ public class Adwatch : MonoBehaviour
         for (int i = 0; i < Ads.Length && i < cooldowns.Length; ++i)
         {
             // Buttons
-            bool cooldown = adAvailable && DateTime.UtcNow > cooldowns[i];
-            // cd is negative once the cooldown has passed, but it is only shown in the branch
+            bool ready = adAvailable && DateTime.UtcNow > cooldowns[i];
+            // The time left is negative once the cooldown has passed, but it is only shown in the branch
             // where it is still running.
-            TimeSpan cd = cooldowns[i] - DateTime.UtcNow;
-            Ads[i].transform.Find("Watch Button").GetComponent<Button>().interactable = cooldown;
-            Ads[i].transform.Find("Watch Button/Text").GetComponent<TMP_Text>().text = cooldown ? Localization.GetTextFromToken("Ads_Available") : Localization.GetTextFromToken("Ads_Unavailable");
-            if (!cooldown && adAvailable)
+            TimeSpan remaining = cooldowns[i] - DateTime.UtcNow;
+            Ads[i].transform.Find("Watch Button").GetComponent<Button>().interactable = ready;
+            Ads[i].transform.Find("Watch Button/Text").GetComponent<TMP_Text>().text = ready ? Localization.GetTextFromToken("Ads_Available") : Localization.GetTextFromToken("Ads_Unavailable");
+            if (!ready && adAvailable)
             {
                 Ads[i].transform.Find("Next Ad/Text").GetComponent<TMP_Text>().text = string.Format(Localization.GetTextFromToken("Ads_NextAd"), 
-                    cd.Hours.ToString(), 
-                    cd.Minutes.ToString("D2"), 
-                    cd.Seconds.ToString("D2"));
+                    remaining.Hours.ToString(), 
+                    remaining.Minutes.ToString("D2"), 
+                    remaining.Seconds.ToString("D2"));
             }
             else if (adAvailable)
             {
@@ -116,10 +116,10 @@ public class Adwatch : MonoBehaviour
         // Boost
         if (boostEndTime > DateTime.UtcNow)
         {
-            TimeSpan cd = boostEndTime - DateTime.UtcNow;
+            TimeSpan remaining = boostEndTime - DateTime.UtcNow;
             // Ads[0] is the boost entry. It is the only one with a Timer child.
             Ads[0].transform.Find("Timer/Text").GetComponent<TMP_Text>().text =
-                string.Format(Localization.GetTextFromToken("Ads_Active"), cd.Hours.ToString(), cd.Minutes.ToString("D2"), cd.Seconds.ToString("D2"));
+                string.Format(Localization.GetTextFromToken("Ads_Active"), remaining.Hours.ToString(), remaining.Minutes.ToString("D2"), remaining.Seconds.ToString("D2"));
         }
         else
         {
@@ -129,23 +129,23 @@ public class Adwatch : MonoBehaviour
 
     void WatchAd(int ad)
     {
-        string AdNetworkToken = "Unknown_Ad";
+        string placementName = "Unknown_Ad";
         if (ad == 0)
         {
-            AdNetworkToken = "Mega_Boost";
+            placementName = "Mega_Boost";
         }
         else if (ad == 1)
         {
-            AdNetworkToken = "Taiyaki_Ads";
+            placementName = "Taiyaki_Ads";
         }
         else if (ad == 2)
         {
-            AdNetworkToken = "Basket_Ads";
+            placementName = "Basket_Ads";
         }
         var Kong = KongregateAPI.GetAPI();
         if (Kong != null && Kong.IsReady())
         {
-            Kong.Analytics.AddEvent("ad_start", new Dictionary<string, object> { { "ad_type", "Rewarded Video" }, { "context_of_offer", "Ad Wall" }, { "placement_name", AdNetworkToken } });
+            Kong.Analytics.AddEvent("ad_start", new Dictionary<string, object> { { "ad_type", "Rewarded Video" }, { "context_of_offer", "Ad Wall" }, { "placement_name", placementName } });
         }
         if (AdNetworkAvailable)
         {
@@ -154,7 +154,7 @@ public class Adwatch : MonoBehaviour
             IronSourceEvents.ClearOnRewardedVideoAdRewardedEvent();
             IronSourceEvents.onRewardedVideoAdRewardedEvent +=
                 (placement) => CompleteAd(ad);
-            IronSource.Agent.showRewardedVideo(AdNetworkToken);
+            IronSource.Agent.showRewardedVideo(placementName);
         }
         else
         {
