@@ -68,8 +68,7 @@ public class Adwatch : MonoBehaviour
             };
             for (int i = 0; i < cooldowns.Length; ++i)
             {
-                bool cooldown = adAvailable && DateTime.UtcNow > cooldowns[i];
-                if (cooldown)
+                if (adAvailable && DateTime.UtcNow > cooldowns[i])
                 {
                     return true;
                 }
