@@ -199,7 +199,7 @@ namespace ValnoDor
                 // Every item offers up to 999 units, raised below when the kitty needs more.
                 int qty = 999;
                 var hearts = GameState.Universe.TreatsByKey(resourceId).Value.HeartsGenerated;
-                // Before the kibble tutorial step is complete, only kitty kibble is listed.
+                // Before the kibble tutorial step is complete, only bread rolls are listed.
                 if (Tutorial.TutorialState < 20 && resourceId != Resource.BREADROLL)
                 {
                     continue;
@@ -385,7 +385,7 @@ namespace ValnoDor
             Utilities.Popups.ConfirmTaiyakiPurchase((int)RESTOCK_COST, PopulateStore, ShopIcon, "Restock the Treat Shop");
         }
 
-        /* Supplement
+        /* One more
          */
         public void Plus()
         {
@@ -395,7 +395,7 @@ namespace ValnoDor
             sliderHandle.Value.Value = Mathf.Min(1.0f, value + 1.0f / (float)availableQuantity);
         }
 
-        /* Distill
+        /* One fewer
          */
         public void Minus()
         {
