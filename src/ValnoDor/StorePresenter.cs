@@ -340,7 +340,7 @@ namespace ValnoDor
             }
             root.Find("Icon").GetComponent<Image>().sprite = StoreIcons[data.Icon];
             
-            //TimeSkipPurchsae doesn't need rescaling because it depends on different icons
+            //TimeSkip purchases don't need rescaling because they depend on different icons
             if (data.Item.Class != "TimeSkip")
             {
                 // Icons are drawn at half their texture size times the slot's scaling factor.
