@@ -88,7 +88,7 @@ namespace ValnoDor {
 
 				// Only items inside their window count, so opening the panel never marks future
 				// items as seen.
-				highestVisibleNewsId = Mathf.Max((int)news[i].Id, highestVisibleNewsId);
+				highestVisibleNewsId = Mathf.Max(news[i].Id, highestVisibleNewsId);
 			}
 
 			GameState.AssetManager.UnloadBundle(assetBundle);
