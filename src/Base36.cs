@@ -19,15 +19,15 @@ public static class Base36
     {
         if (input < 0) throw new ArgumentOutOfRangeException("input", input, "Input cannot be negative");
 
-        char[] clistarr = CharList.ToCharArray();
+        char[] digits = CharList.ToCharArray();
         // Zero needs its own case because the loop below would emit no digits.
-        if (input == 0) return clistarr[0].ToString();
+        if (input == 0) return digits[0].ToString();
         // Digits come out least significant first, and the stack reverses them. For example, 71
         // pushes 'Z' (35) and then '1', giving "1Z".
         var result = new Stack<char>();
         while (input != 0)
         {
-            result.Push(clistarr[input % 36]);
+            result.Push(digits[input % 36]);
             input /= 36;
         }
         return new string(result.ToArray());

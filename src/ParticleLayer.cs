@@ -19,10 +19,10 @@ public class ParticleLayer : MonoBehaviour
       if(MagnetPoint == null) return;
 
 
-      ParticleSystem.Particle[] m_Particles = new ParticleSystem.Particle[ps.particleCount + 1];
-      int numParticlesAlive = ps.GetParticles(m_Particles);
+      ParticleSystem.Particle[] particles = new ParticleSystem.Particle[ps.particleCount + 1];
+      int numParticlesAlive = ps.GetParticles(particles);
 
-      var pos3 =  new Vector3(MagnetPoint.position.x, MagnetPoint.position.y, 0f);
+      var magnetPosition =  new Vector3(MagnetPoint.position.x, MagnetPoint.position.y, 0f);
 
       // Change only the particles that are alive
       for (int i = 0; i < numParticlesAlive; i++)
@@ -30,19 +30,19 @@ public class ParticleLayer : MonoBehaviour
 
           // Progress t = 1 - remaining/start; with 2s lifetime and 0.5s left, t = 0.75, so
           // velocity moves 75% toward zero this frame.
-          m_Particles[i].velocity = Vector3.Lerp(m_Particles[i].velocity, Vector3.zero, 1f-(m_Particles[i].remainingLifetime/m_Particles[i].startLifetime));
-      	  m_Particles[i].position = Vector3.Lerp(m_Particles[i].position, pos3, Mathf.SmoothStep(0, 1, 1f-(m_Particles[i].remainingLifetime/m_Particles[i].startLifetime)));
+          particles[i].velocity = Vector3.Lerp(particles[i].velocity, Vector3.zero, 1f-(particles[i].remainingLifetime/particles[i].startLifetime));
+      	  particles[i].position = Vector3.Lerp(particles[i].position, magnetPosition, Mathf.SmoothStep(0, 1, 1f-(particles[i].remainingLifetime/particles[i].startLifetime)));
 
-          if((m_Particles[i].position-pos3).magnitude <= 15f)
+          if((particles[i].position-magnetPosition).magnitude <= 15f)
           {
               // Zero lifetime makes the system remove the particle once it is within 15 units of
               // the target.
-              m_Particles[i].remainingLifetime = 0f;
+              particles[i].remainingLifetime = 0f;
           }
       }
 
 
-      ps.SetParticles(m_Particles, numParticlesAlive);
+      ps.SetParticles(particles, numParticlesAlive);
 
     }
 }
