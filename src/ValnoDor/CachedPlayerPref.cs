@@ -30,13 +30,13 @@ namespace ValnoDor
         /// Construct the cache for a player pref.
         /// </summary>
         /// <param name="name">Name of the pref.</param>
-        /// <param name="pref">Delegate that sets the player pref.</param>
-        private CachedPlayerPref(string name, SetPrefDelegate pref)
+        /// <param name="setter">Delegate that sets the player pref.</param>
+        private CachedPlayerPref(string name, SetPrefDelegate setter)
         {
             // The constructor is private, so instances come only from the factory methods below,
             // and each of those always passes a setter.
             this.name = name;
-            this.internalSet = pref;
+            this.internalSet = setter;
         }
 
         /// <summary>
