@@ -1,5 +1,4 @@
 using System;
-using COC;
 using static ValnoDor.Kitty;
 using UnityEngine;
 using Random = UnityEngine.Random;

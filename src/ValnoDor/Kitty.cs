@@ -7,7 +7,6 @@ using AssetBundles;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using System.Runtime.Serialization.Formatters.Binary;
-using ValnoDor.Resilience;
 
 namespace ValnoDor {
 	/// <summary>

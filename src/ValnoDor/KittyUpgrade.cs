@@ -1,5 +1,4 @@
 using UnityEngine;
-using BinaryEncoding;
 using UnityEngine.UI;
 using TMPro;
 
