@@ -264,7 +264,7 @@ namespace ValnoDor
             }
 
             { 
-                // Writes the total number of completed achievements into resource 51. This block
+                // Writes the total number of completed achievements into XP. This block
                 // is repeated at the end of Init and must stay in step with it.
                 int i;
                 int n = 0;
@@ -482,7 +482,7 @@ namespace ValnoDor
             {
                 achievements[index].Completed = true;
                 Utilities.Popups.DisplayToast(string.Format("You got {0} Fishy for an Achievement!\n<i>{1}</i>", this.achievements[index].Experience, Localization.GetTextFromToken(this.achievements[index].Data.NameToken())));
-                // The reward is added to both resource 4 and resource 63.
+                // The reward is added to both TAIYAKI and TAIYAKIEARNED.
                 GameState.CurrentState.ResourceMap[Resource.TAIYAKI].Value += this.achievements[index].Experience;
                 GameState.CurrentState.ResourceMap[Resource.TAIYAKIEARNED].Value += this.achievements[index].Experience;
                 return true;

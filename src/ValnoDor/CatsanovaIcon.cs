@@ -61,8 +61,8 @@ namespace ValnoDor
         if (currentTime >= 1.0f)
         {
           progress = 1.0f;
-          // Setting startValue to targetValue ends the tween; the fill keeps targetValue because progress
-          // is 1.
+          // Setting startValue to targetValue ends the tween; the fill keeps targetValue because
+          // progress is 1.
           startValue = targetValue;
         }
 
@@ -106,8 +106,8 @@ namespace ValnoDor
           break;
       }
 
-      // Stars pulse between 0.7 and 1.3 in scale; inverseSpread cancels the parent's growth by spread so the stars
-      // keep their own size while spreading out.
+      // Stars pulse between 0.7 and 1.3 in scale; inverseSpread cancels the parent's growth by
+      // spread so the stars keep their own size while spreading out.
       float starScale = 1 + 0.3f * Mathf.Sin(frame / 2.1f);
       float alpha = Mathf.Min(1.0f, Mathf.Max(0.0f, 1.5f - frame / 8.0f));
       float spread = 1 + frame / 12.0f;

@@ -167,7 +167,7 @@ namespace ValnoDor
         }
 
         /// <summary>
-        /// Invoked when bunny sakes step 4 is completed successfully.
+        /// Invoked when a Catsanova rank is claimed, to show its rewards.
         /// </summary>
         /// <param name="kittyId">
         /// The kitty awarded in the center slot, or 0 to show the third resource there instead.
@@ -293,7 +293,7 @@ namespace ValnoDor
             Kitties kittyController = GameState.CurrentState.transform.Find("Kitty Panel").GetComponent<Kitties>();
             if (kitty == null)
             {
-                // Stupid Catsanova don't load. Just reward a bit of FS and BB and call it a day here.
+                // Stupid Catsanova don't load. Just reward a few Bells or Taiyaki and call it a day here.
                 short resId = reward.BasketType == GachaBasket.Basic || reward.BasketType == GachaBasket.Uncommon ? Resource.BELL : Resource.TAIYAKI;
                 int count = reward.BasketType == GachaBasket.Basic ? 1 : reward.BasketType == GachaBasket.Uncommon ? 3 : reward.BasketType == GachaBasket.Premium ? 200 : 400;
                 rewardString = string.Format("{0} {1}", count, Localization.GetTextFromToken(GameState.Universe.ResourcesByKey(resId).Value.PluralToken()));

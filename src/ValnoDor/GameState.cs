@@ -326,7 +326,7 @@ namespace ValnoDor {
             BlayFapClient.Instance.ConsumeUserVirtualCurrency(request, (ConsumeUserVirtualCurrencyResponse currencyResult) => {
                 if (currencyResult.Error == null)
                 {
-                    // Refund currencies are consumed server-side and added to resources 19 and 4,
+                    // Refund currencies are consumed server-side and added to BELL and TAIYAKI,
                     // then saved so the credit is not lost.
                     if (currencyResult.ConsumedCurrency.TryGetValue(CurrencyType.BellRefunds, out int addedBells))
                     {
@@ -756,7 +756,7 @@ namespace ValnoDor {
             catsanovaDisposables.DisposeAll();
             transform.Find("Popups/Catsanova").GetComponent<Catsanova>().CurrentExperience = (int)ResourceMap[Resource.XP].Value;
 
-            // Total time follows resource 3 with a base of 6, e.g. a value of 2 gives a total of
+            // Total time follows TIMEBLOCK with a base of 6, e.g. a value of 2 gives a total of
             // 8.
             var timeblockDelegate = new ReactiveProperty<double>.Changed((v)=> TotalTime.Value = 6 + (int)v);
             ResourceMap[Resource.TIMEBLOCK] += timeblockDelegate;
@@ -966,7 +966,7 @@ namespace ValnoDor {
         }
 
         public void ProcessTimeStep(float dt) {
-            // Same formula as TimeMultiplier: 1% per point of resource 65, doubled while the ad
+            // Same formula as TimeMultiplier: 1% per point of SUGARBOOST, doubled while the ad
             // boost runs. Example: 50 points with an active boost gives (1 + 0.5) * 2 = 3.
             float multiplier = 1 + (float)ResourceMap[Resource.SUGARBOOST].Value * 0.01f;
             if (adwatch != null && DateTime.UtcNow < adwatch.BoostEndTime)

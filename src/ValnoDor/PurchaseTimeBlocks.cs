@@ -22,7 +22,7 @@ namespace ValnoDor
 				Init();
 			}
 			// Each time block costs two bells, so 5 blocks cost 10.
-			int cost = requiredTimeBlocks * 2;
+			int cost = requiredTimeBlocks * Store.BELL_COST_PER_TIME_BLOCK;
 			var qty = (int) GameState.CurrentState.ResourceMap[Resource.BELL].Value;
 			inventoryText.Object.text = string.Format(Localization.GetTextFromToken("PurchaseTimeBlocks_Current"), qty.ToString());
 			purchaseText.Object.text = cost.ToString();

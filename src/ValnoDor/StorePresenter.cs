@@ -230,15 +230,15 @@ namespace ValnoDor
         }
 
         /// <summary>
-        /// Routes by cost resource: REAL_MONEY is paid through the store, BELL is spent in-game. Any other
+        /// Routes by cost resource: 44 is paid through the store, 19 is spent in-game. Any other
         /// value leaves the button with whatever listener it had.
         /// </summary>
         private void AttachPurchaseCallback(Transform button, GenericPurchase purchase)
         {
             switch (purchase.Item.CostResource)
             {
-                case Resource.REAL_MONEY: AttachPurchaseWithRealMoneyCallback(button, purchase); break;
-                case Resource.BELL: AttachPurchaseWithBellCallback(button, purchase); break;
+                case 44: AttachPurchaseWithRealMoneyCallback(button, purchase); break;
+                case 19: AttachPurchaseWithBellCallback(button, purchase); break;
                 default: Debug.LogErrorFormat("Item [{0}] has invalid cost resource [{1}]", purchase.ItemId, purchase.Item.CostResource); break;
             }
         }
@@ -322,7 +322,7 @@ namespace ValnoDor
         private void UpdatePrefab(Transform root, GenericPurchase data, float scaling = 1f)
         {
            
-            // REAL_MONEY marks a store price; every other currency shows the raw cost as a grouped
+            // REAL_MONEY marks a real-money price; every other currency shows the raw cost as a grouped
             // whole number.
             if (data.Currency == Resource.REAL_MONEY)
             {
