@@ -193,10 +193,9 @@ public class Adwatch : MonoBehaviour
         var reward = transform.Find("Reward");
         reward.Find("Reward/Title/Text").GetComponent<TMP_Text>().text = Localization.GetTextFromToken(string.Format("Ads_Ad{0}_Title", ad));
         reward.Find("Reward/Icon/Image").GetComponent<Image>()     .sprite = RewardIcons[ad];
-        var target = ad; // Force closure by value
         // Clearing first means one Claim press grants only the latest ad.
         reward.Find("Reward/Claim Button").GetComponent<Button>().onClick.RemoveAllListeners();
-        reward.Find("Reward/Claim Button").GetComponent<Button>().onClick.AddListener(() => ClaimAd(target));
+        reward.Find("Reward/Claim Button").GetComponent<Button>().onClick.AddListener(() => ClaimAd(ad));
         reward.gameObject.SetActive(true);
         transform.Find("Dialog").gameObject.SetActive(false);
     }

@@ -166,7 +166,7 @@ namespace ValnoDor
 
 			var craftBundle = bundleRequest.AssetBundle;
 
-			var iconsPath = string.Format("craft_icons.prefab");
+			var iconsPath = "craft_icons.prefab";
 			var iconRequest = craftBundle.LoadAssetAsync<GameObject>(iconsPath);
 			yield return iconRequest;
 			var iconsRoot = iconRequest.asset as GameObject;

@@ -41,7 +41,7 @@ namespace ValnoDor {
 
 		void OnNewNews(bool newNewsAvailable) {
 
-            notification.gameObject.SetActive(newNewsAvailable);
+            notification.SetActive(newNewsAvailable);
         }
 
 		void OnDestroy() {
